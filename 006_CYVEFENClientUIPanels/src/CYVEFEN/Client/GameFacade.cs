@@ -1,0 +1,16 @@
+using CYVEFEN.Client.UI.Framework;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace CYVEFEN.Client
+{
+    /// <summary>
+    /// The running game's window, device and screens, for code that has no reference to them.
+    /// </summary>
+    public static class GameFacade
+    {
+        public static Game Game;
+        public static GraphicsDevice GraphicsDevice;
+        public static UILayer Screens;
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace CYVEFEN.Tests
+{
+    public class LauncherTests
+    {
+        /// <summary>The folder that holds the solution: the one above this file's.</summary>
+        private static string Root([CallerFilePath] string self = "")
+        {
+            return Path.GetDirectoryName(Path.GetDirectoryName(self));
+        }
+
+        [Theory]
+        [InlineData("003_NHShim", "NHShim", "-cb4")]
+        [InlineData("007_TelteRia", "TelteRia", "-cb1")]
+        [InlineData("008_DDShim", "DDShim", "-cb3")]
+        [InlineData("010_BFShim", "BFShim", "-cb3")]
+        public void LauncherStartsTheGameByItsNameWithFlagAndArguments(string folder, string launcher, string flag)
+        {
+            // The game is found by the file name written in the launcher, in the working directory.
+            var source = File.ReadAllText(Path.Combine(Root(), folder, "src", "Program.cs"));
+            var name = Regex.Match(source, "Process\\.Start\\(\"([^\"]+)\"").Groups[1].Value;
+            var work = Directory.CreateTempSubdirectory().FullName;
+            var game = Path.Combine(work, name);
+            File.WriteAllText(game, "#!/bin/sh\nprintf '%s\\n' \"$@\" > args.tmp && mv args.tmp args.txt\n");
+            File.SetUnixFileMode(game, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, launcher + ".dll") + " lot 7")
+            {
+                WorkingDirectory = work,
+                UseShellExecute = false
+            };
+            using (var p = Process.Start(start)) { p.WaitForExit(); Assert.Equal(0, p.ExitCode); }
+
+            var args = Path.Combine(work, "args.txt");
+            for (int i = 0; i < 100 && !File.Exists(args); i++) { Thread.Sleep(100); }
+            Assert.Equal(new[] { flag, "lot", "7" }, File.ReadAllLines(args));
+        }
+    }
+}
