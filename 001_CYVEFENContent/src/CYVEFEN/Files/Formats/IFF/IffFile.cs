@@ -1,0 +1,111 @@
+using System;
+using System.Buffers.Binary;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using CYVEFEN.Content;
+using CYVEFEN.Files.Formats.IFF.Chunks;
+
+namespace CYVEFEN.Files.Formats.IFF
+{
+    /// <summary>
+    /// A chunked resource file. Layout (integers big-endian): a 64-byte header (60 bytes of free text, then a uint32,
+    /// both ignored by the reader); then per chunk a 76-byte header: 4 ASCII bytes type, uint32 size of the whole chunk
+    /// including this header, uint16 ID, uint16 flags, 64-byte UTF-8 label padded with NULs; then size - 76 bytes of data.
+    /// Chunks are parsed when first asked for. Chunk types not in CHUNK_TYPES are skipped.
+    /// </summary>
+    public class IffFile
+    {
+        /// <summary>Chunk type code to the class that parses it.</summary>
+        public static Dictionary<string, Type> CHUNK_TYPES = new Dictionary<string, Type>
+        {
+            { "STR#", typeof(STR) },
+        };
+
+        private const int HeaderSize = 64;
+
+        private const int ChunkHeaderSize = 76;
+
+        private Dictionary<Type, Dictionary<ushort, IffChunk>> ByChunkId = new Dictionary<Type, Dictionary<ushort, IffChunk>>();
+
+        /// <summary>Reads every chunk of the stream, then adds the file's patched copies (PellenorPatchCopy).</summary>
+        public void Read(Stream stream)
+        {
+            ReadBytes(stream, HeaderSize);
+            var header = new byte[ChunkHeaderSize];
+            while (true)
+            {
+                int got = stream.ReadAtLeast(header, ChunkHeaderSize, false);
+                if (got == 0) { break; }
+                if (got < ChunkHeaderSize) { throw new EndOfStreamException("Chunk header cut short."); }
+                var type = Encoding.ASCII.GetString(header, 0, 4);
+                uint size = BinaryPrimitives.ReadUInt32BigEndian(header.AsSpan(4));
+                if (size < ChunkHeaderSize) { throw new InvalidDataException("Chunk size " + size + " is smaller than its header."); }
+                var data = ReadBytes(stream, (int)(size - ChunkHeaderSize));
+                Type ct;
+                if (!CHUNK_TYPES.TryGetValue(type, out ct)) { continue; }
+                var label = header.AsSpan(12, 64);
+                int end = label.IndexOf((byte)0);
+                var chunk = (IffChunk)Activator.CreateInstance(ct);
+                chunk.ChunkType = type;
+                chunk.ChunkID = BinaryPrimitives.ReadUInt16BigEndian(header.AsSpan(8));
+                chunk.OriginalID = chunk.ChunkID;
+                chunk.ChunkFlags = BinaryPrimitives.ReadUInt16BigEndian(header.AsSpan(10));
+                chunk.ChunkLabel = Encoding.UTF8.GetString(end < 0 ? label : label.Slice(0, end));
+                chunk.ChunkData = data;
+                AddChunk(chunk);
+            }
+            PellenorPatchCopy.Apply(this);
+        }
+
+        /// <summary>All chunks of class T, each parsed on first use; null when the file has none.</summary>
+        public List<T> List<T>() where T : IffChunk
+        {
+            Dictionary<ushort, IffChunk> chunks;
+            if (!ByChunkId.TryGetValue(typeof(T), out chunks)) { return null; }
+            return chunks.Values.Select(c => Prepare<T>(c)).ToList();
+        }
+
+        /// <summary>All chunks, without parsing any of them.</summary>
+        public List<IffChunk> SilentListAll()
+        {
+            return ByChunkId.Values.SelectMany(c => c.Values).ToList();
+        }
+
+        /// <summary>Adds a chunk under its class and ID, replacing one already there.</summary>
+        public void AddChunk(IffChunk chunk)
+        {
+            Dictionary<ushort, IffChunk> chunks;
+            if (!ByChunkId.TryGetValue(chunk.GetType(), out chunks))
+            {
+                chunks = new Dictionary<ushort, IffChunk>();
+                ByChunkId[chunk.GetType()] = chunks;
+            }
+            chunks[chunk.ChunkID] = chunk;
+        }
+
+        /// <summary>Parses a chunk's stored payload the first time it is asked for.</summary>
+        private T Prepare<T>(IffChunk chunk) where T : IffChunk
+        {
+            if (!chunk.ChunkProcessed)
+            {
+                using (var stream = new MemoryStream(chunk.ChunkData))
+                {
+                    chunk.Read(this, stream);
+                }
+                chunk.OriginalData = chunk.ChunkData;
+                chunk.ChunkData = null;
+                chunk.ChunkProcessed = true;
+            }
+            return (T)chunk;
+        }
+
+        private static byte[] ReadBytes(Stream stream, int count)
+        {
+            var result = new byte[count];
+            stream.ReadExactly(result, 0, count);
+            return result;
+        }
+    }
+}
