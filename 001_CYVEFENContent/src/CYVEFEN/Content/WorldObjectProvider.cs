@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CYVEFEN.Files.Formats.IFF;
 using CYVEFEN.Files.Formats.IFF.Chunks;
 
@@ -20,8 +21,15 @@ namespace CYVEFEN.Content
             var folder = basePath == null ? null : Path.Combine(basePath, "objects");
             if (folder == null || !Directory.Exists(folder)) return;
             var files = new Dictionary<string, IffFile>(StringComparer.OrdinalIgnoreCase);
-            foreach (var path in Directory.GetFiles(folder, "*.iff"))
-                files[Path.GetFileNameWithoutExtension(path)] = new IffFile(path);
+            foreach (var path in Directory.GetFiles(folder, "*.iff").OrderBy(p => p, StringComparer.Ordinal))
+            {
+                var iff = new IffFile { Filename = Path.GetFileName(path) };
+                using (var stream = File.OpenRead(path))
+                {
+                    iff.Read(stream);
+                }
+                files[Path.GetFileNameWithoutExtension(path)] = iff;
+            }
             foreach (var iff in files.Values)
             {
                 var objects = iff.List<OBJD>();

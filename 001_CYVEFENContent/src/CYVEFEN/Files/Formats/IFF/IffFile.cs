@@ -21,7 +21,17 @@ namespace CYVEFEN.Files.Formats.IFF
         public static Dictionary<string, Type> CHUNK_TYPES = new Dictionary<string, Type>
         {
             { "STR#", typeof(STR) },
+            { "OBJD", typeof(OBJD) },
+            { "BHAV", typeof(BHAV) },
+            { "TTAB", typeof(TTAB) },
+            { "TTAs", typeof(TTAs) },
+            { "CTSS", typeof(CTSS) },
+            { "SLOT", typeof(SLOT) },
+            { "GLOB", typeof(GLOB) },
         };
+
+        /// <summary>The name of the file it was read from, e.g. "chair.iff".</summary>
+        public string Filename;
 
         private const int HeaderSize = 64;
 
@@ -65,6 +75,15 @@ namespace CYVEFEN.Files.Formats.IFF
             Dictionary<ushort, IffChunk> chunks;
             if (!ByChunkId.TryGetValue(typeof(T), out chunks)) { return null; }
             return chunks.Values.Select(c => Prepare<T>(c)).ToList();
+        }
+
+        /// <summary>The chunk of class T with this ID, parsed on first use; null when the file has none.</summary>
+        public T Get<T>(ushort id) where T : IffChunk
+        {
+            Dictionary<ushort, IffChunk> chunks;
+            IffChunk chunk;
+            if (!ByChunkId.TryGetValue(typeof(T), out chunks) || !chunks.TryGetValue(id, out chunk)) { return null; }
+            return Prepare<T>(chunk);
         }
 
         /// <summary>All chunks, without parsing any of them.</summary>
