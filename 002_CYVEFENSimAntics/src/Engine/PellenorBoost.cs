@@ -44,6 +44,9 @@ namespace CYVEFEN.SimAntics.Engine
         public const int StarMask = 0x3C00; // bits 10..13, the best quality received
         public const int NeedFun = 5;
         public const int NeedSocial = 6;
+        // The needs the night-out boosts feed: a drink at the bar is social, dancing is fun.
+        public const int ModeDrinkNorm = NeedSocial;
+        public const int ModeDanceNorm = NeedFun;
 
         public const int ModeNone = 0;
         public const int ModeFed = 1;

@@ -178,7 +178,7 @@ namespace CYVEFEN.SimAntics.Engine
 
         public static string UpgradeFile(uint guid)
         {
-            try { return CYVEFEN.Content.Content.Get().WorldObjects.Get(guid)?.Resource?.Iff?.Filename; }
+            try { return CYVEFEN.Content.Content.Get().WorldObjects.Get(guid)?.Resource?.MainIff?.Filename; }
             catch (Exception) { return null; }
         }
 

@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using CYVEFEN.SimAntics.Entities;
+
+namespace CYVEFEN.SimAntics.Engine.TSOTransaction
+{
+    /// <summary>
+    /// The server's line to the city: money between players (uint.MaxValue is the city's bank),
+    /// inventory tokens and moving objects to inventory. Clients have none (null).
+    /// </summary>
+    public interface IVMTSOGlobalLink
+    {
+        void PerformTransaction(VM vm, bool testOnly, uint uid1, uint uid2, int amount, VMAsyncTransactionCallback callback);
+
+        void PerformTransaction(VM vm, bool testOnly, uint uid1, uint uid2, int amount, short type, VMAsyncTransactionCallback callback);
+
+        void TokenRequest(VM vm, uint avatarPID, uint guid, VMTokenRequestMode mode, List<int> data, Action<bool, List<int>> callback);
+
+        void MoveToInventory(VM vm, VMMultitileGroup obj, Action<bool, uint> callback);
+    }
+}

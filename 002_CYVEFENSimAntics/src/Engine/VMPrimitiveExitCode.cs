@@ -1,0 +1,12 @@
+namespace CYVEFEN.SimAntics.Engine
+{
+    /// <summary>
+    /// How a routine ended.
+    /// </summary>
+    public enum VMPrimitiveExitCode
+    {
+        RETURN_TRUE,
+        RETURN_FALSE,
+        ERROR
+    }
+}

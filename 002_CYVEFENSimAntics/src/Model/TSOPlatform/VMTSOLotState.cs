@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace CYVEFEN.SimAntics.Model.TSOPlatform
+{
+    /// <summary>
+    /// The lot as the city knows it: owner, roommates, kind, size and bills.
+    /// </summary>
+    public class VMTSOLotState
+    {
+        public uint LotID;
+        public uint OwnerID;
+        public HashSet<uint> Roommates = new HashSet<uint>();
+        public HashSet<uint> BuildRoommates = new HashSet<uint>();
+        public bool CommunityLot;
+        /// <summary>The lot category as its number (1 money … 9 entertainment).</summary>
+        public int PropertyCategory;
+        /// <summary>Low byte width class, next byte height class, bits 16-17 the facing.</summary>
+        public int Size;
+        public VMTSONameStore Names = new VMTSONameStore();
+        public VMTSOBillState Bills = new VMTSOBillState();
+    }
+}

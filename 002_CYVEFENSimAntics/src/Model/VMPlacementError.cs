@@ -1,0 +1,13 @@
+namespace CYVEFEN.SimAntics.Model
+{
+    /// <summary>
+    /// Why a placement failed, or Success.
+    /// </summary>
+    public enum VMPlacementError
+    {
+        Success,
+        LocationOutOfBounds,
+        CantIntersectOtherObjects,
+        WallInWay
+    }
+}

@@ -1,0 +1,14 @@
+namespace CYVEFEN.SimAntics.Primitives
+{
+    /// <summary>
+    /// Who pays whom in a transfer of funds.
+    /// </summary>
+    public enum VMTransferFundsType
+    {
+        FromMaxisToMe,
+        FromMeToMaxis,
+        FromMeToStackObject,
+        FromStackObjectToMe,
+        MeToMaxis = FromMeToMaxis
+    }
+}

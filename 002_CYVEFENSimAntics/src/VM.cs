@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CYVEFEN.LotView.Model;
+using CYVEFEN.SimAntics.Engine;
+using CYVEFEN.SimAntics.Engine.TSOTransaction;
+using CYVEFEN.SimAntics.Model;
+using CYVEFEN.SimAntics.Model.TSOPlatform;
+using CYVEFEN.SimAntics.NetPlay.Drivers;
+using CYVEFEN.SimAntics.NetPlay.Model;
+
+namespace CYVEFEN.SimAntics
+{
+    /// <summary>
+    /// One lot's simulation: its entities, context, lot state and the command driver that runs
+    /// every net command (serialized, verified, executed, in order) at the start of each tick.
+    /// </summary>
+    public class VM
+    {
+        public static bool UseWorld = true;
+
+        public VMContext Context;
+        public List<VMEntity> Entities = new List<VMEntity>();
+        public bool TS1;
+        public bool IsServer = true;
+        public uint MyUID;
+        public VMTSOLotState TSOState = new VMTSOLotState();
+        public IVMTSOGlobalLink GlobalLink;
+        public VMScheduler Scheduler = new VMScheduler();
+        public VMTuning Tuning = new VMTuning();
+        public List<VMInventoryItem> MyInventory = new List<VMInventoryItem>();
+        public Model.PellenorPlantDecor PellenorDecor { get; set; }
+        public VMNetDriver Driver;
+        /// <summary>Runs after the tick's commands, once a tick (the rules' per-tick hooks).</summary>
+        public event Action<VM> OnTick;
+        /// <summary>True while the server's per-tick rules run.</summary>
+        public bool ServerTicking;
+
+        private Dictionary<short, VMEntity> ObjectsById = new Dictionary<short, VMEntity>();
+        private short NextObjectID = 1;
+
+        public VM(VMContext context, VMNetDriver driver)
+        {
+            Context = context ?? new VMContext(this);
+            Context.VM = this;
+            Driver = driver ?? new VMNetDriver();
+        }
+
+        public void AddEntity(VMEntity e)
+        {
+            while (ObjectsById.ContainsKey(NextObjectID) || NextObjectID <= 0) NextObjectID = (short)(NextObjectID <= 0 ? 1 : NextObjectID + 1);
+            e.ObjectID = NextObjectID++;
+            ObjectsById[e.ObjectID] = e;
+            Entities.Add(e);
+            if (e.Thread != null) e.Thread.Context = Context;
+            e.Attach(Context);
+        }
+
+        public void RemoveEntity(VMEntity e)
+        {
+            Entities.Remove(e);
+            ObjectsById.Remove(e.ObjectID);
+        }
+
+        public VMEntity GetObjectById(short id)
+        {
+            VMEntity e;
+            return ObjectsById.TryGetValue(id, out e) ? e : null;
+        }
+
+        public VMAvatar GetAvatarByPersist(uint pid)
+        {
+            if (pid == 0) return null;
+            foreach (var e in Entities) if (e is VMAvatar && e.PersistID == pid) return (VMAvatar)e;
+            return null;
+        }
+
+        /// <summary>Sends a command as this VM's player: the server verifies it before it runs.</summary>
+        public void SendCommand(VMNetCommandBodyAbstract cmd)
+        {
+            // What the server's own tick sends comes from the server (uid 0), not the player.
+            if (cmd.ActorUID == 0 && !ServerTicking) cmd.ActorUID = MyUID;
+            Driver.Submit(this, new VMNetCommand(cmd) { ActorUID = cmd.ActorUID });
+        }
+
+        /// <summary>Server only: a command already verified, to run on every VM as it is.</summary>
+        public void ForwardCommand(VMNetCommandBodyAbstract cmd)
+        {
+            Driver.Submit(this, new VMNetCommand(cmd) { ActorUID = cmd.ActorUID, Forwarded = true });
+        }
+
+        /// <summary>Server only: a verified command for one player alone.</summary>
+        public void SendDirectCommand(uint uid, VMNetCommandBodyAbstract cmd)
+        {
+            Driver.Submit(this, new VMNetCommand(cmd) { ActorUID = cmd.ActorUID, Forwarded = true, To = uid });
+        }
+
+        /// <summary>
+        /// One tick: the queued commands run first (so what the last tick sent is done), then the
+        /// clock moves and the rules' hooks run.
+        /// </summary>
+        public void Tick()
+        {
+            Driver.RunQueued(this);
+            Scheduler.CurrentTickID++;
+            Context.Clock.Tick();
+            foreach (var e in Entities.ToArray()) if (!e.Dead) e.Thread?.Tick();
+            ServerTicking = IsServer;
+            try
+            {
+                if (IsServer && !TS1) PellenorStaff.Tick(this);
+                OnTick?.Invoke(this);
+            }
+            finally
+            {
+                ServerTicking = false;
+            }
+        }
+
+        /// <summary>
+        /// The graphic and facing of one plant-fence piece from its sides (1 -y, 4 +x, 16 +y, 64 -x):
+        /// graphic 0 end piece, 1 straight, 2 corner, 3 tee, 4 cross; the facing turns the piece
+        /// so its open sides match.
+        /// </summary>
+        public static void PellenorRowPiece(int sides, ref short graphic, ref Direction dir)
+        {
+            int[] bits = { 1, 4, 16, 64 };
+            int n = 0;
+            foreach (var b in bits) if ((sides & b) != 0) n++;
+            int first = Array.FindIndex(bits, b => (sides & b) != 0);
+            switch (n)
+            {
+                case 0: graphic = 0; dir = Direction.NORTH; return;
+                case 1: graphic = 0; break;
+                case 2:
+                    if ((sides & 0x11) == 0x11 || (sides & 0x44) == 0x44) { graphic = 1; dir = (sides & 1) != 0 ? Direction.NORTH : Direction.EAST; return; }
+                    graphic = 2;
+                    if ((sides & 0x41) == 0x41) first = 3;
+                    break;
+                case 3:
+                    graphic = 3;
+                    first = Array.FindIndex(bits, b => (sides & b) == 0);
+                    break;
+                default: graphic = 4; dir = Direction.NORTH; return;
+            }
+            dir = (Direction)(1 << (first * 2));
+        }
+    }
+}

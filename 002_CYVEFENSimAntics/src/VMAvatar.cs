@@ -1,0 +1,95 @@
+using System;
+using CYVEFEN.Content;
+using CYVEFEN.SimAntics.Engine;
+using CYVEFEN.SimAntics.Entities;
+using CYVEFEN.SimAntics.Model;
+using CYVEFEN.SimAntics.Model.TSOPlatform;
+using CYVEFEN.Vitaboy;
+
+namespace CYVEFEN.SimAntics
+{
+    /// <summary>
+    /// A sim: person data, motives, looks, rights and money, and a thread of actions.
+    /// </summary>
+    public class VMAvatar : VMEntity
+    {
+        public const uint TEMPLATE_PERSON = 0x7FD96B54;
+        /// <summary>Person data slots kept per avatar (the Pellenor rules use up to 234).</summary>
+        public const int PersonDataCount = 256;
+
+        public bool IsPet;
+        public AppearanceType SkinTone;
+        public VMAvatarDefaultSuits DefaultSuits = new VMAvatarDefaultSuits();
+        public VMOutfitReference BodyOutfit;
+        public VMOutfitReference HeadOutfit;
+        /// <summary>The money shown over the sim's head, and until which tick.</summary>
+        public int MoneyHeadline;
+        public uint MoneyHeadlineUntil;
+        public bool PellenorHasProf = true;
+        public bool PellenorHasBoost = true;
+        public bool PellenorHasNight = true;
+        public bool PellenorHasRest = true;
+        public bool PellenorHasTired = true;
+        public bool PellenorHasVisit2 = true;
+
+        private short[] PersonData = new short[PersonDataCount];
+        private short[] MotiveData = new short[16];
+        private short StaffOf;
+
+        public VMAvatar(GameObject obj) : base(obj)
+        {
+            PlatformState = new VMTSOAvatarState();
+            Thread = new VMThread(this);
+        }
+
+        public VMTSOAvatarState AvatarState
+        {
+            get { return (VMTSOAvatarState)PlatformState; }
+        }
+
+        public new VMTSOAvatarState TSOState
+        {
+            get { return (VMTSOAvatarState)PlatformState; }
+        }
+
+        /// <summary>The post a staff sim works at (0 for everyone else).</summary>
+        public short PellenorStaffOf
+        {
+            get { return StaffOf; }
+        }
+
+        public void PellenorSetStaff(short postId)
+        {
+            StaffOf = postId;
+        }
+
+        public short GetPersonData(VMPersonDataVariable v)
+        {
+            int i = (int)v;
+            return i >= 0 && i < PersonData.Length ? PersonData[i] : (short)0;
+        }
+
+        public void SetPersonData(VMPersonDataVariable v, short value)
+        {
+            int i = (int)v;
+            if (i >= 0 && i < PersonData.Length) PersonData[i] = value;
+        }
+
+        public short GetMotiveData(VMMotive m)
+        {
+            return MotiveData[(int)m];
+        }
+
+        public void SetMotiveData(VMMotive m, short value)
+        {
+            MotiveData[(int)m] = Math.Max((short)-100, Math.Min((short)100, value));
+        }
+
+        public void ShowMoneyHeadline(int amount)
+        {
+            MoneyHeadline = amount;
+            var vm = Thread?.Context?.VM;
+            MoneyHeadlineUntil = (vm?.Scheduler.CurrentTickID ?? 0) + 90;
+        }
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using CYVEFEN.Content;
+using CYVEFEN.Files.Formats.IFF.Chunks;
+using CYVEFEN.LotView.Model;
+using CYVEFEN.SimAntics.Entities;
+using CYVEFEN.SimAntics.Model;
+using CYVEFEN.SimAntics.Model.TSOPlatform;
+
+namespace CYVEFEN.SimAntics
+{
+    /// <summary>
+    /// What the simulation runs in: the lot's architecture and rooms, the clock, object lookups,
+    /// the random stream and object creation.
+    /// </summary>
+    public class VMContext
+    {
+        public VM VM;
+        public VMClock Clock = new VMClock();
+        public VMArchitecture Architecture;
+        public Blueprint Blueprint;
+        public VMObjectQueries ObjectQueries;
+        public VMRoomInfo[] RoomInfo = new VMRoomInfo[] { new VMRoomInfo { Room = new VMRoom { IsOutside = true } } };
+        /// <summary>Room of each tile per story (0 = outside).</summary>
+        public ushort[][] RoomMap;
+        public ulong RandomSeed = 0x5DEECE66DUL;
+        /// <summary>Object heights by GUID (the top of a surface above its base).</summary>
+        public static Dictionary<uint, short> PellenorHeights = new Dictionary<uint, short>();
+        /// <summary>Lifts asked for a group's next placement.</summary>
+        public static Dictionary<VMMultitileGroup, short> PellenorAsked = new Dictionary<VMMultitileGroup, short>();
+        public static bool PellenorSpill;
+
+        public VMContext(VM vm)
+        {
+            VM = vm;
+            ObjectQueries = new VMObjectQueries(vm);
+        }
+
+        /// <summary>A number in 0..max-1 from the lot's deterministic random stream.</summary>
+        public ulong NextRandom(ulong max)
+        {
+            if (max == 0) return 0;
+            RandomSeed = (RandomSeed * 0x5DEECE66DUL + 0xBUL) & ((1UL << 48) - 1);
+            return (RandomSeed >> 16) % max;
+        }
+
+        public static short PellenorLiftOf(VMEntity e)
+        {
+            short h;
+            var guid = e?.Object?.OBJ?.GUID ?? 0;
+            return PellenorHeights.TryGetValue(guid, out h) ? h : (short)0;
+        }
+
+        public static void PellenorAsk(VMMultitileGroup g, short lift)
+        {
+            if (g == null) return;
+            if (lift == short.MinValue) PellenorAsked.Remove(g);
+            else PellenorAsked[g] = lift;
+        }
+
+        public ushort GetRoomAt(LotTilePos pos)
+        {
+            if (RoomMap == null || Architecture == null || pos == LotTilePos.OUT_OF_WORLD) return 0;
+            int tx = pos.TileX, ty = pos.TileY;
+            if (tx < 0 || ty < 0 || tx >= Architecture.Width || ty >= Architecture.Height || pos.Level < 1 || pos.Level > RoomMap.Length) return 0;
+            return RoomMap[pos.Level - 1][ty * Architecture.Width + tx];
+        }
+
+        public ushort GetObjectRoom(VMEntity e)
+        {
+            return e == null ? (ushort)0 : GetRoomAt(e.Position);
+        }
+
+        public bool CheckWallValid(LotTilePos pos, WallTile wall)
+        {
+            if (Architecture == null) return false;
+            var cur = Architecture.GetWall(pos.TileX, pos.TileY, pos.Level);
+            // A wall segment that an object hangs on can't be taken away.
+            return (cur.OccupiedWalls & ~wall.Segments) == 0;
+        }
+
+        public bool CheckFloorValid(LotTilePos pos, FloorTile floor)
+        {
+            if (Architecture == null) return false;
+            if (pos.Level <= 1 || floor.Pattern == 0) return true;
+            return Architecture.Supported[pos.Level - 1][pos.TileY * Architecture.Width + pos.TileX];
+        }
+
+        public bool CheckSlopeValid(LotTilePos pos)
+        {
+            // No wall or floor above ground may stand on a corner step of more than 10 units.
+            var t = Architecture?.Terrain;
+            if (t == null) return false;
+            int x = pos.TileX, y = pos.TileY;
+            if (x < 0 || y < 0 || x + 1 >= t.Width || y + 1 >= t.Height) return true;
+            short a = t.Heights[y * t.Width + x], b = t.Heights[y * t.Width + x + 1];
+            short c = t.Heights[(y + 1) * t.Width + x], d = t.Heights[(y + 1) * t.Width + x + 1];
+            return Math.Max(Math.Max(a, b), Math.Max(c, d)) - Math.Min(Math.Min(a, b), Math.Min(c, d)) <= 10;
+        }
+
+        /// <summary>Door spans on the quarter grid: {axis, line, from, to} in 1/16 tiles.</summary>
+        public IEnumerable<int[]> PellenorQuarterDoors(sbyte level)
+        {
+            var list = new List<int[]>();
+            foreach (var e in VM.Entities)
+            {
+                if (e.Dead || e.Position == LotTilePos.OUT_OF_WORLD || e.Position.Level != level) continue;
+                var arch = Architecture;
+                var w = arch.GetWall(e.Position.TileX, e.Position.TileY, level);
+                if ((w.OccupiedWalls & WallSegments.TopLeft) != 0)
+                    list.Add(new[] { 1, e.Position.TileX * 16, e.Position.TileY * 16, e.Position.TileY * 16 + 16 });
+                if ((w.OccupiedWalls & WallSegments.TopRight) != 0)
+                    list.Add(new[] { 0, e.Position.TileY * 16, e.Position.TileX * 16, e.Position.TileX * 16 + 16 });
+            }
+            return list;
+        }
+
+        public VMMultitileGroup CreateObjectInstance(uint guid, LotTilePos pos, Direction dir)
+        {
+            return CreateObjectInstance(guid, pos, dir, false);
+        }
+
+        /// <summary>
+        /// Makes an object (or a sim for TEMPLATE_PERSON) from content, gives it an id and places
+        /// it; null when the GUID is unknown or the place is taken.
+        /// </summary>
+        public VMMultitileGroup CreateObjectInstance(uint guid, LotTilePos pos, Direction dir, bool ghostImage)
+        {
+            var obj = Content.Content.Get()?.WorldObjects?.Get(guid);
+            if (obj == null && guid != VMAvatar.TEMPLATE_PERSON) return null;
+            // A sim needs no content file of its own.
+            if (obj == null) obj = new GameObject { GUID = guid, OBJ = new OBJD { GUID = guid, ChunkLabel = "Sim" } };
+            return CreateObjectInstance(obj, pos, dir, ghostImage);
+        }
+
+        /// <summary>Makes one object (a sim for TEMPLATE_PERSON) of a content object and places it.</summary>
+        public VMMultitileGroup CreateObjectInstance(GameObject obj, LotTilePos pos, Direction dir, bool ghostImage)
+        {
+            uint guid = obj.OBJ?.GUID ?? obj.GUID;
+            VMEntity e = guid == VMAvatar.TEMPLATE_PERSON ? (VMEntity)new VMAvatar(obj) : new VMGameObject(obj);
+            if (e is VMGameObject) e.PlatformState = new VMTSOObjectState();
+            if (e.Name == "" && e is VMAvatar) e.Name = "Sim";
+            e.GhostImage = ghostImage;
+            var group = new VMMultitileGroup { Name = e.Name, Price = obj?.OBJ?.Price ?? 0 };
+            group.AddObject(e);
+            VM.AddEntity(e);
+            if (pos != LotTilePos.OUT_OF_WORLD && e.SetPosition(pos, dir, this).Status != VMPlacementError.Success)
+            {
+                e.Delete(true, this);
+                return null;
+            }
+            e.Direction = dir;
+            return group;
+        }
+    }
+}
