@@ -1,0 +1,193 @@
+using System;
+using System.Linq;
+using CYVEFEN.Content;
+using CYVEFEN.Files.Formats.IFF;
+using CYVEFEN.Files.Formats.IFF.Chunks;
+using CYVEFEN.LotView.Model;
+using CYVEFEN.SimAntics;
+using CYVEFEN.SimAntics.Engine;
+using CYVEFEN.SimAntics.Engine.TSOTransaction;
+using CYVEFEN.SimAntics.Model;
+using CYVEFEN.SimAntics.Model.TSOPlatform;
+using CYVEFEN.SimAntics.NetPlay.Model.Commands;
+using CYVEFEN.SimAntics.Primitives;
+using Xunit;
+
+namespace CYVEFEN.Tests
+{
+    public class SimAnticsTests
+    {
+        private static VMTSOGlobalLinkStub Link;
+
+        private static VM NewVM(uint me, bool community = false)
+        {
+            Link = new VMTSOGlobalLinkStub();
+            var vm = new VM(null, null) { MyUID = me, GlobalLink = Link };
+            vm.Context.Architecture = new VMArchitecture(32, 32, 2, vm.Context);
+            vm.TSOState.CommunityLot = community;
+            return vm;
+        }
+
+        private static VMEntity Obj(VM vm, string file, int x, int y, OBJfFunctionEntry[] entries = null)
+        {
+            var obj = new GameObject
+            {
+                GUID = (uint)file.GetHashCode(),
+                OBJ = new OBJD { GUID = (uint)file.GetHashCode(), ChunkLabel = file, EntryPoints = entries ?? new OBJfFunctionEntry[0] },
+                Resource = new GameObjectResource(new IffFile { Filename = file }, null)
+            };
+            return vm.Context.CreateObjectInstance(obj, LotTilePos.FromBigTile((short)x, (short)y, 1), Direction.NORTH, false).BaseObject;
+        }
+
+        private static VMAvatar Sim(VM vm, uint pid, int x, int y)
+        {
+            var sim = (VMAvatar)vm.Context.CreateObjectInstance(VMAvatar.TEMPLATE_PERSON, LotTilePos.FromBigTile((short)x, (short)y, 1), Direction.NORTH).BaseObject;
+            sim.PersistID = pid;
+            return sim;
+        }
+
+        [Fact]
+        public void StaffCommandsOnlyFromTheServerTickAndRunBeforeTheNextTick()
+        {
+            var vm = NewVM(7, true);
+            var laptop = Obj(vm, "computerslaptop.iff", 10, 10);
+            PellenorStaff.WriteLook(laptop, PellenorStaff.Set, 0);
+
+            // A player's own spawn order is refused by Verify.
+            vm.SendCommand(new VMNetPellenorStaffCmd { Kind = 0, Target = laptop.ObjectID });
+            vm.Tick();
+            Assert.Equal(1, vm.Driver.Refused);
+            // That tick's staff rules sent the spawn; the next tick's driver runs it first.
+            Assert.DoesNotContain(vm.Entities, e => e is VMAvatar);
+            vm.Tick();
+            var staff = vm.Entities.OfType<VMAvatar>().Single();
+            Assert.True(PellenorStaff.IsStaff(staff));
+            Assert.Equal(laptop.ObjectID, staff.PellenorStaffOf);
+            vm.Tick();
+            Assert.Equal(PellenorStaff.OpenGraphic, laptop.GetValue(VMStackObjectVariable.Graphic));
+
+            // Losing the look dismisses the worker.
+            PellenorStaff.WriteLook(laptop, 0, 0);
+            vm.Tick();
+            vm.Tick();
+            Assert.DoesNotContain(vm.Entities, e => e is VMAvatar);
+        }
+
+        [Fact]
+        public void ChefTableNeedsAnAdmin()
+        {
+            var vm = NewVM(5, true);
+            var me = Sim(vm, 5, 2, 2);
+            var cook = new OBJfFunctionEntry[20];
+            cook[19].ActionFunction = 4096;
+            var stove = Obj(vm, "stove.iff", 8, 8, cook);
+            PellenorStaff.WriteLook(stove, PellenorStaff.Set, 0);
+            var serve = new OBJfFunctionEntry[15];
+            serve[14].ActionFunction = 4097;
+            var table = Obj(vm, "table.iff", 9, 8, serve);
+
+            vm.SendCommand(new VMNetPellenorChefTableCmd { Stove = stove.ObjectID, Surface = table.ObjectID });
+            vm.Tick();
+            Assert.Null(PellenorChef.Surface(vm, stove));
+
+            me.AvatarState.Permissions = VMTSOAvatarPermissions.Admin;
+            vm.SendCommand(new VMNetPellenorChefTableCmd { Stove = stove.ObjectID, Surface = table.ObjectID });
+            vm.Tick();
+            Assert.Same(table, PellenorChef.Surface(vm, stove));
+        }
+
+        [Fact]
+        public void GrowersStandBuysSeedsAndSellsCropsAndIsLockedByTheRepoMan()
+        {
+            var vm = NewVM(3);
+            vm.TSOState.OwnerID = 3;
+            var farmer = Sim(vm, 3, 2, 2);
+            farmer.SetPersonData((VMPersonDataVariable)PellenorProfession.First, 2);
+            var stand = Obj(vm, "cartunleashed.iff", 6, 6);
+            ((VMTSOObjectState)stand.PlatformState).OwnerID = 3;
+            Link.Budgets[3] = 1000;
+
+            vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = stand.ObjectID, Action = VMNetPellenorStandCmd.BuySeeds, Kind = 0, Count = 2 });
+            vm.Tick();
+            var seeds = Link.Tokens[((ulong)3 << 32) | VMNetPellenorStandCmd.Seeds[0]];
+            Assert.Equal(2, seeds[0]);
+            uint afterSeeds = Link.Budget(3);
+            Assert.True(afterSeeds < 1000);
+
+            Link.TokenRequest(vm, 3, VMNetPellenorStandCmd.Crops[0], VMTokenRequestMode.ModifyAttribute, new System.Collections.Generic.List<int> { 0, 5 }, null);
+            vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = stand.ObjectID, Action = VMNetPellenorStandCmd.SellToGame, Kind = 0, Count = 5 });
+            vm.Tick();
+            Assert.Equal(0, Link.Tokens[((ulong)3 << 32) | VMNetPellenorStandCmd.Crops[0]][0]);
+            Assert.True(Link.Budget(3) > afterSeeds);
+
+            // While the Repo Man is on the lot, trades are refused (reason 2) and no money moves.
+            int why = -1;
+            VMNetPellenorStandCmd.PellenorRefused = w => why = w;
+            vm.TSOState.Bills.RepoActive = true;
+            uint before = Link.Budget(3);
+            vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = stand.ObjectID, Action = VMNetPellenorStandCmd.BuySeeds, Kind = 0, Count = 1 });
+            vm.Tick();
+            VMNetPellenorStandCmd.PellenorRefused = null;
+            Assert.True(PellenorBills.Locked(vm));
+            Assert.Equal(2, why);
+            Assert.Equal(before, Link.Budget(3));
+        }
+
+        [Fact]
+        public void TiredPayoutsShrinkAndResetOnANewDay()
+        {
+            var vm = NewVM(1);
+            var sim = Sim(vm, 1, 2, 2);
+            var day = new DateTime(2026, 1, 5, 12, 0, 0, DateTimeKind.Utc);
+            vm.Context.Clock.Now = () => day;
+            var kind = VMTransferFundsExpenseType.JobPayout1;
+            Assert.Equal(100, PellenorTired.Apply(vm, sim, kind, 100));
+            for (int i = 1; i < 4; i++) PellenorTired.Apply(vm, sim, kind, 100);
+            Assert.Equal(80, PellenorTired.Apply(vm, sim, kind, 100));
+            for (int i = 0; i < 10; i++) PellenorTired.Apply(vm, sim, kind, 100);
+            Assert.Equal(50, PellenorTired.Apply(vm, sim, kind, 100));
+            // Another kind keeps its own tally.
+            Assert.Equal(100, PellenorTired.Apply(vm, sim, VMTransferFundsExpenseType.JobPayout2, 100));
+            day = day.AddDays(1);
+            Assert.Equal(100, PellenorTired.Apply(vm, sim, kind, 100));
+        }
+
+        [Fact]
+        public void ProfessionStarsComeFromDistinctCustomers()
+        {
+            var vm = NewVM(1);
+            var pro = Sim(vm, 1, 2, 2);
+            pro.SetPersonData((VMPersonDataVariable)PellenorProfession.First, 7);
+            // No customer counts until the linked skill is maxed.
+            Assert.False(PellenorProfession.RecordCustomerPid(vm, pro, 99, 7));
+            pro.SetPersonData(VMPersonDataVariable.LogicSkill, 2000);
+            for (uint c = 100; c < 124; c++) PellenorProfession.RecordCustomerPid(vm, pro, c, 7);
+            // The same customer again on the same day does not count.
+            PellenorProfession.RecordCustomerPid(vm, pro, 100, 7);
+            Assert.Equal(24, PellenorProfession.Customers(pro, 7));
+            Assert.Equal(0, PellenorProfession.Stars(vm, pro, 7));
+            PellenorProfession.RecordCustomerPid(vm, pro, 124, 7);
+            Assert.Equal(1, PellenorProfession.Stars(vm, pro, 7));
+        }
+
+        [Fact]
+        public void BoostsAreFedExtendedAndExpire()
+        {
+            var vm = NewVM(1);
+            var sim = Sim(vm, 1, 2, 2);
+            var now = new DateTime(2026, 1, 5, 12, 0, 0, DateTimeKind.Utc);
+            vm.Context.Clock.Now = () => now;
+            int need = PellenorBoost.ModeDrinkNorm;
+            PellenorBoost.Feed(vm, sim, need, PellenorBoost.Drink, 0, 20);
+            Assert.Equal(PellenorBoost.ModeFed, PellenorBoost.Mode(sim, need));
+            int len = PellenorBoost.Read(sim)[need * PellenorBoost.PerNeed + 2];
+            Assert.Equal(20, len);
+            PellenorBoost.Extend(vm, sim, need, 150);
+            Assert.Equal(30, PellenorBoost.Read(sim)[need * PellenorBoost.PerNeed + 2]);
+            // Not fed again within the window: the boost lapses.
+            now = now.AddMinutes(121);
+            PellenorBoost.Tick(vm, sim);
+            Assert.Equal(PellenorBoost.ModeNone, PellenorBoost.Mode(sim, need));
+        }
+    }
+}
