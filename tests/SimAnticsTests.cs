@@ -51,26 +51,31 @@ namespace CYVEFEN.Tests
         {
             var vm = NewVM(7, true);
             var laptop = Obj(vm, "computerslaptop.iff", 10, 10);
-            PellenorStaff.WriteLook(laptop, PellenorStaff.Set, 0);
-
-            // A player's own spawn order is refused by Verify.
+            var admin = Sim(vm, 7, 2, 2);
+            // A player's own staff order is refused by Verify.
             vm.SendCommand(new VMNetPellenorStaffCmd { Kind = 0, Target = laptop.ObjectID });
             vm.Tick();
             Assert.Equal(1, vm.Driver.Refused);
-            // That tick's staff rules sent the spawn; the next tick's driver runs it first.
-            Assert.DoesNotContain(vm.Entities, e => e is VMAvatar);
+
+            // An admin hires a cashier; that tick's staff rules send the spawn, which the next
+            // tick's driver runs before anything else.
+            admin.AvatarState.Permissions = VMTSOAvatarPermissions.Admin;
+            vm.SendCommand(new VMNetPellenorCashierCmd { Laptop = laptop.ObjectID, LookA = PellenorStaff.Set, LookB = 0, NameIdx = 1 });
             vm.Tick();
-            var staff = vm.Entities.OfType<VMAvatar>().Single();
+            Assert.True(PellenorStaff.HasLook(laptop));
+            Assert.DoesNotContain(vm.Entities, e => e is VMAvatar && e != admin);
+            vm.Tick();
+            var staff = vm.Entities.OfType<VMAvatar>().Single(a => a != admin);
             Assert.True(PellenorStaff.IsStaff(staff));
             Assert.Equal(laptop.ObjectID, staff.PellenorStaffOf);
             vm.Tick();
             Assert.Equal(PellenorStaff.OpenGraphic, laptop.GetValue(VMStackObjectVariable.Graphic));
 
-            // Losing the look dismisses the worker.
-            PellenorStaff.WriteLook(laptop, 0, 0);
+            // Letting the worker go clears the look, and the next staff tick dismisses him.
+            vm.SendCommand(new VMNetPellenorCashierCmd { Laptop = laptop.ObjectID, Clear = true });
             vm.Tick();
             vm.Tick();
-            Assert.DoesNotContain(vm.Entities, e => e is VMAvatar);
+            Assert.DoesNotContain(vm.Entities, e => e is VMAvatar && e != admin);
         }
 
         [Fact]

@@ -102,10 +102,29 @@ namespace CYVEFEN.SimAntics.Engine.TSOTransaction
                 ObjectPID = pid,
                 GUID = b.Object?.OBJ?.GUID ?? 0,
                 Name = b.Name,
-                Value = obj.InitialPrice,
+                Value = (uint)Math.Max(0, obj.InitialPrice),
                 UpgradeLevel = (b.PlatformState as VMTSOObjectState)?.UpgradeLevel ?? 0
             });
             callback?.Invoke(true, pid);
+        }
+    
+        public void GetInventoryItem(VM vm, uint ownerPID, uint objectPID, Action<VMInventoryItem> callback)
+        {
+            List<VMInventoryItem> list;
+            var item = Inventory.TryGetValue(ownerPID, out list) ? list.Find(i => i.ObjectPID == objectPID) : null;
+            callback?.Invoke(item == null ? null : new VMInventoryItem
+            {
+                ObjectPID = item.ObjectPID, GUID = item.GUID, Name = item.Name, Value = item.Value,
+                UpgradeLevel = item.UpgradeLevel, AttributeMode = item.AttributeMode, Attributes = new List<int>(item.Attributes)
+            });
+        }
+
+        public void SetInventoryItem(VM vm, uint ownerPID, VMInventoryItem item, Action<bool> callback)
+        {
+            List<VMInventoryItem> list;
+            int at = item != null && Inventory.TryGetValue(ownerPID, out list) ? list.FindIndex(i => i.ObjectPID == item.ObjectPID) : -1;
+            if (at >= 0) Inventory[ownerPID][at] = item;
+            callback?.Invoke(at >= 0);
         }
     }
 }

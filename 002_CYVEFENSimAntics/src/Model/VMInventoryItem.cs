@@ -10,7 +10,7 @@ namespace CYVEFEN.SimAntics.Model
         public uint ObjectPID;
         public uint GUID;
         public string Name = "";
-        public int Value;
+        public uint Value;
         public byte UpgradeLevel;
         public byte AttributeMode;
         public List<int> Attributes = new List<int>();

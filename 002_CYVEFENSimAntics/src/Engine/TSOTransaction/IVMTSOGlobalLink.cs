@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CYVEFEN.SimAntics.Entities;
+using CYVEFEN.SimAntics.Model;
 
 namespace CYVEFEN.SimAntics.Engine.TSOTransaction
 {
@@ -17,5 +17,11 @@ namespace CYVEFEN.SimAntics.Engine.TSOTransaction
         void TokenRequest(VM vm, uint avatarPID, uint guid, VMTokenRequestMode mode, List<int> data, Action<bool, List<int>> callback);
 
         void MoveToInventory(VM vm, VMMultitileGroup obj, Action<bool, uint> callback);
+
+        /// <summary>A copy of one object in a player's inventory, or null.</summary>
+        void GetInventoryItem(VM vm, uint ownerPID, uint objectPID, Action<VMInventoryItem> callback);
+
+        /// <summary>Writes an inventory object back (by its ObjectPID); false when the owner has no such object.</summary>
+        void SetInventoryItem(VM vm, uint ownerPID, VMInventoryItem item, Action<bool> callback);
     }
 }

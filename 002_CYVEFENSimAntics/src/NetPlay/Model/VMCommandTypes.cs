@@ -22,6 +22,12 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
             { VMCommandType.DeleteObject, () => new VMNetDeleteObjectCmd() },
             { VMCommandType.UpdatePersistState, () => new VMNetUpdatePersistStateCmd() },
             { VMCommandType.SendToInventory, () => new VMNetSendToInventoryCmd() },
+            { VMCommandType.PellenorCashier, () => new VMNetPellenorCashierCmd() },
+            { VMCommandType.PellenorProfession, () => new VMNetPellenorProfessionCmd() },
+            { VMCommandType.PellenorArt, () => new VMNetPellenorArtCmd() },
+            { VMCommandType.PellenorCraft, () => new VMNetPellenorCraftCmd() },
+            { VMCommandType.PellenorFridge, () => new VMNetPellenorFridgeCmd() },
+            { VMCommandType.ChatParam, () => new VMNetChatParamCmd() },
         };
 
         private static readonly Dictionary<Type, VMCommandType> Ids = new Dictionary<Type, VMCommandType>();

@@ -27,7 +27,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
                     ObjectPID = ObjectPID,
                     GUID = obj?.Object?.OBJ?.GUID ?? 0,
                     Name = obj?.Name ?? "",
-                    Value = obj?.MultitileGroup?.InitialPrice ?? 0,
+                    Value = (uint)System.Math.Max(0, obj?.MultitileGroup?.InitialPrice ?? 0),
                     UpgradeLevel = (obj?.PlatformState as VMTSOObjectState)?.UpgradeLevel ?? 0
                 });
             }
