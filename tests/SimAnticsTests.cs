@@ -194,5 +194,32 @@ namespace CYVEFEN.Tests
             PellenorBoost.Tick(vm, sim);
             Assert.Equal(PellenorBoost.ModeNone, PellenorBoost.Mode(sim, need));
         }
+    
+        [Fact]
+        public void WallsAndQuarterWallsMakeRooms()
+        {
+            var vm = NewVM(1);
+            var arch = vm.Context.Architecture;
+            // A fence down x = 5, a tile wall down x = 10 and a solid quarter wall through column 20.
+            for (short y = 0; y < 32; y++)
+            {
+                arch.SetWall(10, y, 1, new WallTile { Segments = WallSegments.TopLeft, TopLeftStyle = 1 });
+                arch.PellenorQWalls[0][y * 32 + 20] = new PellenorQWall { Mask = 0xFu << 24, Style = 1 };
+                arch.SetWall(5, y, 1, new WallTile { Segments = WallSegments.TopLeft, TopLeftStyle = 2 });
+            }
+            arch.PellenorQChanged(true);
+            vm.Tick();
+            ushort a = vm.Context.GetRoomAt(LotTilePos.FromBigTile(2, 2, 1));
+            ushort b = vm.Context.GetRoomAt(LotTilePos.FromBigTile(15, 2, 1));
+            ushort c = vm.Context.GetRoomAt(LotTilePos.FromBigTile(25, 2, 1));
+            Assert.NotEqual(a, b);
+            Assert.NotEqual(b, c);
+            Assert.Equal(b, vm.Context.GetRoomAt(LotTilePos.FromBigTile(15, 30, 1)));
+            ushort f = vm.Context.GetRoomAt(LotTilePos.FromBigTile(7, 2, 1));
+            Assert.NotEqual(a, f);
+            Assert.Contains(a, vm.Context.RoomInfo[f].Room.AdjRooms);
+            // A solid wall parts rooms that are not adjacent; a fence would leave them adjacent.
+            Assert.DoesNotContain(a, vm.Context.RoomInfo[b].Room.AdjRooms);
+        }
     }
 }

@@ -102,6 +102,7 @@ namespace CYVEFEN.SimAntics
         public void Tick()
         {
             Driver.RunQueued(this);
+            Context.UpdateRooms();
             Scheduler.CurrentTickID++;
             Context.Clock.Tick();
             foreach (var e in Entities.ToArray()) if (!e.Dead) e.Thread?.Tick();

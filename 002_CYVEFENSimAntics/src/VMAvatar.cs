@@ -13,7 +13,7 @@ namespace CYVEFEN.SimAntics
     /// </summary>
     public class VMAvatar : VMEntity
     {
-        public const uint TEMPLATE_PERSON = 0x7FD96B54;
+        public const uint TEMPLATE_PERSON = 0x50455253;
         /// <summary>Person data slots kept per avatar (the Pellenor rules use up to 234).</summary>
         public const int PersonDataCount = 256;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CYVEFEN.Content;
 using CYVEFEN.Files.Formats.IFF.Chunks;
 using CYVEFEN.LotView.Model;
@@ -21,8 +22,9 @@ namespace CYVEFEN.SimAntics
         public Blueprint Blueprint;
         public VMObjectQueries ObjectQueries;
         public VMRoomInfo[] RoomInfo = new VMRoomInfo[] { new VMRoomInfo { Room = new VMRoom { IsOutside = true } } };
-        /// <summary>Room of each tile per story (0 = outside).</summary>
-        public ushort[][] RoomMap;
+        /// <summary>Rooms of each tile per story (0 = none).</summary>
+        public VMRoomMap[] RoomMaps;
+        private int RoomsVersion = -1;
         public ulong RandomSeed = 0x5DEECE66DUL;
         /// <summary>Object heights by GUID (the top of a surface above its base).</summary>
         public static Dictionary<uint, short> PellenorHeights = new Dictionary<uint, short>();
@@ -60,10 +62,81 @@ namespace CYVEFEN.SimAntics
 
         public ushort GetRoomAt(LotTilePos pos)
         {
-            if (RoomMap == null || Architecture == null || pos == LotTilePos.OUT_OF_WORLD) return 0;
+            if (RoomMaps == null || Architecture == null || pos == LotTilePos.OUT_OF_WORLD) return 0;
             int tx = pos.TileX, ty = pos.TileY;
-            if (tx < 0 || ty < 0 || tx >= Architecture.Width || ty >= Architecture.Height || pos.Level < 1 || pos.Level > RoomMap.Length) return 0;
-            return RoomMap[pos.Level - 1][ty * Architecture.Width + tx];
+            if (tx < 0 || ty < 0 || tx >= Architecture.Width || ty >= Architecture.Height || pos.Level < 1 || pos.Level > RoomMaps.Length) return 0;
+            return (ushort)RoomMaps[pos.Level - 1].Map[ty * Architecture.Width + tx];
+        }
+
+        /// <summary>
+        /// Rebuilds the rooms when the walls changed: per story, tiles joined without a tile-edge
+        /// wall between them make one room (the one holding the corner tile is that story's
+        /// outside), rooms meeting across a fence are adjacent, and then the quarter walls split
+        /// them further (PellenorQuarterRooms.Split).
+        /// </summary>
+        public void UpdateRooms()
+        {
+            var arch = Architecture;
+            if (arch == null || arch.Version == RoomsVersion) return;
+            RoomsVersion = arch.Version;
+            int w = arch.Width, h = arch.Height;
+            var rooms = new List<VMRoom> { new VMRoom() };
+            RoomMaps = new VMRoomMap[arch.Stories];
+            for (int f = 0; f < arch.Stories; f++)
+            {
+                var map = new VMRoomMap(w, h);
+                var walls = arch.Walls[f];
+                int first = rooms.Count;
+                var stack = new Stack<int>();
+                for (int start = 0; start < w * h; start++)
+                {
+                    if (map.Map[start] != 0) continue;
+                    var room = new VMRoom { RoomID = (ushort)rooms.Count, Floor = (sbyte)f, IsOutside = rooms.Count == first };
+                    room.LightBaseRoom = room.RoomID;
+                    rooms.Add(room);
+                    int x0 = w, y0 = h, x1 = 0, y1 = 0, area = 0;
+                    map.Map[start] = room.RoomID;
+                    stack.Push(start);
+                    while (stack.Count > 0)
+                    {
+                        int i = stack.Pop(), x = i % w, y = i / w;
+                        area++;
+                        x0 = Math.Min(x0, x); y0 = Math.Min(y0, y); x1 = Math.Max(x1, x); y1 = Math.Max(y1, y);
+                        // A step to the east crosses the TopLeft wall of the tile east of here,
+                        // a step to the south the TopRight wall of the tile south of here.
+                        Step(map, walls, stack, room.RoomID, x + 1, y, x + 1 < w && (walls[i + 1].Segments & WallSegments.TopLeft) != 0, w, h);
+                        Step(map, walls, stack, room.RoomID, x - 1, y, (walls[i].Segments & WallSegments.TopLeft) != 0, w, h);
+                        Step(map, walls, stack, room.RoomID, x, y + 1, y + 1 < h && (walls[i + w].Segments & WallSegments.TopRight) != 0, w, h);
+                        Step(map, walls, stack, room.RoomID, x, y - 1, (walls[i].Segments & WallSegments.TopRight) != 0, w, h);
+                    }
+                    room.Bounds = new Microsoft.Xna.Framework.Rectangle(x0, y0, x1 - x0 + 1, y1 - y0 + 1);
+                    room.Area = (ushort)Math.Min(ushort.MaxValue, area);
+                }
+                // Rooms parted only by a fence (a wall of any style but 1) stay adjacent.
+                for (int i = 0; i < w * h; i++)
+                {
+                    ushort a = (ushort)map.Map[i];
+                    if (i % w + 1 < w && walls[i + 1].TopLeftStyle != 1) Adjoin(rooms, a, (ushort)map.Map[i + 1]);
+                    if (i + w < w * h && walls[i + w].TopRightStyle != 1) Adjoin(rooms, a, (ushort)map.Map[i + w]);
+                }
+                PellenorQuarterRooms.Split(map, walls, rooms, first, (sbyte)f, this);
+                RoomMaps[f] = map;
+            }
+            RoomInfo = rooms.Select(r => new VMRoomInfo { Room = r }).ToArray();
+        }
+
+        private static void Adjoin(List<VMRoom> rooms, ushort a, ushort b)
+        {
+            if (a == b) return;
+            rooms[a].AdjRooms.Add(b);
+            rooms[b].AdjRooms.Add(a);
+        }
+
+        private static void Step(VMRoomMap map, WallTile[] walls, Stack<int> stack, ushort room, int x, int y, bool blocked, int w, int h)
+        {
+            if (blocked || x < 0 || y < 0 || x >= w || y >= h || map.Map[y * w + x] != 0) return;
+            map.Map[y * w + x] = room;
+            stack.Push(y * w + x);
         }
 
         public ushort GetObjectRoom(VMEntity e)
