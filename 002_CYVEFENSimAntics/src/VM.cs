@@ -31,8 +31,6 @@ namespace CYVEFEN.SimAntics
         public List<VMInventoryItem> MyInventory = new List<VMInventoryItem>();
         public Model.PellenorPlantDecor PellenorDecor { get; set; }
         public VMNetDriver Driver;
-        /// <summary>Runs after the tick's commands, once a tick (the rules' per-tick hooks).</summary>
-        public event Action<VM> OnTick;
         /// <summary>True while the server's per-tick rules run.</summary>
         public bool ServerTicking;
 
@@ -110,7 +108,6 @@ namespace CYVEFEN.SimAntics
             try
             {
                 if (IsServer && !TS1) PellenorStaff.Tick(this);
-                OnTick?.Invoke(this);
             }
             finally
             {

@@ -35,7 +35,7 @@ namespace CYVEFEN.SimAntics
         public VMContext(VM vm)
         {
             VM = vm;
-            ObjectQueries = new VMObjectQueries(vm);
+            ObjectQueries = new VMObjectQueries(this);
         }
 
         /// <summary>A number in 0..max-1 from the lot's deterministic random stream.</summary>

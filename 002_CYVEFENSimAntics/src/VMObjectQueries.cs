@@ -9,12 +9,12 @@ namespace CYVEFEN.SimAntics
     /// </summary>
     public class VMObjectQueries
     {
-        private VM VM;
+        private VMContext Context;
         private Dictionary<int, List<VMEntity>> ByTile = new Dictionary<int, List<VMEntity>>();
 
-        public VMObjectQueries(VM vm)
+        public VMObjectQueries(VMContext context)
         {
-            VM = vm;
+            Context = context;
         }
 
         private static int Key(LotTilePos p)
@@ -41,12 +41,12 @@ namespace CYVEFEN.SimAntics
 
         public List<VMEntity> GetObjectsByGUID(uint guid)
         {
-            return VM.Entities.Where(e => e.Object?.OBJ != null && e.Object.OBJ.GUID == guid).ToList();
+            return Context.VM.Entities.Where(e => e.Object?.OBJ != null && e.Object.OBJ.GUID == guid).ToList();
         }
 
         public IEnumerable<VMAvatar> Avatars
         {
-            get { return VM.Entities.OfType<VMAvatar>().ToList(); }
+            get { return Context.VM.Entities.OfType<VMAvatar>().ToList(); }
         }
     }
 }

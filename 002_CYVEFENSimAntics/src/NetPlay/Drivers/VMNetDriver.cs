@@ -50,7 +50,9 @@ namespace CYVEFEN.SimAntics.NetPlay.Drivers
                 return;
             }
             if (cmd.To != 0 && cmd.To != vm.MyUID) return;
-            cmd.Command.Execute(vm, caller);
+            VMNetCommandBodyAbstract.PellenorBefore?.Invoke(vm, cmd.Command);
+            bool ok = cmd.Command.Execute(vm, caller);
+            VMNetCommandBodyAbstract.PellenorAfter?.Invoke(vm, cmd.Command, ok);
             Executed++;
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace CYVEFEN.SimAntics.NetPlay.Model
@@ -9,6 +10,10 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
     /// </summary>
     public abstract class VMNetCommandBodyAbstract
     {
+        /// <summary>Raised by the driver just before a command executes, and after it (with its result).</summary>
+        public static Action<VM, VMNetCommandBodyAbstract> PellenorBefore;
+        public static Action<VM, VMNetCommandBodyAbstract, bool> PellenorAfter;
+
         /// <summary>The persist id of the player who sent it.</summary>
         public uint ActorUID;
 
