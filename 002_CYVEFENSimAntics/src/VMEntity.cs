@@ -239,10 +239,14 @@ namespace CYVEFEN.SimAntics
             return false;
         }
 
-        /// <summary>A routine of this object's code (private 0x1000..0x1FFF) with its owner.</summary>
+        /// <summary>
+        /// A routine this object runs, with its owner: its own code (0x1000..0x1FFF) or its
+        /// semi-global's (0x2000 and up). There are no global routines to run.
+        /// </summary>
         public VMBHAVOwnerPair GetRoutineWithOwner(ushort id, VMContext context)
         {
-            var bhav = Object?.Resource?.Get<BHAV>(id);
+            var res = Object?.Resource;
+            BHAV bhav = id >= 0x2000 ? res?.SemiGlobal?.Resource?.Get<BHAV>(id) : id >= 0x1000 ? res?.Get<BHAV>(id) : null;
             if (bhav == null) return null;
             return new VMBHAVOwnerPair(new VMRoutine(id, bhav), Object);
         }

@@ -3,8 +3,8 @@ using CYVEFEN.Files.Formats.IFF.Chunks;
 namespace CYVEFEN.SimAntics.Engine
 {
     /// <summary>
-    /// A routine of object code, from its BHAV chunk. Its steps are left empty until the
-    /// interpreter reads them.
+    /// A routine of object code, from its BHAV chunk: its steps' opcodes (a primitive below 256,
+    /// else the routine it calls). Operands stay undecoded until the interpreter reads them.
     /// </summary>
     public class VMRoutine
     {
@@ -18,6 +18,9 @@ namespace CYVEFEN.SimAntics.Engine
             ID = id;
             Chunk = chunk;
             Rti = new VMFunctionRTI { Name = chunk?.ChunkLabel ?? "" };
+            if (chunk?.Instructions == null) return;
+            Instructions = new VMInstruction[chunk.Instructions.Length];
+            for (int i = 0; i < Instructions.Length; i++) Instructions[i] = new VMInstruction { Opcode = chunk.Instructions[i].Opcode };
         }
     }
 }

@@ -816,7 +816,7 @@ namespace CYVEFEN.SimAntics.Model
                         // Price is read before Delete, and only persisted objects are refunded.
                         // The owner falls back to the lot owner when the object has none.
                         int price = (box.PersistID != 0u) ? box.MultitileGroup.Price : 0;
-                        VMTSOObjectState state = box.TSOState as VMTSOObjectState;
+                        VMTSOObjectState state = box.PlatformState as VMTSOObjectState;
                         uint owner = (state != null) ? state.OwnerID : 0u;
                         if (owner == 0u)
                         {
