@@ -55,7 +55,7 @@ namespace CYVEFEN.Tests
             // A player's own staff order is refused by Verify.
             vm.SendCommand(new VMNetPellenorStaffCmd { Kind = 0, Target = laptop.ObjectID });
             vm.Tick();
-            Assert.Equal(1, vm.Driver.Refused);
+            Assert.Equal(1, vm.Driver.Unverified);
 
             // An admin hires a cashier; that tick's staff rules send the spawn, which the next
             // tick's driver runs before anything else.

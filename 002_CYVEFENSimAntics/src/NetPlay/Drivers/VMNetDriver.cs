@@ -13,8 +13,11 @@ namespace CYVEFEN.SimAntics.NetPlay.Drivers
     public class VMNetDriver
     {
         private Queue<byte[]> Queued = new Queue<byte[]>();
-        /// <summary>Commands executed and refused so far.</summary>
-        public int Executed, Refused;
+        /// <summary>
+        /// Commands executed so far, and those the server's Verify did not pass as they came
+        /// (refused, or held back until a transaction lets them be forwarded).
+        /// </summary>
+        public int Executed, Unverified;
 
         public void Submit(VM vm, VMNetCommand cmd)
         {
@@ -46,7 +49,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Drivers
             var caller = vm.GetAvatarByPersist(cmd.ActorUID);
             if (!cmd.Forwarded && !(vm.IsServer && cmd.Command.Verify(vm, caller)))
             {
-                Refused++;
+                Unverified++;
                 return;
             }
             if (cmd.To != 0 && cmd.To != vm.MyUID) return;
