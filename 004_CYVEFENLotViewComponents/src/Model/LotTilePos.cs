@@ -7,7 +7,7 @@ namespace CYVEFEN.LotView.Model
     /// </summary>
     public struct LotTilePos : IEquatable<LotTilePos>
     {
-        public static LotTilePos OUT_OF_WORLD = new LotTilePos(short.MinValue, short.MinValue, 1);
+        public static readonly LotTilePos OUT_OF_WORLD = new LotTilePos(short.MinValue, short.MinValue, 1);
 
         public short x;
         public short y;
