@@ -8,7 +8,7 @@ using CYVEFEN.Files.Formats.IFF.Chunks;
 namespace CYVEFEN.Content
 {
     /// <summary>
-    /// Object types by GUID, from the IFF files in the content's objects folder. A file with object definitions (OBJD) is
+    /// Object types by GUID, from the IFF files (binary NAME.iff or text NAME.iff.txt) in the content's objects folder. A file with object definitions (OBJD) is
     /// an object file; one that names a semi-global (GLOB) is given the file of that name from the same folder.
     /// </summary>
     public class WorldObjectProvider
@@ -29,6 +29,17 @@ namespace CYVEFEN.Content
                     iff.Read(stream);
                 }
                 files[Path.GetFileNameWithoutExtension(path)] = iff;
+            }
+            // NAME.iff.txt is the text form of NAME.iff (IffFile.ReadText).
+            foreach (var path in Directory.GetFiles(folder, "*.iff.txt").OrderBy(p => p, StringComparer.Ordinal))
+            {
+                var name = Path.GetFileNameWithoutExtension(path);
+                var iff = new IffFile { Filename = name };
+                using (var reader = File.OpenText(path))
+                {
+                    iff.ReadText(reader);
+                }
+                files[Path.GetFileNameWithoutExtension(name)] = iff;
             }
             foreach (var iff in files.Values)
             {

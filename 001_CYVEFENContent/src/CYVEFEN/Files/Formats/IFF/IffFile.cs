@@ -53,20 +53,59 @@ namespace CYVEFEN.Files.Formats.IFF
                 uint size = BinaryPrimitives.ReadUInt32BigEndian(header.AsSpan(4));
                 if (size < ChunkHeaderSize) { throw new InvalidDataException("Chunk size " + size + " is smaller than its header."); }
                 var data = ReadBytes(stream, (int)(size - ChunkHeaderSize));
-                Type ct;
-                if (!CHUNK_TYPES.TryGetValue(type, out ct)) { continue; }
                 var label = header.AsSpan(12, 64);
                 int end = label.IndexOf((byte)0);
-                var chunk = (IffChunk)Activator.CreateInstance(ct);
-                chunk.ChunkType = type;
-                chunk.ChunkID = BinaryPrimitives.ReadUInt16BigEndian(header.AsSpan(8));
-                chunk.OriginalID = chunk.ChunkID;
-                chunk.ChunkFlags = BinaryPrimitives.ReadUInt16BigEndian(header.AsSpan(10));
-                chunk.ChunkLabel = Encoding.UTF8.GetString(end < 0 ? label : label.Slice(0, end));
-                chunk.ChunkData = data;
-                AddChunk(chunk);
+                AddRead(type, BinaryPrimitives.ReadUInt16BigEndian(header.AsSpan(8)), BinaryPrimitives.ReadUInt16BigEndian(header.AsSpan(10)),
+                    Encoding.UTF8.GetString(end < 0 ? label : label.Slice(0, end)), data);
             }
             PellenorPatchCopy.Apply(this);
+        }
+
+        /// <summary>
+        /// Reads the file's text form: per chunk a line "TYPE ID LABEL" starting at the line's start, then indented lines
+        /// of its payload as typed little-endian fields. A type word (u8, u16, i16, u32, i32, f32) applies to the numbers
+        /// after it (decimal, or hex with 0x); a "quoted string" is written as a BinaryWriter string; '#' starts a
+        /// comment. Each payload is then parsed by its chunk class's Read, as a binary file's is.
+        /// </summary>
+        public void ReadText(TextReader reader)
+        {
+            string type = null, label = null, line;
+            ushort id = 0;
+            var data = new MemoryStream();
+            var io = new BinaryWriter(data);
+            while ((line = reader.ReadLine()) != null)
+            {
+                var tokens = IffText.Tokens(line);
+                if (tokens.Count == 0) { continue; }
+                if (!char.IsWhiteSpace(line[0]))
+                {
+                    if (type != null) { AddRead(type, id, 0, label, data.ToArray()); }
+                    var head = line.Split('#')[0].Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+                    type = head[0];
+                    id = (ushort)IffText.Number(head[1]);
+                    label = head.Length > 2 ? head[2] : "";
+                    data.SetLength(0);
+                    continue;
+                }
+                IffText.Write(io, tokens);
+            }
+            if (type != null) { AddRead(type, id, 0, label, data.ToArray()); }
+            PellenorPatchCopy.Apply(this);
+        }
+
+        /// <summary>Adds a chunk read from a file, to be parsed when first asked for; a type not in CHUNK_TYPES is skipped.</summary>
+        private void AddRead(string type, ushort id, ushort flags, string label, byte[] data)
+        {
+            Type ct;
+            if (!CHUNK_TYPES.TryGetValue(type, out ct)) { return; }
+            var chunk = (IffChunk)Activator.CreateInstance(ct);
+            chunk.ChunkType = type;
+            chunk.ChunkID = id;
+            chunk.OriginalID = id;
+            chunk.ChunkFlags = flags;
+            chunk.ChunkLabel = label;
+            chunk.ChunkData = data;
+            AddChunk(chunk);
         }
 
         /// <summary>All chunks of class T, each parsed on first use; null when the file has none.</summary>

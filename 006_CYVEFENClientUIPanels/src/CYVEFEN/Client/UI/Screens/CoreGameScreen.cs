@@ -1,11 +1,157 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using CYVEFEN.Client.Rendering;
 using CYVEFEN.Client.UI.Framework;
+using CYVEFEN.Common.Rendering.Framework.Model;
+using CYVEFEN.LotView.Model;
+using CYVEFEN.SimAntics;
+using CYVEFEN.SimAntics.Engine.TSOTransaction;
+using CYVEFEN.SimAntics.Model;
+using CYVEFEN.SimAntics.Model.TSOPlatform;
+using Microsoft.Xna.Framework.Graphics;
+using Ninject;
 
 namespace CYVEFEN.Client.UI.Screens
 {
     /// <summary>
-    /// The in-lot screen.
+    /// The in-lot screen: a lot run in this process, its VM both server and client, ticked from the game's Update at
+    /// the VM's own rate.
     /// </summary>
-    public class CoreGameScreen : UIScreen
+    public class CoreGameScreen : UIScreen, IGameScreen
     {
+        /// <summary>The VM's ticks a second (PellenorStaff.Seconds counts 30 ticks a second).</summary>
+        public const int TickRate = 30;
+        /// <summary>At most this many ticks are caught up in one Update, so a stall does not freeze the window.</summary>
+        private const int MaxTicksPerUpdate = 10;
+        /// <summary>The community lot the game opens, in the content folder.</summary>
+        public const string LotFile = "lots/community.txt";
+
+        /// <summary>The content shipped with the client, beside the program.</summary>
+        public static string ContentFolder
+        {
+            get { return Path.Combine(AppContext.BaseDirectory, "content"); }
+        }
+
+        public VM vm { get; private set; }
+
+        private Stopwatch Clock = Stopwatch.StartNew();
+        private long TicksRun;
+        private PlainLotView View;
+
+        public CoreGameScreen()
+        {
+            vm = StartLot(ContentFolder, CYVEFENFacade.Kernel.Get<IVMTSOGlobalLink>());
+            View = new PlainLotView(vm);
+        }
+
+        public override void Update(UpdateState state)
+        {
+            long due = (long)(Clock.Elapsed.TotalSeconds * TickRate);
+            // Ticks left over past the cap are dropped: the lot runs slower rather than in bursts.
+            if (due - TicksRun > MaxTicksPerUpdate) TicksRun = due - MaxTicksPerUpdate;
+            while (TicksRun < due)
+            {
+                vm.Tick();
+                TicksRun++;
+            }
+        }
+
+        public override void Draw(SpriteBatch batch)
+        {
+            View.Draw(batch);
+        }
+
+        /// <summary>
+        /// Builds the lot's VM, server and client in one, from the content folder: loads the content, then the lot file
+        /// (LotFile) into a new VM whose global link is the one given, and runs the lot-load rules. Not yet ticked.
+        /// </summary>
+        public static VM StartLot(string contentFolder, IVMTSOGlobalLink link)
+        {
+            CYVEFEN.Content.Content.Init(contentFolder);
+            var vm = new VM(null, null) { IsServer = true, GlobalLink = link };
+            foreach (var line in File.ReadAllLines(Path.Combine(contentFolder, LotFile)))
+            {
+                var f = line.Split('#')[0].Split('|');
+                for (int i = 0; i < f.Length; i++) f[i] = f[i].Trim();
+                if (f[0].Length == 0) continue;
+                switch (f[0])
+                {
+                    case "lot":
+                        // lot | width | height | stories | community (1 or 0)
+                        vm.Context.Architecture = new VMArchitecture(Int(f[1]), Int(f[2]), Int(f[3]), vm.Context);
+                        vm.TSOState.CommunityLot = f[4] == "1";
+                        break;
+                    case "room":
+                        // room | x | y | width | height: walls around these tiles on the ground floor
+                        Walls(vm.Context.Architecture, Int(f[1]), Int(f[2]), Int(f[3]), Int(f[4]));
+                        break;
+                    case "object":
+                        // object | guid | x | y | direction | attribute=value ...
+                        var obj = vm.Context.CreateObjectInstance((uint)Int(f[1]), Tile(f[2], f[3]), Dir(f[4]))?.BaseObject;
+                        if (obj == null) throw new InvalidDataException("Lot object can't be placed: " + line);
+                        foreach (var a in f.Length > 5 ? f[5].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0])
+                        {
+                            var kv = a.Split('=');
+                            obj.SetAttribute(Int(kv[0]), (short)Int(kv[1]));
+                        }
+                        break;
+                    case "avatar":
+                        // avatar | persist id | x | y | direction | name | budget: the player, who runs the lot
+                        var sim = (VMAvatar)vm.Context.CreateObjectInstance(VMAvatar.TEMPLATE_PERSON, Tile(f[2], f[3]), Dir(f[4])).BaseObject;
+                        sim.PersistID = (uint)Int(f[1]);
+                        sim.Name = f[5];
+                        sim.AvatarState.Permissions = VMTSOAvatarPermissions.Admin;
+                        vm.MyUID = sim.PersistID;
+                        vm.TSOState.OwnerID = sim.PersistID;
+                        link.PerformTransaction(vm, false, VMTSOGlobalLinkStub.Bank, sim.PersistID, Int(f[6]), null);
+                        break;
+                }
+            }
+            vm.LotLoaded();
+            return vm;
+        }
+
+        private static int Int(string s)
+        {
+            if (s.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                return (int)uint.Parse(s.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            return int.Parse(s, CultureInfo.InvariantCulture);
+        }
+
+        private static LotTilePos Tile(string x, string y)
+        {
+            return LotTilePos.FromBigTile((short)Int(x), (short)Int(y), 1);
+        }
+
+        private static Direction Dir(string name)
+        {
+            return (Direction)System.Enum.Parse(typeof(Direction), name, true);
+        }
+
+        /// <summary>Walls (style 1) along the four sides of the tiles from (x, y), w by h, on the ground floor.</summary>
+        private static void Walls(VMArchitecture arch, int x, int y, int w, int h)
+        {
+            for (int i = 0; i < h; i++)
+            {
+                Wall(arch, x, y + i, WallSegments.TopLeft);
+                Wall(arch, x + w, y + i, WallSegments.TopLeft);
+            }
+            for (int i = 0; i < w; i++)
+            {
+                Wall(arch, x + i, y, WallSegments.TopRight);
+                Wall(arch, x + i, y + h, WallSegments.TopRight);
+            }
+        }
+
+        private static void Wall(VMArchitecture arch, int x, int y, WallSegments side)
+        {
+            var wall = arch.GetWall((short)x, (short)y, 1);
+            wall.Segments |= side;
+            if (side == WallSegments.TopLeft) wall.TopLeftStyle = 1;
+            else wall.TopRightStyle = 1;
+            arch.SetWall((short)x, (short)y, 1, wall);
+        }
     }
 }
