@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using CYVEFEN.LotView.Model;
 using CYVEFEN.SimAntics.Engine;
 using CYVEFEN.SimAntics.Engine.TSOTransaction;
+using CYVEFEN.SimAntics.Marshals;
 using CYVEFEN.SimAntics.Model;
 using CYVEFEN.SimAntics.Model.TSOPlatform;
 using CYVEFEN.SimAntics.NetPlay.Drivers;
 using CYVEFEN.SimAntics.NetPlay.Model;
+using CYVEFEN.SimAntics.NetPlay.Model.Commands;
 
 namespace CYVEFEN.SimAntics
 {
@@ -36,6 +39,11 @@ namespace CYVEFEN.SimAntics
 
         private Dictionary<short, VMEntity> ObjectsById = new Dictionary<short, VMEntity>();
         private short NextObjectID = 1;
+
+        static VM()
+        {
+            PellenorOfflineCredits.Install();
+        }
 
         public VM(VMContext context, VMNetDriver driver)
         {
@@ -93,21 +101,59 @@ namespace CYVEFEN.SimAntics
             Driver.Submit(this, new VMNetCommand(cmd) { ActorUID = cmd.ActorUID, Forwarded = true, To = uid });
         }
 
+        /// <summary>An avatar's rules state, as the server saves it when the avatar leaves the lot.</summary>
+        public byte[] SaveAvatar(VMAvatar a)
+        {
+            using (var ms = new MemoryStream())
+            {
+                using (var w = new BinaryWriter(ms)) VMAvatarMarshal.Save(this, a).SerializeInto(w);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>Gives an avatar loaded onto the lot its saved state back.</summary>
+        public void LoadAvatar(VMAvatar a, byte[] data)
+        {
+            var m = new VMAvatarMarshal();
+            using (var r = new BinaryReader(new MemoryStream(data))) m.Deserialize(r);
+            m.Load(a);
+            if (IsServer && !TS1) PellenorOfflineCredits.Apply(this, a);
+        }
+
+        /// <summary>
+        /// Called once the lot's architecture and objects are in the VM, before its first tick:
+        /// the plant-fence wall styles take their boxes' price and names, and the server clears
+        /// the planter boxes and plain plant edges of older lots.
+        /// </summary>
+        public void LotLoaded()
+        {
+            PellenorPlantFence.InitStyles();
+            PellenorPlantFence.LoadFix(this);
+        }
+
         /// <summary>
         /// One tick: the queued commands run first (so what the last tick sent is done), then the
-        /// clock moves and the rules' hooks run.
+        /// clock moves and the rules' hooks run: the staff every tick, each avatar's upkeep, the
+        /// bills each game minute, the Repo Man each second and the stand sweep each game hour.
         /// </summary>
         public void Tick()
         {
             Driver.RunQueued(this);
             Context.UpdateRooms();
             Scheduler.CurrentTickID++;
-            Context.Clock.Tick();
+            bool minute = Context.Clock.Tick();
             foreach (var e in Entities.ToArray()) if (!e.Dead) e.Thread?.Tick();
             ServerTicking = IsServer;
             try
             {
-                if (IsServer && !TS1) PellenorStaff.Tick(this);
+                foreach (var a in Entities.OfType<VMAvatar>().ToArray()) if (!a.Dead) a.Tick(this, minute);
+                if (IsServer && !TS1)
+                {
+                    PellenorStaff.Tick(this);
+                    if (minute) PellenorBills.Minute(this);
+                    if (Scheduler.CurrentTickID % 30 == 0) PellenorBills.RepoStep(this);
+                    if (minute && Context.Clock.Minutes % 60 == 0) VMNetPellenorStandCmd.PellenorSweep(this);
+                }
             }
             finally
             {

@@ -85,6 +85,23 @@ namespace CYVEFEN.SimAntics
             MotiveData[(int)m] = Math.Max((short)-100, Math.Min((short)100, value));
         }
 
+        /// <summary>
+        /// The avatar's own upkeep each tick: its needs decay once a game minute; on the server its
+        /// skill rest and boosts run down every tick, and once a game minute its spa and dance
+        /// minutes count and customers served while it was away are credited.
+        /// </summary>
+        public void Tick(VM vm, bool minute)
+        {
+            if (minute) VMAvatarMotiveDecay.Decay(vm, this);
+            if (!vm.IsServer || vm.TS1) return;
+            PellenorSkillRest.Tick(this, vm);
+            PellenorBoost.Tick(vm, this);
+            if (!minute) return;
+            PellenorSpa.Tick(vm, this);
+            PellenorNightOut.Tick(vm, this);
+            PellenorOfflineCredits.Apply(vm, this);
+        }
+
         public void ShowMoneyHeadline(int amount)
         {
             MoneyHeadline = amount;

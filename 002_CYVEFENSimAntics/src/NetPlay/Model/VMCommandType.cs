@@ -19,6 +19,8 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
         PellenorArt = 12,
         PellenorCraft = 13,
         PellenorFridge = 14,
-        ChatParam = 15
+        ChatParam = 15,
+        MoveObject = 16,
+        Architecture = 17
     }
 }

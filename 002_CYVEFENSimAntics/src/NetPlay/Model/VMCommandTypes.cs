@@ -28,6 +28,8 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
             { VMCommandType.PellenorCraft, () => new VMNetPellenorCraftCmd() },
             { VMCommandType.PellenorFridge, () => new VMNetPellenorFridgeCmd() },
             { VMCommandType.ChatParam, () => new VMNetChatParamCmd() },
+            { VMCommandType.MoveObject, () => new VMNetMoveObjectCmd() },
+            { VMCommandType.Architecture, () => new VMNetArchitectureCmd() },
         };
 
         private static readonly Dictionary<Type, VMCommandType> Ids = new Dictionary<Type, VMCommandType>();
