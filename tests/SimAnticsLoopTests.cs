@@ -187,6 +187,16 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void LoadingALotClearsPlainPlantEdges()
+        {
+            var vm = Start();
+            var arch = vm.Context.Architecture;
+            arch.SetWall(20, 5, 1, new WallTile { Segments = WallSegments.TopLeft, TopLeftStyle = PellenorPlantFence.Style });
+            vm.LotLoaded();
+            Assert.Equal((WallSegments)0, arch.GetWall(20, 5, 1).Segments & WallSegments.TopLeft);
+        }
+
+        [Fact]
         public void ASavedAndLoadedAvatarKeepsItsBoosts()
         {
             var vm = Start();
