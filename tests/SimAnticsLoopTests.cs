@@ -109,6 +109,19 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void CustomersServedWhileAwayAreCreditedOnTheLot()
+        {
+            var vm = Start();
+            PellenorProfession.CreditCustomer(vm, 4242, Player(vm), 1);
+            var chef = (VMAvatar)vm.Context.CreateObjectInstance(VMAvatar.TEMPLATE_PERSON, LotTilePos.FromBigTile(2, 2, 1), Direction.NORTH).BaseObject;
+            chef.PersistID = 4242;
+            PellenorProfession.SetProfession(chef, 0, 1, false);
+            chef.SetPersonData(VMPersonDataVariable.CookingSkill, 2000);
+            Minutes(vm, 1);
+            Assert.Equal(1, PellenorProfession.Customers(chef, 1));
+        }
+
+        [Fact]
         public void MovingASurfaceCarriesWhatStandsOnIt()
         {
             var vm = Start();

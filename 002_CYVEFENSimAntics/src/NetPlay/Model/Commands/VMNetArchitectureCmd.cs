@@ -34,8 +34,8 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
             {
                 var req = Commands[0];
                 Commands = new List<VMArchitectureCommand> { req };
-                var package = PellenorArchUndo.Build(arch, ActorUID, req.x, req.y != 0);
-                if (package != null) Commands.AddRange(package);
+                if (PellenorArchUndo.Has(arch, ActorUID, req.x, req.y != 0))
+                    Commands.AddRange(PellenorArchUndo.Build(arch, ActorUID, req.x, req.y != 0));
             }
             return true;
         }
