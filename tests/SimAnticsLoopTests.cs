@@ -23,7 +23,7 @@ namespace CYVEFEN.Tests
 
         private VM Start()
         {
-            lock (typeof(CoreGameScreen)) return CoreGameScreen.StartLot(CoreGameScreen.ContentFolder, Link);
+            return CoreGameScreen.StartLot(CoreGameScreen.ContentFolder, Link);
         }
 
         private static VMAvatar Player(VM vm)
