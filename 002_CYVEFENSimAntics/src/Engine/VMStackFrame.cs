@@ -3,7 +3,8 @@ using CYVEFEN.Content;
 namespace CYVEFEN.SimAntics.Engine
 {
     /// <summary>
-    /// One running routine: who runs it, on what, whose code, and its arguments.
+    /// One running routine: who runs it, on what, whose code, its arguments and locals, the step it
+    /// is at and how many ticks that step still sleeps.
     /// </summary>
     public class VMStackFrame
     {
@@ -17,5 +18,8 @@ namespace CYVEFEN.SimAntics.Engine
         public VMRoutine Routine;
         public bool ActionTree;
         public short[] Args;
+        public short[] Locals = new short[0];
+        public int InstructionPointer;
+        public int Wait = -1;
     }
 }

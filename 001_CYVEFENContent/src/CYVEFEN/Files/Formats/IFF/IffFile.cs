@@ -28,6 +28,7 @@ namespace CYVEFEN.Files.Formats.IFF
             { "CTSS", typeof(CTSS) },
             { "SLOT", typeof(SLOT) },
             { "GLOB", typeof(GLOB) },
+            { "BCON", typeof(BCON) },
         };
 
         /// <summary>The name of the file it was read from, e.g. "chair.iff".</summary>
