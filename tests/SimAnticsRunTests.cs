@@ -59,5 +59,70 @@ namespace CYVEFEN.Tests
             Assert.True(PellenorChef.IsFood(table.GetSlot(0)));
             Assert.True(plate.Dead);
         }
+            private static void RunOut(VM vm, VMAvatar sim, int max = 600)
+        {
+            for (int i = 0; i < max && sim.Thread.Queue.Count > 0; i++) vm.Tick();
+        }
+
+        [Fact]
+        public void ASaleStepPaysOutLessEachTimeThroughTheTiredRules()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            var easel = File(vm, "easel.iff");
+            for (int sale = 0; sale < 2; sale++)
+            {
+                easel.SetAttribute(0, 10);
+                PellenorMoney.SetMaker(easel, me.PersistID);
+                easel.PushUserInteraction(1, me, vm.Context, false, new short[4]);
+                RunOut(vm, me);
+            }
+            // 50, then 5% less for the second payout of the same kind on the same day.
+            Assert.Equal(5000u + 50 + 48, Link.Budget(me.PersistID));
+        }
+
+        [Fact]
+        public void AnActionRefusedOnQueueingNeverStarts()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            vm.Tick();
+            vm.Tick();
+            // A staffed till is for admins only.
+            var laptop = File(vm, "computerslaptop.iff");
+            me.AvatarState.Permissions = CYVEFEN.SimAntics.Model.TSOPlatform.VMTSOAvatarPermissions.Visitor;
+            laptop.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            Assert.Empty(me.Thread.Queue);
+            // With the maid on the lot, cleaning up a plate is hers, not a player's; eating it is his.
+            var plate = vm.Context.CreateObjectInstance(0xBF62F653, LotTilePos.FromBigTile(8, 9, 1), Direction.NORTH).BaseObject;
+            plate.PushUserInteraction(1, me, vm.Context, false, new short[4]);
+            Assert.Empty(me.Thread.Queue);
+            plate.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            Assert.Equal("Eat", me.Thread.Queue.Single().Name);
+            RunOut(vm, me);
+            Assert.True(plate.Dead);
+        }
+
+        [Fact]
+        public void AnArtistStartingAPaintingIsTheMakerAndIsAskedForAPicture()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            me.SetPersonData((CYVEFEN.SimAntics.Model.VMPersonDataVariable)PellenorProfession.First, PellenorArt.ArtistProf);
+            var easel = File(vm, "easel.iff");
+            VMEntity asked = null;
+            VMThread.PellenorAskPicture = (v, who, e) => asked = e;
+            try
+            {
+                easel.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+                vm.Tick();
+            }
+            finally
+            {
+                VMThread.PellenorAskPicture = null;
+            }
+            Assert.Same(easel, asked);
+            Assert.Equal(me.PersistID, PellenorMoney.Maker(easel));
+        }
     }
 }
