@@ -33,6 +33,16 @@ namespace CYVEFEN.Tests
             return System.Math.Abs(a.Position.TileX - b.Position.TileX) <= 1 && System.Math.Abs(a.Position.TileY - b.Position.TileY) <= 1;
         }
 
+        /// <summary>An object from its text form (IffFile.ReadText), put on the lot.</summary>
+        private static VMEntity Make(VM vm, string file, string text, int x, int y)
+        {
+            var iff = new IffFile { Filename = file };
+            iff.ReadText(new StringReader(text));
+            var def = iff.Get<OBJD>(1);
+            var obj = new GameObject { GUID = def.GUID, OBJ = def, Resource = new GameObjectResource(iff, null) };
+            return vm.Context.CreateObjectInstance(obj, LotTilePos.FromBigTile((short)x, (short)y, 1), Direction.NORTH, false).BaseObject;
+        }
+
         [Fact]
         public void AChefFillsTheBuffetThenCooksAtHisStoveThenClearsThePlates()
         {
@@ -123,6 +133,48 @@ namespace CYVEFEN.Tests
             }
             Assert.Same(easel, asked);
             Assert.Equal(me.PersistID, PellenorMoney.Maker(easel));
+        }
+
+        [Fact]
+        public void TheJobDegradeHoldsOffAfterTrainingAndDropsByItsTunedAmount()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            var mech = CYVEFEN.SimAntics.Model.VMPersonDataVariable.MechanicalSkill;
+            me.SetPersonData(mech, 5000);
+            var bench = Make(vm, "bench.iff", "OBJD 1 Bench\n u32 0x42454E43 u16 0 1 1 0 u16 0\nTTAB 1 Bench\n u16 1 u16 4096 0 u32 0 0\n"
+                + "TTAs 1 Bench\n u16 1 \"Train\"\nBHAV 4096 Train\n u8 0 0 u16 1\n u16 1 u8 254 253 u16 12 100 u8 1 6 0 0\n", 5, 8);
+            // Main: each sim's mechanical skill -= own tuning 4096 key 6 (7 in the file), then sleep 30 ticks.
+            Make(vm, "jobdegrade.iff", "OBJD 1 Degrade\n u32 0x534564D5 u16 0 0 0 0 u16 2 u16 0 0 0 4096\nBCON 4096 Drops\n u16 7 i16 1 1 1 1 1 1 7\n"
+                + "BHAV 4096 Main\n u8 0 0 u16 4\n u16 9 u8 1 2 u16 0 0 0 0\n u16 1 u8 0 253 u16 12 6 u8 2 7 11 0\n"
+                + " u16 1 u8 3 253 u16 0 0 u8 0 8 0 0\n u16 0 u8 0 255 u16 30 0 0 0\n", 20, 2);
+            bench.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            // Trained: the degrade's drops are held off while the skill rests.
+            for (int i = 0; i < 90; i++) vm.Tick();
+            Assert.Equal(5100, me.GetPersonData(mech));
+            me.SetPersonData((CYVEFEN.SimAntics.Model.VMPersonDataVariable)PellenorSkillRest.Slot((int)mech), 0);
+            for (int i = 0; i < 31; i++) vm.Tick();
+            // The rest is over: it drops by the rules' tuned 2000, not the file's 7.
+            Assert.Equal(3100, me.GetPersonData(mech));
+        }
+
+        [Fact]
+        public void ThePieOffersWhatItsChecksPassWithAChefMealsPrice()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            // A full Chef meal cooked by someone else (pid 77), one star: Eat costs $12. Sniff's check: hunger < 0.
+            var meal = Make(vm, "foodmeal.iff", "OBJD 1 Meal\n u32 0xBF630153 u16 0 1 1 0 u16 0\nTTAB 1 Meal\n u16 2 u16 4096 0 u32 0 0 u16 4096 4097 u32 1 0\n"
+                + "TTAs 1 Meal\n u16 2 \"Eat\" \"Sniff\"\nBHAV 4096 Eat\n u8 0 0 u16 1\n u16 0 u8 254 255 u16 1 0 0 0\n"
+                + "BHAV 4097 Hungry\n u8 0 0 u16 1\n u16 1 u8 254 255 u16 0 0 u8 7 14 0 0\n", 6, 8);
+            meal.SetAttribute(PellenorChefMeal.CookLo, 77);
+            meal.SetAttribute(PellenorChefMeal.StarSlot, 2);
+            me.SetMotiveData(CYVEFEN.SimAntics.Model.VMMotive.Hunger, 50);
+            Assert.Equal(new[] { "Eat ($12)" }, VMPieMenu.Build(vm, meal, me).Select(p => p.Name));
+            me.SetMotiveData(CYVEFEN.SimAntics.Model.VMMotive.Hunger, -50);
+            Assert.Equal(new[] { "Eat ($12)", "Sniff" }, VMPieMenu.Build(vm, meal, me).Select(p => p.Name));
+            Assert.EndsWith("- $12", VMPieMenu.Hover(vm, meal, me));
         }
     }
 }

@@ -60,6 +60,7 @@ namespace CYVEFEN.SimAntics
             Entities.Add(e);
             if (e.Thread != null) e.Thread.Context = Context;
             e.Attach(Context);
+            if (e is VMGameObject) VMThread.StartMain(e, Context);
         }
 
         public void RemoveEntity(VMEntity e)

@@ -28,6 +28,8 @@ namespace CYVEFEN.SimAntics.Engine
         public List<VMStackFrame> Stack = new List<VMStackFrame>();
         /// <summary>Steps a routine may run in one tick without sleeping before it is stopped.</summary>
         public const int MaxSteps = 500;
+        /// <summary>The entry point of an object's own main routine.</summary>
+        public const int MainEntry = 1;
         /// <summary>An artist started work on an easel and is to choose the picture (the client opens the dialog).</summary>
         public static Action<VM, VMAvatar, VMEntity> PellenorAskPicture;
         private ushort NextUID = 1;
@@ -115,10 +117,10 @@ namespace CYVEFEN.SimAntics.Engine
         private void Begin(VMQueuedAction action)
         {
             var vm = Context.VM;
-            if (!vm.TS1)
+            var av = Entity as VMAvatar;
+            if (!vm.TS1 && av != null)
             {
-                var av = Entity as VMAvatar;
-                if (av != null && action.ActionRoutine != null && PellenorArt.AsksPicture(vm, av, action.Callee, action.ActionRoutine.ID))
+                if (action.ActionRoutine != null && PellenorArt.AsksPicture(vm, av, action.Callee, action.ActionRoutine.ID))
                     PellenorAskPicture?.Invoke(vm, av, action.Callee);
                 PellenorMoney.Started(Entity, action, vm);
                 PellenorNightOut.Started(Entity, action, vm);
@@ -136,6 +138,28 @@ namespace CYVEFEN.SimAntics.Engine
                 ActionTree = true,
                 Args = action.Args
             }, this));
+        }
+
+        /// <summary>
+        /// An object whose entry point MainEntry has a routine runs it on a thread of its own, as
+        /// the caller, callee and stack object of its frames, from the tick after it is made.
+        /// </summary>
+        public static void StartMain(VMEntity obj, VMContext context)
+        {
+            if (obj.Thread != null || obj.GhostImage || obj.EntryPoints == null || obj.EntryPoints.Length <= MainEntry) return;
+            var main = obj.GetRoutineWithOwner(obj.EntryPoints[MainEntry].ActionFunction, context);
+            if (main == null) return;
+            obj.Thread = new VMThread(obj) { Context = context };
+            obj.Thread.EnqueueAction(new VMQueuedAction
+            {
+                Callee = obj,
+                Caller = obj,
+                StackObject = obj,
+                CodeOwner = main.owner,
+                Name = "Main",
+                ActionRoutine = main.routine,
+                Args = new short[4]
+            });
         }
 
         /// <summary>Fills in a frame's VM, thread, scope and sized arguments and locals.</summary>

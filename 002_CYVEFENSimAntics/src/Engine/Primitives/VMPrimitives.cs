@@ -14,6 +14,7 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
         public const ushort GotoRoutingSlot = 6;
         public const ushort RemoveObjectInstance = 7;
         public const ushort PlaceInSlot = 8;
+        public const ushort SetToNext = 9;
 
         /// <summary>Runs one primitive step; an opcode with no primitive is an error.</summary>
         public static VMPrimitiveExitCode Execute(VMStackFrame frame, VMInstruction inst)
@@ -30,6 +31,7 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
                 case GotoRoutingSlot: return VMGotoRoutingSlot.Execute(frame, o);
                 case RemoveObjectInstance: return VMRemoveObjectInstance.Execute(frame, o);
                 case PlaceInSlot: return VMPlaceInSlot.Execute(frame, o);
+                case SetToNext: return VMSetToNext.Execute(frame, o);
                 default: return VMPrimitiveExitCode.ERROR;
             }
         }
