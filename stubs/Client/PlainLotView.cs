@@ -66,19 +66,31 @@ namespace CYVEFEN.Client.Rendering
                     if ((w.Segments & WallSegments.TopRight) != 0) Box(batch, at - new Vector2(0, 2), tile, 4, new Color(60, 50, 45));
                 }
             }
-            foreach (var e in Vm.Entities.Where(e => !e.Dead && e.Position != LotTilePos.OUT_OF_WORLD && e.Position.Level == 1).OrderBy(e => e is VMAvatar))
+            var shown = Vm.Entities.Where(e => !e.Dead && e.Position != LotTilePos.OUT_OF_WORLD && e.Position.Level == 1)
+                .OrderBy(e => e is VMAvatar ? 2 : e.Container != null ? 1 : 0).ToList();
+            // Boxes first, then every name, so no box hides a name.
+            for (int pass = 0; pass < 2; pass++)
             {
-                var at = origin + new Vector2(e.Position.x, e.Position.y) * (tile / 16f);
-                bool sim = e is VMAvatar;
-                int inset = sim ? tile / 4 : 3;
-                var fill = sim ? (e.PersistID != 0 ? new Color(60, 110, 220) : new Color(220, 120, 40)) : new Color(235, 235, 235);
-                Box(batch, at + new Vector2(inset, inset), tile - 2 * inset, tile - 2 * inset, Color.Black);
-                Box(batch, at + new Vector2(inset + 1, inset + 1), tile - 2 * inset - 2, tile - 2 * inset - 2, fill);
-                var size = small.MeasureString(e.Name);
-                // Objects are named above their box, sims below theirs, so a worker by his post is read apart from it.
-                var label = at + new Vector2(tile / 2f - size.X / 2, sim ? tile - inset : -size.Y - 2);
-                Box(batch, label - new Vector2(2, 0), (int)size.X + 4, (int)size.Y + 2, new Color(0, 0, 0, 160));
-                batch.DrawString(small, e.Name, label, sim ? Color.Yellow : Color.White);
+                foreach (var e in shown)
+                {
+                    var at = origin + new Vector2(e.Position.x, e.Position.y) * (tile / 16f);
+                    bool sim = e is VMAvatar;
+                    // What an object holds (a plate on a table) is a smaller box on it, named below like a sim.
+                    bool held = e.Container != null;
+                    int inset = sim ? tile / 4 : held ? tile / 3 : 3;
+                    if (pass == 0)
+                    {
+                        var fill = sim ? (e.PersistID != 0 ? new Color(60, 110, 220) : new Color(220, 120, 40)) : new Color(235, 235, 235);
+                        Box(batch, at + new Vector2(inset, inset), tile - 2 * inset, tile - 2 * inset, Color.Black);
+                        Box(batch, at + new Vector2(inset + 1, inset + 1), tile - 2 * inset - 2, tile - 2 * inset - 2, fill);
+                        continue;
+                    }
+                    var size = small.MeasureString(e.Name);
+                    // Objects are named above their box, sims below theirs, so a worker by his post is read apart from it.
+                    var label = at + new Vector2(tile / 2f - size.X / 2, sim || held ? tile - inset : -size.Y - 2);
+                    Box(batch, label - new Vector2(2, 0), (int)size.X + 4, (int)size.Y + 2, new Color(0, 0, 0, 160));
+                    batch.DrawString(small, e.Name, label, sim ? Color.Yellow : Color.White);
+                }
             }
 
             var me = Vm.GetAvatarByPersist(Vm.MyUID);
