@@ -176,5 +176,67 @@ namespace CYVEFEN.Tests
             Assert.Equal(new[] { "Eat ($12)", "Sniff" }, VMPieMenu.Build(vm, meal, me).Select(p => p.Name));
             Assert.EndsWith("- $12", VMPieMenu.Hover(vm, meal, me));
         }
+
+        [Fact]
+        public void StaffSentToWorkInPlaceTurnToTheirWorkWithoutGoing()
+        {
+            var vm = Start();
+            vm.Tick();
+            vm.Tick();
+            var flowers = File(vm, "flowersoutdoor.iff");
+            var gardener = vm.Entities.OfType<VMAvatar>().Single(a => a.PellenorStaffOf == flowers.ObjectID);
+            var far = vm.Context.CreateObjectInstance(0x464C5752, LotTilePos.FromBigTile(18, 15, 1), Direction.NORTH).BaseObject;
+            // What the server's staff rules order when the plant can't be reached.
+            vm.ForwardCommand(new CYVEFEN.SimAntics.NetPlay.Model.Commands.VMNetPellenorStaffCmd { Kind = 7, Target = gardener.ObjectID, Other = far.ObjectID, Interaction = 0 });
+            LotTilePos start = LotTilePos.OUT_OF_WORLD;
+            for (int i = 0; i < 900; i++)
+            {
+                vm.Tick();
+                bool queued = gardener.Thread.Queue.Any(q => q.Callee == far);
+                if (start == LotTilePos.OUT_OF_WORLD && gardener.Thread.ActiveAction?.Callee == far) start = gardener.Position;
+                else if (start != LotTilePos.OUT_OF_WORLD && !queued) break;
+            }
+            Assert.Equal(start, gardener.Position);
+            Assert.Equal(Direction.SOUTH, gardener.Direction);
+        }
+
+        [Fact]
+        public void ACommunityBuffetIsFreeAndAPayerWhoCantPayTakesTheFalseBranch()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            // Eat: pay 15 to the buffet; Tip: pay 9999 to the city. Then attribute 0 := 1 if paid, 2 if not.
+            string end = " u16 1 u8 254 253 u16 0 1 u8 0 4 0 0\n u16 1 u8 254 253 u16 0 2 u8 0 4 0 0\n";
+            var buffet = Make(vm, "buffetsnack.iff", "OBJD 1 Snacks\n u32 0x534E434B u16 0 1 1 0 u16 0\nTTAB 1 Snacks\n u16 2 u16 4096 0 u32 0 0 u16 4097 0 u32 1 0\n"
+                + "TTAs 1 Snacks\n u16 2 \"Eat\" \"Tip\"\nBHAV 4096 Eat\n u8 0 0 u16 3\n u16 5 u8 1 2 i16 15 u8 0 2 0 0 0 0\n" + end
+                + "BHAV 4097 Tip\n u8 0 0 u16 3\n u16 5 u8 1 2 i16 9999 u8 0 1 0 0 0 0\n" + end, 6, 8);
+            buffet.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(1, buffet.GetAttribute(0));
+            Assert.Equal(5000u, Link.Budget(me.PersistID));
+            vm.TSOState.CommunityLot = false;
+            buffet.PushUserInteraction(1, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(2, buffet.GetAttribute(0));
+            buffet.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(4985u, Link.Budget(me.PersistID));
+        }
+
+        [Fact]
+        public void ARoutineThatNeverSleepsIsStoppedAndACheckThatSleepsFails()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            // Spin: attribute 0 += 1, forever; its check sleeps.
+            var spinner = Make(vm, "spinner.iff", "OBJD 1 Spinner\n u32 0x5350494E u16 0 1 1 0 u16 0\nTTAB 1 Spinner\n u16 1 u16 4096 4097 u32 0 0\n"
+                + "TTAs 1 Spinner\n u16 1 \"Spin\"\nBHAV 4096 Spin\n u8 0 0 u16 1\n u16 1 u8 0 253 u16 0 1 u8 1 4 0 0\n"
+                + "BHAV 4097 Wait\n u8 0 0 u16 1\n u16 0 u8 254 255 u16 5 0 0 0\n", 6, 8);
+            Assert.Empty(VMPieMenu.Build(vm, spinner, me));
+            spinner.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            vm.Tick();
+            Assert.Empty(me.Thread.Queue);
+            Assert.Equal(VMThread.MaxSteps, spinner.GetAttribute(0));
+        }
     }
 }
