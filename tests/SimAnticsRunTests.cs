@@ -238,5 +238,22 @@ namespace CYVEFEN.Tests
             Assert.Empty(me.Thread.Queue);
             Assert.Equal(VMThread.MaxSteps, spinner.GetAttribute(0));
         }
+
+        [Fact]
+        public void APlateEatenFromACounterComesIntoTheHandAndGoesBackWhenStopped()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            var table = File(vm, "servingtable.iff");
+            var plate = vm.Context.CreateObjectInstance(0xBF62F653, LotTilePos.OUT_OF_WORLD, Direction.NORTH).BaseObject;
+            table.PlaceInSlot(plate, 2, false, vm.Context);
+            var at = me.Position;
+            plate.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            vm.Tick();
+            Assert.Same(me, plate.Container);
+            Assert.Equal(at, me.Position);
+            me.Thread.CancelAction(me.Thread.ActiveAction.UID);
+            Assert.Same(plate, table.GetSlot(2));
+        }
     }
 }

@@ -83,12 +83,22 @@ namespace CYVEFEN.SimAntics.Engine
             if (a == null) return;
             if (a == ActiveAction) PellenorStopLog.Add((Entity?.Name ?? "?") + ": " + a.Name + " cancelled");
             Queue.Remove(a);
+            if (a == Running) End(a);
+        }
+
+        /// <summary>An action that ran is over: a plate taken from a counter and still in hand goes back.</summary>
+        private void End(VMQueuedAction action)
+        {
+            Stack.Clear();
+            Running = null;
+            if (action.Callee != null && Context != null) PellenorEat.PutBack(action.Callee, Context);
         }
 
         /// <summary>
         /// Per tick: an active action whose callee is gone ends; a newly active action starts (its
         /// start rules run, its routine is put on the stack); the routine runs until a step sleeps
-        /// or it returns, and then the action is done. An action without a routine stays queued.
+        /// or it returns, and then the action is done (as is one taken out of the queue while it
+        /// ran). An action without a routine stays queued.
         /// </summary>
         public void Tick()
         {
@@ -97,16 +107,15 @@ namespace CYVEFEN.SimAntics.Engine
             var action = ActiveAction;
             if (action != Running)
             {
-                Stack.Clear();
+                if (Running != null) End(Running);
                 Running = action;
                 if (action == null) return;
                 Begin(action);
             }
             if (Stack.Count == 0) return;
             if (Run(Stack) == VMPrimitiveExitCode.CONTINUE_NEXT_TICK) return;
-            Stack.Clear();
-            Running = null;
             Queue.Remove(action);
+            End(action);
         }
 
         /// <summary>
