@@ -255,5 +255,27 @@ namespace CYVEFEN.Tests
             me.Thread.CancelAction(me.Thread.ActiveAction.UID);
             Assert.Same(plate, table.GetSlot(2));
         }
+
+        [Fact]
+        public void APlayerChefsMealIsStampedWhenCookedAndPaidForWhenEaten()
+        {
+            var vm = Start();
+            vm.Tuning.SetTuning("pellenor", 0, 97, 0);
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            me.SetPersonData((CYVEFEN.SimAntics.Model.VMPersonDataVariable)PellenorProfession.First, PellenorChefMeal.ChefProf);
+            File(vm, "fridge.iff").PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            var meal = vm.Entities.Single(e => PellenorChefMeal.IsChefMeal(e) && PellenorChefMeal.Cook(e) == me.PersistID);
+            Assert.Same(File(vm, "servingtable.iff"), meal.Container);
+            // A guest eating it pays the cook the price of a plain full meal.
+            var guest = (VMAvatar)vm.Context.CreateObjectInstance(VMAvatar.TEMPLATE_PERSON, LotTilePos.FromBigTile(8, 9, 1), Direction.NORTH).BaseObject;
+            guest.PersistID = 1002;
+            Link.Budgets[1002] = 100;
+            guest.TSOState.Budget.Value = 100;
+            meal.PushUserInteraction(0, guest, vm.Context, false, new short[4]);
+            vm.Tick();
+            Assert.Equal(92u, Link.Budget(1002));
+            Assert.Equal(5008u, Link.Budget(me.PersistID));
+        }
     }
 }

@@ -332,10 +332,11 @@ namespace CYVEFEN.SimAntics.Engine
 
                 if (!Flag(food, PellenorChefMeal.Settled))
                 {
-                    // Settled is set before paying, so a later call for the same meal never
-                    // charges again. Boosted works the same way for the boost.
-                    SetFlag(food, PellenorChefMeal.Settled);
+                    // Settled is set once paid (the price of a settled serving is 0), so a later
+                    // call for the same meal never charges again. Boosted works the same way for
+                    // the boost.
                     Taken(vm, food, a);
+                    SetFlag(food, PellenorChefMeal.Settled);
                 }
                 if (!Flag(food, PellenorChefMeal.Boosted))
                 {
