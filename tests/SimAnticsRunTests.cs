@@ -277,5 +277,117 @@ namespace CYVEFEN.Tests
             Assert.Equal(92u, Link.Budget(1002));
             Assert.Equal(5008u, Link.Budget(me.PersistID));
         }
+
+        [Fact]
+        public void APlanterIsPlantedGrowsHourByHourAndIsHarvestedWhenRipe()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            var plot = File(vm, "farmplot.iff");
+            plot.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(me.PersistID, PellenorFarm.Planter(plot));
+            Assert.Equal(7, plot.GetAttribute(6));
+            // Not ripe yet: nothing to harvest.
+            plot.PushUserInteraction(1, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(1, plot.GetAttribute(PellenorFarm.CropAttr));
+            for (int i = 0; i < 7 * 1800; i++) vm.Tick();
+            plot.PushUserInteraction(1, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(0, plot.GetAttribute(PellenorFarm.CropAttr));
+            Assert.Equal(3, me.Thread.TempRegisters[0]);
+        }
+
+        [Fact]
+        public void APaintingCutMidwayGoesOnFromItsFrameAndFinishedGoesToTheArtist()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            me.SetPersonData((CYVEFEN.SimAntics.Model.VMPersonDataVariable)PellenorProfession.First, PellenorArt.ArtistProf);
+            var easel = File(vm, "easel.iff");
+            easel.SetAttribute(0, 4);
+            PellenorArt.SetPick(easel, PellenorArt.Paintings[0], 120);
+            easel.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            for (int i = 0; i < 40; i++) vm.Tick();
+            me.Thread.CancelAction(me.Thread.ActiveAction.UID);
+            RunOut(vm, me);
+            Assert.Equal(40, easel.GetAttribute(PellenorMoney.FRAME));
+            easel.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            int ticks = 0;
+            for (; ticks < 200 && me.Thread.Queue.Count > 0; ticks++) vm.Tick();
+            Assert.Equal(50, ticks);
+            Assert.Equal(0u, PellenorArt.Pick(easel));
+            Assert.Equal(PellenorArt.Paintings[0], Link.Inventory[me.PersistID].Single().GUID);
+            // Selling it pays at once: the payout cheer is left out.
+            easel.PushUserInteraction(1, me, vm.Context, false, new short[4]);
+            vm.Tick();
+            Assert.Empty(me.Thread.Queue);
+        }
+
+        [Fact]
+        public void AtACraftingBenchOnlyACrafterRollsTheRareTopValue()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            // Roll 0..1 twenty times, adding the rolls up in temp 1.
+            var bench = Make(vm, "craftingworkbench.iff", "OBJD 1 Bench\n u32 0x43524654 u16 0 1 1 0 u16 0\nTTAB 1 Bench\n u16 1 u16 4096 0 u32 0 0\n"
+                + "TTAs 1 Bench\n u16 1 \"Craft\"\nBHAV 4096 Craft\n u8 0 1 u16 4\n u16 11 u8 1 253 u16 0 u8 3 0 u16 2 0\n"
+                + " u16 1 u8 2 253 u16 1 0 u8 1 3 3 0\n u16 1 u8 3 253 u16 0 1 u8 1 2 0 0\n u16 1 u8 0 254 u16 0 20 u8 7 2 0 0\n", 5, 8);
+            bench.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(0, me.Thread.TempRegisters[1]);
+            me.SetPersonData((CYVEFEN.SimAntics.Model.VMPersonDataVariable)PellenorProfession.First, PellenorCraft.CrafterProf);
+            bench.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.True(me.Thread.TempRegisters[1] > 0);
+        }
+
+        [Fact]
+        public void AMaidSentToFeedAnObjectFeedsItFree()
+        {
+            var vm = Start();
+            vm.Tick();
+            vm.Tick();
+            var maid = vm.Entities.OfType<VMAvatar>().Single(a => a.PellenorStaffOf == File(vm, "trashcan.iff").ObjectID);
+            // Feeding costs 5 (the feeder to the city), then marks the tank fed (attribute 0).
+            var tank = Make(vm, "fishtank.iff", "OBJD 1 Tank\n u32 0x46495348 u16 0 1 1 0 u16 0\nTTAB 1 Tank\n u16 1 u16 4096 0 u32 0 0\n"
+                + "TTAs 1 Tank\n u16 1 \"Feed Fish\"\nBHAV 4096 Interaction - Feed Fish\n u8 0 0 u16 2\n u16 5 u8 1 255 i16 5 u8 0 1 0 0 0 0\n"
+                + " u16 1 u8 254 253 u16 0 1 u8 0 4 0 0\n", 6, 8);
+            Assert.True(PellenorMaid.Do(vm, maid, tank, 0));
+            RunOut(vm, maid);
+            Assert.Equal(1, tank.GetAttribute(0));
+        }
+
+        [Fact]
+        public void AFishingSpotRollsACatchOfKindFourToSix()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            // Fish until something bites, at most 100 tries.
+            var pond = Make(vm, "pond.iff", "OBJD 1 Pond\n u32 0x504F4E44 u16 0 1 1 0 u16 0\nTTAB 1 Pond\n u16 1 u16 4096 0 u32 0 0\n"
+                + "TTAs 1 Pond\n u16 1 \"Fish\"\nBHAV 4096 Fish\n u8 0 1 u16 3\n u16 12 u8 254 1 u8 3 0 0 0 0 0 0 0\n"
+                + " u16 1 u8 2 253 u16 0 1 u8 1 2 0 0\n u16 1 u8 0 255 u16 0 100 u8 7 2 0 0\n", 16, 14);
+            pond.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.InRange(me.Thread.TempRegisters[0], 4, 6);
+        }
+
+        [Fact]
+        public void AWateringCutMidwayCountsThePartPoured()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            var flowers = File(vm, "flowersoutdoor.iff");
+            flowers.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            for (int i = 0; i < 15; i++) vm.Tick();
+            me.Thread.CancelAction(me.Thread.ActiveAction.UID);
+            int ticks = 0;
+            for (; ticks < 100 && me.Thread.Queue.Count > 0; ticks++) vm.Tick();
+            // Half of the 30 frames poured; the can is not put down after the cut.
+            Assert.Equal(50, flowers.GetAttribute(1));
+            Assert.Equal(1, ticks);
+            Assert.Equal(0, flowers.GetAttribute(PellenorMoney.MOVE));
+        }
     }
 }

@@ -4,7 +4,7 @@ namespace CYVEFEN.SimAntics.Engine
 {
     /// <summary>
     /// One running routine: who runs it, on what, whose code, its arguments and locals, the step it
-    /// is at and how many ticks that step still sleeps.
+    /// is at, how many ticks that step still sleeps and what it animates.
     /// </summary>
     public class VMStackFrame
     {
@@ -21,5 +21,7 @@ namespace CYVEFEN.SimAntics.Engine
         public short[] Locals = new short[0];
         public int InstructionPointer;
         public int Wait = -1;
+        /// <summary>The animation an Animate Sim step is playing, while it plays.</summary>
+        public VMAnimationState Animation;
     }
 }

@@ -77,11 +77,20 @@ namespace CYVEFEN.SimAntics.Engine
             return !PellenorMoney.Allowed(vm, av, action, av.AvatarState.Permissions, owner != null && owner.OwnerID != 0 && owner.OwnerID == av.PersistID);
         }
 
+        /// <summary>
+        /// Takes an action out of the queue; a running action that is animating is asked to stop
+        /// instead (NotifyIdle), and its animation cuts at the next tick.
+        /// </summary>
         public void CancelAction(ushort uid)
         {
             var a = Queue.FirstOrDefault(x => x.UID == uid);
             if (a == null) return;
             if (a == ActiveAction) PellenorStopLog.Add((Entity?.Name ?? "?") + ": " + a.Name + " cancelled");
+            if (a == Running && Stack.Count > 0 && Stack[Stack.Count - 1].Animation != null)
+            {
+                a.NotifyIdle = true;
+                return;
+            }
             Queue.Remove(a);
             if (a == Running) End(a);
         }

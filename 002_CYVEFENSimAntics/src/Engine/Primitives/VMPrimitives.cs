@@ -15,6 +15,10 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
         public const ushort RemoveObjectInstance = 7;
         public const ushort PlaceInSlot = 8;
         public const ushort SetToNext = 9;
+        public const ushort AnimateSim = 10;
+        public const ushort RandomNumber = 11;
+        public const ushort FarmStep = 12;
+        public const ushort FinishPainting = 13;
 
         /// <summary>Runs one primitive step; an opcode with no primitive is an error.</summary>
         public static VMPrimitiveExitCode Execute(VMStackFrame frame, VMInstruction inst)
@@ -32,6 +36,10 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
                 case RemoveObjectInstance: return VMRemoveObjectInstance.Execute(frame, o);
                 case PlaceInSlot: return VMPlaceInSlot.Execute(frame, o);
                 case SetToNext: return VMSetToNext.Execute(frame, o);
+                case AnimateSim: return VMAnimateSim.Execute(frame, o);
+                case RandomNumber: return VMRandomNumber.Execute(frame, o);
+                case FarmStep: return VMFarmStep.Execute(frame, o);
+                case FinishPainting: return VMFinishPainting.Execute(frame, o);
                 default: return VMPrimitiveExitCode.ERROR;
             }
         }

@@ -8,8 +8,8 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
     /// Transfer Funds: moves money between the caller, the stack object (a sim, or an object's
     /// owner; nobody is the city) and the city. Operand: int16 amount data, byte amount scope (as
     /// Expression's), byte VMTransferFundsType, byte VMTransferFundsExpenseType. A community lot's
-    /// buffet is free; a payout to the caller shrinks when repeated and goes to the maker of what
-    /// was sold. The server's global link moves the money; false when the payer can't pay.
+    /// buffet is free, as is what staff sent to feed an object feed it; a payout to the caller
+    /// shrinks when repeated and goes to the maker of what was sold. The server's global link moves the money; false when the payer can't pay.
     /// </summary>
     public static class VMTransferFunds
     {
@@ -21,7 +21,7 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
             int amount = VMExpression.Get(frame, o[2], BitConverter.ToUInt16(o, 0));
             var type = (VMTransferFundsType)o[3];
             var kind = (VMTransferFundsExpenseType)o[4];
-            if (PellenorChef.FreeBuffet(frame, type)) return VMPrimitiveExitCode.RETURN_TRUE;
+            if (PellenorChef.FreeBuffet(frame, type) || PellenorMaid.Feeding(frame)) return VMPrimitiveExitCode.RETURN_TRUE;
             var me = frame.Caller as VMAvatar;
             uint mine = me?.PersistID ?? 0;
             uint theirs = Payer(frame.StackObject);
