@@ -389,5 +389,27 @@ namespace CYVEFEN.Tests
             Assert.Equal(1, ticks);
             Assert.Equal(0, flowers.GetAttribute(PellenorMoney.MOVE));
         }
+
+        [Fact]
+        public void AStoveCatchesFireOnlyWithNoChefHiredToIt()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            var stove = File(vm, "stove.iff");
+            System.Func<bool> cookUntilFire = () =>
+            {
+                for (int i = 0; i < 60; i++)
+                {
+                    stove.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+                    RunOut(vm, me);
+                    if (vm.Entities.Any(e => e.Object?.OBJ.GUID == 0x46495245)) return true;
+                }
+                return false;
+            };
+            Assert.False(cookUntilFire());
+            // Nobody hired to it (no look in attribute 40).
+            stove.SetAttribute(40, 0);
+            Assert.True(cookUntilFire());
+        }
     }
 }

@@ -19,6 +19,7 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
         public const ushort RandomNumber = 11;
         public const ushort FarmStep = 12;
         public const ushort FinishPainting = 13;
+        public const ushort Burn = 14;
 
         /// <summary>Runs one primitive step; an opcode with no primitive is an error.</summary>
         public static VMPrimitiveExitCode Execute(VMStackFrame frame, VMInstruction inst)
@@ -40,6 +41,7 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
                 case RandomNumber: return VMRandomNumber.Execute(frame, o);
                 case FarmStep: return VMFarmStep.Execute(frame, o);
                 case FinishPainting: return VMFinishPainting.Execute(frame, o);
+                case Burn: return VMBurn.Execute(frame, o);
                 default: return VMPrimitiveExitCode.ERROR;
             }
         }
