@@ -5,10 +5,9 @@ namespace CYVEFEN.SimAntics.Primitives
     /// </summary>
     public enum VMTransferFundsType
     {
-        FromMaxisToMe,
-        FromMeToMaxis,
+        FromCityToMe,
+        MeToMaxis,
         FromMeToStackObject,
-        FromStackObjectToMe,
-        MeToMaxis = FromMeToMaxis
+        FromStackObjectToMe
     }
 }

@@ -28,8 +28,8 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
             uint from, to;
             switch (type)
             {
-                case VMTransferFundsType.FromMaxisToMe: from = City; to = mine; break;
-                case VMTransferFundsType.FromMeToMaxis: from = mine; to = City; break;
+                case VMTransferFundsType.FromCityToMe: from = City; to = mine; break;
+                case VMTransferFundsType.MeToMaxis: from = mine; to = City; break;
                 case VMTransferFundsType.FromMeToStackObject: from = mine; to = theirs; break;
                 case VMTransferFundsType.FromStackObjectToMe: from = theirs; to = mine; break;
                 default: return VMPrimitiveExitCode.ERROR;
