@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using CYVEFEN.LotView.Model;
@@ -21,6 +22,12 @@ namespace CYVEFEN.SimAntics
     public class VM
     {
         public static bool UseWorld = true;
+        /// <summary>The longest tick of all threads, of the light, and of one object's thread
+        /// (stopwatch ticks), and that object's name, since the perf log last took them.</summary>
+        public static long PellenorSlowSched, PellenorSlowLight, PellenorSlowEntTicks;
+        public static string PellenorSlowEnt = "";
+        /// <summary>Whether the drawn positions hold between ticks ("vm.fraction.hold").</summary>
+        public static bool PellenorHoldFraction = true;
 
         public VMContext Context;
         public List<VMEntity> Entities = new List<VMEntity>();
@@ -36,6 +43,8 @@ namespace CYVEFEN.SimAntics
         public VMNetDriver Driver;
         /// <summary>True while the server's per-tick rules run.</summary>
         public bool ServerTicking;
+        /// <summary>Whether the lot is loaded (LotLoaded has run).</summary>
+        public bool Ready;
 
         private Dictionary<short, VMEntity> ObjectsById = new Dictionary<short, VMEntity>();
         private short NextObjectID = 1;
@@ -73,6 +82,14 @@ namespace CYVEFEN.SimAntics
         {
             VMEntity e;
             return ObjectsById.TryGetValue(id, out e) ? e : null;
+        }
+
+        /// <summary>The entity with this persist id (null for 0 or none).</summary>
+        public VMEntity GetObjectByPersist(uint pid)
+        {
+            if (pid == 0) return null;
+            foreach (var e in Entities) if (e.PersistID == pid) return e;
+            return null;
         }
 
         public VMAvatar GetAvatarByPersist(uint pid)
@@ -130,6 +147,7 @@ namespace CYVEFEN.SimAntics
         {
             PellenorPlantFence.InitStyles();
             PellenorPlantFence.LoadFix(this);
+            Ready = true;
         }
 
         /// <summary>
@@ -143,7 +161,16 @@ namespace CYVEFEN.SimAntics
             Context.UpdateRooms();
             Scheduler.CurrentTickID++;
             bool minute = Context.Clock.Tick();
-            foreach (var e in Entities.ToArray()) if (!e.Dead) e.Thread?.Tick();
+            long sched = Stopwatch.GetTimestamp();
+            foreach (var e in Entities.ToArray())
+            {
+                if (e.Dead || e.Thread == null) continue;
+                long t = Stopwatch.GetTimestamp();
+                e.Thread.Tick();
+                t = Stopwatch.GetTimestamp() - t;
+                if (t > PellenorSlowEntTicks) { PellenorSlowEntTicks = t; PellenorSlowEnt = e.Name; }
+            }
+            PellenorSlowSched = Math.Max(PellenorSlowSched, Stopwatch.GetTimestamp() - sched);
             ServerTicking = IsServer;
             try
             {

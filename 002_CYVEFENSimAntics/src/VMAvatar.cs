@@ -31,6 +31,8 @@ namespace CYVEFEN.SimAntics
         public bool PellenorHasRest = true;
         public bool PellenorHasTired = true;
         public bool PellenorHasVisit2 = true;
+        /// <summary>Times a sim was hurried, since the perf log last took them.</summary>
+        public static int PellenorStatHurry;
 
         private short[] PersonData = new short[PersonDataCount];
         private short[] MotiveData = new short[16];

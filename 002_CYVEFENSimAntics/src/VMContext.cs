@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CYVEFEN.Content;
 using CYVEFEN.Files.Formats.IFF.Chunks;
+using CYVEFEN.LotView;
 using CYVEFEN.LotView.Model;
 using CYVEFEN.SimAntics.Entities;
 using CYVEFEN.SimAntics.Model;
@@ -31,6 +32,10 @@ namespace CYVEFEN.SimAntics
         /// <summary>Lifts asked for a group's next placement.</summary>
         public static Dictionary<VMMultitileGroup, short> PellenorAsked = new Dictionary<VMMultitileGroup, short>();
         public static bool PellenorSpill;
+        /// <summary>How near (tiles) a light spills to ("spill.near").</summary>
+        public static float PellenorSpillNear = 5f;
+        /// <summary>The lot's view, when it has one.</summary>
+        public World World;
 
         public VMContext(VM vm)
         {
@@ -51,6 +56,16 @@ namespace CYVEFEN.SimAntics
             short h;
             var guid = e?.Object?.OBJ?.GUID ?? 0;
             return PellenorHeights.TryGetValue(guid, out h) ? h : (short)0;
+        }
+
+        /// <summary>
+        /// Whether an object may stand lifted off the floor: a loose single-tile object (not a
+        /// sim, not held in a slot), as only those can stand on a surface.
+        /// </summary>
+        public static bool PellenorMayLift(VMEntity e)
+        {
+            return e is VMGameObject && !e.Dead && e.Container == null
+                && (e.MultitileGroup == null || e.MultitileGroup.Objects.Count <= 1);
         }
 
         public static void PellenorAsk(VMMultitileGroup g, short lift)

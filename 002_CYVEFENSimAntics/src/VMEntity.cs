@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CYVEFEN.Content;
 using CYVEFEN.Files.Formats.IFF.Chunks;
+using CYVEFEN.HIT;
 using CYVEFEN.LotView.Components;
 using CYVEFEN.LotView.Model;
 using CYVEFEN.SimAntics.Engine;
@@ -45,6 +46,8 @@ namespace CYVEFEN.SimAntics
         /// <summary>The upgrade level whose tuning the object runs with.</summary>
         public int TuningLevel;
 
+        private static int PellenorSoundsTaken;
+
         protected short[] Attributes = new short[0];
         protected short[] ObjectData = new short[(int)VMStackObjectVariable.Count];
         protected List<VMEntity> Contained = new List<VMEntity>();
@@ -62,6 +65,8 @@ namespace CYVEFEN.SimAntics
             TreeTableStrings = res.Get<TTAs>(obj.OBJ.TreeTableID);
             Slots = res.Get<SLOT>(obj.OBJ.SlotID);
             EntryPoints = obj.OBJ.EntryPoints ?? new OBJfFunctionEntry[0];
+            ObjectData[(int)VMStackObjectVariable.Flags] = (short)obj.OBJ.Flags;
+            ObjectData[(int)VMStackObjectVariable.WallPlacementFlags] = (short)obj.OBJ.WallPlacementFlags;
         }
 
         public VMPlatformState TSOState
@@ -128,6 +133,15 @@ namespace CYVEFEN.SimAntics
         public static uint PellenorActsAs(OBJD def)
         {
             return def == null ? 0 : def.GUID;
+        }
+
+        /// <summary>The sound events played since the last take, for the perf log.</summary>
+        public static string PellenorSoundTake()
+        {
+            var played = HITVM.Get().Played;
+            var since = played.Skip(PellenorSoundsTaken).ToList();
+            PellenorSoundsTaken = played.Count;
+            return "sounds=" + since.Count + (since.Count > 0 ? " " + string.Join(",", since) : "");
         }
 
         public int TotalSlots()

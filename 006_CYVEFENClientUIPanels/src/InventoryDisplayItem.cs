@@ -1,14 +1,11 @@
-using CYVEFEN.Client.Controllers;
 using CYVEFEN.Client.UI.Controls;
 using CYVEFEN.Client.UI.Framework;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using CYVEFEN.Files.Formats.tsodata;
 using CYVEFEN.Content;
 using CYVEFEN.SimAntics;
 using CYVEFEN.Client.UI.Panels.LotControls;
-using CYVEFEN.Client.Model;
 using CYVEFEN.SimAntics.Entities;
 
 namespace CYVEFEN.Client.UI.Panels

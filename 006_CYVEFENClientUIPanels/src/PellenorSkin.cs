@@ -638,7 +638,7 @@ namespace CYVEFEN.Client.UI.Panels
             img.SetSize(Math.Max(w, margin * 2 + 1), Math.Max(h, margin * 2 + 1));
         }
 
-        public static Texture2D Button(string name, int fw, int fh, float radius, Vector4[] fill, Vector4[] border, Action<Vector4[], int, int, int> glyph)
+        public static Texture2D Button(string name, int fw, int fh, float radius, Vector4[] fill, Vector4[] border, Action<Vector4[], int, int, int> glyph = null)
         {
             // The key holds all four fill/border pairs; fill and border need at least four
             // entries.

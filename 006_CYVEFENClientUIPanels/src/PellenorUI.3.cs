@@ -682,7 +682,7 @@ namespace CYVEFEN.Client.UI.Panels
         /// A button texture with an optional icon from own/. The x icon gets its own sizing and
         /// colour unless the button is toned.
         /// </summary>
-        public static Texture2D MakeButton(int w, int h, float r, string iconFile, float iconSize, bool tone, float iconLeft = -1f)
+        public static Texture2D MakeButton(int w, int h, float r, string iconFile, float iconSize, bool tone = false, float iconLeft = -1f)
         {
             float[] ipx = null;
             int iw = 0, ih = 0;

@@ -132,7 +132,7 @@ namespace CYVEFEN.Client.UI.Panels
 		/// <summary>
 		/// A captioned button, with room for the icon when there is one.
 		/// </summary>
-		public static UIButton WordButton(string text, int w, int h, string iconFile) {
+		public static UIButton WordButton(string text, int w, int h, string iconFile = null) {
 			UIButton b = new UIButton(MakeButton(w, h, 7f, iconFile, 15f, true, 9f));
 			b.Width = w;
 			b.Caption = text;

@@ -228,7 +228,7 @@ namespace CYVEFEN.Client.UI.Panels
                     Pressed[id] = shown;
                     // The press is deferred to the next update instead of running during the
                     // build.
-                    Common.Utils.GameThread.NextUpdate( delegate( CYVEFEN.Common.Rendering.Framework.Model.UpdateState state ) { mine.RemoveProxy(); } );
+                    Common.Utils.GameThread.NextUpdate( delegate( CYVEFEN.Common.Rendering.Framework.Model.UpdateState state ) { Press( mine ); } );
                 }
                 else if( verb == "hide" || verb == "put" )
                 {
@@ -323,7 +323,7 @@ namespace CYVEFEN.Client.UI.Panels
                     UIButton under = null;
                     string target = line.A("click", null);
                     // Clicks starting "pellenor:" name a special action, not a panel member.
-                    string special = target != null && target.StartsWith( "pellenor:", System.StringComparison.OrdinalIgnoreCase ) ? target.Substring( 5 ) : null;
+                    string special = target != null && target.StartsWith( "pellenor:", System.StringComparison.OrdinalIgnoreCase ) ? target.Substring( "pellenor:".Length ) : null;
                     string[] cycle = line.A("cycle", null) != null ? line.A("cycle", null).Split( '|' ) : null;
                     if( cycle != null ) foreach( string id in cycle )
                     {

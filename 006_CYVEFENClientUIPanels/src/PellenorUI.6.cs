@@ -112,7 +112,7 @@ namespace CYVEFEN.Client.UI.Panels
             var key = "ui/btn/" + name + "/" + w + "x" + h + "/" + r + "/" + iconScale + "/" + (icon != null ? icon.GetHashCode() : 0) + "/" + (fileMask != null ? fileMask.GetHashCode() : 0) + "/" + flat + selA + "/" + overA + "/" + swatch + "/" + tone + "/" + iconLeft + "/" + toneEdge + "/" + toneEdgeA + "/" + toneCol + "/" + iconDy + "/" + iconSel + PellenorSkin.Key(btn) + PellenorSkin.Key(acc) + PellenorSkin.Key(over) + PellenorSkin.Key(edge) + PellenorSkin.Key(text);
             // The four state frames sit side by side in one buffer w*4 wide. The second delegate
             // rebuilds the texture at scale factor tf with every pixel measure scaled.
-            return PellenorSkin.Twin(PellenorSkin.Make(key), w * 4, h, (buf) =>
+            return PellenorSkin.Twin(PellenorSkin.Make(key, w * 4, h, (buf) =>
             {
                 // State order is 0 rest, 1 selected, 2 over, 3 disabled. The selected fill is the
                 // accent darkened to 85%.
@@ -204,7 +204,7 @@ namespace CYVEFEN.Client.UI.Panels
                                 oa);
                         }
                 }
-            },
+            }),
             (tf) => ButtonTexture(PellenorSkin.Px(w, tf), PellenorSkin.Px(h, tf), r * tf, icon, iconScale * tf, name, fileMask, fileW, fileH,
                 iconSize * tf, flat, selA, overA, swatch, tone, iconLeft >= 0f ? iconLeft * tf : -1f,
                 toneEdge, toneEdgeA, toneCol, iconDy * tf, iconSel));

@@ -13,7 +13,6 @@ namespace CYVEFEN.Client.UI.Panels
         public static void Tick(CYVEFEN.Common.Rendering.Framework.Model.UpdateState state)
         {
             TickState = state;
-            try { PellenorPreview.Tick(); } catch (System.Exception) { }
             CYVEFEN.UI.Controls.UIColorPicker.PellenorFields = PellenorLive.F("picker.new", 1f) > 0f;
             CYVEFEN.LotView.Components.ParticleComponent.PellenorCount = PellenorLive.F("weather.count", 3f);
             CYVEFEN.LotView.Components.ParticleComponent.PellenorRainLength = PellenorLive.F("weather.rain.len", 2f);

@@ -1,22 +1,14 @@
-using CYVEFEN.Client.Controllers;
 using CYVEFEN.Client.UI.Controls;
 using CYVEFEN.Client.UI.Framework;
-using CYVEFEN.Client.UI.Panels.EODs;
 using CYVEFEN.Client.Utils;
-using CYVEFEN.Common.Domain;
-using CYVEFEN.Common.Domain.RealestateDomain;
-using CYVEFEN.Common.Domain.Shards;
 using CYVEFEN.Common.Rendering.Framework.IO;
 using CYVEFEN.Common.Rendering.Framework.Model;
 using CYVEFEN.Common.Utils;
 using CYVEFEN.Files.RC;
-using CYVEFEN.Files.Utils;
 using CYVEFEN.LotView;
 using CYVEFEN.LotView.Components;
-using CYVEFEN.LotView.Facade;
 using CYVEFEN.LotView.Model;
 using CYVEFEN.LotView.Utils;
-using CYVEFEN.Server.Protocol.Gluon.Model;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
@@ -29,77 +21,39 @@ namespace CYVEFEN.Client.UI.Panels
 {
     public static partial class PellenorUI
     {
-        static Dictionary<string, List<Line>> Sections = new Dictionary<string, List<Line>>();
-        static List<PanelState> Panels = new List<PanelState>();
-        static Dictionary<string, int> TabSel = new Dictionary<string, int>();
         static string LastText = null;
         public static int Version = 0;
         public static bool HideTitle = false;
-        /// <summary>
-        /// Both spellings of gray map to the same hex colour.
-        /// </summary>
-        static readonly Dictionary<string, string> Colours = new Dictionary<string, string>
-        { {"red","ff5a5a"}, {"green","7fe07f"}, {"yellow","f0e060"}, {"cyan","7fe0ff"}, {"magenta","ff8ee0"}, {"orange","ffb060"}, {"gray","b0b8c4"}, {"grey","b0b8c4"} };
 
-        static Dictionary<uint, CYVEFEN.Common.DataService.Model.Avatar> StaffKnown = new Dictionary<uint, CYVEFEN.Common.DataService.Model.Avatar>();
-        static HashSet<uint> StaffAsked = new HashSet<uint>();
-        static Dictionary<uint, int> StaffAskTick = new Dictionary<uint, int>();
-
-        static HashSet<string> MenuOpen = new HashSet<string>();
-
-        static Dictionary<string, string> Views = new Dictionary<string, string>();
+        static Dictionary<string, string> Views = null;
 
         public static bool HidePanelOpen = false;
 
-        static Dictionary<string, float[]> IconMasks = new Dictionary<string, float[]>();
-        static Dictionary<string, Point> IconSizes = new Dictionary<string, Point>();
-        static HashSet<string> IconAsked = new HashSet<string>();
-
-        static readonly Vector2 Away = new Vector2(-3000, 0);
-
-        static FieldInfo ClickField = null;
-        static readonly Dictionary<string, string> Pressed = new Dictionary<string, string>()
-        {
-            {"UIButton","Down"}, {"UIImageButton","Pressed"}, {"UIThumbButton","Pressed"}
-        };
         static bool F9Was = false;
         static bool MouseWas = false;
         static DateTime DesignAuto = DateTime.MinValue;
         static DateTime VersionAsk = DateTime.MinValue;
         static DateTime ScaleAsk = DateTime.MinValue;
-        static DateTime AwayInput = DateTime.MinValue;
         static DateTime AwaySent = DateTime.MinValue;
-        static int AwayState = 0;
         static uint AwayFor = 0;
 
         static int WheelWas = 0;
         static bool WheelKnown = false;
-        static int ReportIn = -1;
         static UpdateState TickState = null;
         static bool Reloading = false;
         public static bool DesignOn = false;
         static DateTime DesignNext = DateTime.MinValue;
-        public static int ShotIn = -1;
-        static Stopwatch PerfWatch = null;
-        static long PerfLastDraw = 0;
         static long PerfWindow = 0;
         static int PerfFrames = 0;
         static int PerfLong25 = 0, PerfLong50 = 0, PerfLong100 = 0;
         static int PerfUpdates = 0;
         static int PerfG0 = 0, PerfG1 = 0, PerfG2 = 0;
         static double PerfMax = 0;
-        static int[] PerfLast = new int[] { 0, 0, 0 };
         public static long PerfMaxUpdate = 0, PerfMaxDraw = 0, PerfMaxVm = 0, PerfDrawSum = 0, PerfMaxSound = 0;
         static object PellenorAckSeen1 = null, PellenorAckSeen2 = null;
-        public static string PellenorAckState = "idle";
-        static float SweepLast = 0;
-        static float SweepStrengthWas = 0;
-        static int SweepStep = 0;
         static int SweepPhase = 0;
-        static int SweepWait = 0;
         static int SweepMapWas = 0;
         static int SweepFrames = 0;
-        public static string ReportNote = null;
         static UILabel ToastLabel = null;
         static UIImage ToastBack = null;
         static int ToastLeft = 0;

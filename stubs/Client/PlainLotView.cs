@@ -14,9 +14,6 @@ namespace CYVEFEN.Client.Rendering
 {
     public class PlainLotView
     {
-        /// <summary>Where Debian's fonts-dejavu-core puts the font.</summary>
-        public const string FontFile = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
-
         private VM Vm;
         private Texture2D Pixel;
         private FontSystem Fonts;
@@ -33,8 +30,7 @@ namespace CYVEFEN.Client.Rendering
             {
                 Pixel = new Texture2D(gd, 1, 1);
                 Pixel.SetData(new[] { Color.White });
-                Fonts = new FontSystem();
-                Fonts.AddFont(File.ReadAllBytes(FontFile));
+                Fonts = CYVEFEN.Client.UI.Framework.TextStyle.Fonts;
             }
             var arch = Vm.Context.Architecture;
             var small = Fonts.GetFont(12);

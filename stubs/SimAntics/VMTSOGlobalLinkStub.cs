@@ -1,6 +1,6 @@
-// Stands in for the city server behind the lot's global link (money, inventory tokens and
-// inventory), which is not part of this client. It keeps every budget and token in memory and
-// answers from that state at once.
+// Stands in for the city server behind the lot's global link (money, inventory tokens,
+// inventory and persist ids of new objects), which is not part of this client. It keeps every
+// budget and token in memory and answers from that state at once.
 using System;
 using System.Collections.Generic;
 using CYVEFEN.SimAntics.Entities;
@@ -125,6 +125,18 @@ namespace CYVEFEN.SimAntics.Engine.TSOTransaction
             int at = item != null && Inventory.TryGetValue(ownerPID, out list) ? list.FindIndex(i => i.ObjectPID == item.ObjectPID) : -1;
             if (at >= 0) Inventory[ownerPID][at] = item;
             callback?.Invoke(at >= 0);
+        }
+
+        public void RemoveFromInventory(VM vm, uint ownerPID, uint objectPID, Action<bool> callback)
+        {
+            List<VMInventoryItem> list;
+            bool found = Inventory.TryGetValue(ownerPID, out list) && list.RemoveAll(i => i.ObjectPID == objectPID) > 0;
+            callback?.Invoke(found);
+        }
+
+        public void RegisterNewObject(VM vm, VMEntity obj, Action<short, uint> callback)
+        {
+            callback?.Invoke(obj.ObjectID, NextPID++);
         }
     }
 }

@@ -9,6 +9,11 @@ namespace CYVEFEN.SimAntics.Model
         DirtyLevel = 1,
         LightingContribution = 2,
         UseCount = 3,
-        Count = 4
+        /// <summary>Object flags; 4 = placed against a wall or the ceiling.</summary>
+        Flags = 4,
+        /// <summary>The wall sides an object hangs on (low 4 bits).</summary>
+        WallPlacementFlags = 5,
+        /// <summary>How many values there are (room up to 63, which hiding reads as the ceiling flags).</summary>
+        Count = 64
     }
 }

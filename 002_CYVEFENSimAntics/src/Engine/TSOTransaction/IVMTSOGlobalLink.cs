@@ -6,7 +6,8 @@ namespace CYVEFEN.SimAntics.Engine.TSOTransaction
 {
     /// <summary>
     /// The server's line to the city: money between players (uint.MaxValue is the city's bank),
-    /// inventory tokens and moving objects to inventory. Clients have none (null).
+    /// inventory tokens, moving objects to and from inventory and persist ids for new objects.
+    /// Clients have none (null).
     /// </summary>
     public interface IVMTSOGlobalLink
     {
@@ -23,5 +24,11 @@ namespace CYVEFEN.SimAntics.Engine.TSOTransaction
 
         /// <summary>Writes an inventory object back (by its ObjectPID); false when the owner has no such object.</summary>
         void SetInventoryItem(VM vm, uint ownerPID, VMInventoryItem item, Action<bool> callback);
+
+        /// <summary>Takes an object out of a player's inventory (it is placed on the lot); false when the owner has no such object.</summary>
+        void RemoveFromInventory(VM vm, uint ownerPID, uint objectPID, Action<bool> callback);
+
+        /// <summary>Gives a newly bought object its persist id: the callback gets its object id and the new id.</summary>
+        void RegisterNewObject(VM vm, VMEntity obj, Action<short, uint> callback);
     }
 }

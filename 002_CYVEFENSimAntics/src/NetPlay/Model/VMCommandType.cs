@@ -21,6 +21,11 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
         PellenorFridge = 14,
         ChatParam = 15,
         MoveObject = 16,
-        Architecture = 17
+        Architecture = 17,
+        BuyObject = 18,
+        PlaceInventory = 19,
+        SetRoof = 20,
+        PellenorRowLink = 21,
+        Interaction = 22
     }
 }

@@ -30,6 +30,11 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
             { VMCommandType.ChatParam, () => new VMNetChatParamCmd() },
             { VMCommandType.MoveObject, () => new VMNetMoveObjectCmd() },
             { VMCommandType.Architecture, () => new VMNetArchitectureCmd() },
+            { VMCommandType.BuyObject, () => new VMNetBuyObjectCmd() },
+            { VMCommandType.PlaceInventory, () => new VMNetPlaceInventoryCmd() },
+            { VMCommandType.SetRoof, () => new VMNetSetRoofCmd() },
+            { VMCommandType.PellenorRowLink, () => new VMNetPellenorRowLinkCmd() },
+            { VMCommandType.Interaction, () => new VMNetInteractionCmd() },
         };
 
         private static readonly Dictionary<Type, VMCommandType> Ids = new Dictionary<Type, VMCommandType>();

@@ -1,29 +1,37 @@
+using System.Collections.Generic;
+using System.Diagnostics;
 using CYVEFEN.Client.UI.Framework;
 using CYVEFEN.Client.UI.Screens;
+using CYVEFEN.Common.Rendering.Framework;
 using CYVEFEN.Common.Rendering.Framework.Model;
 using CYVEFEN.Common.Utils;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 namespace CYVEFEN.Client
 {
     /// <summary>
-    /// The game window. Its Update and Draw drive the screen manager, GameFacade.Screens.
+    /// The game window. Its Update and Draw drive the screen manager, GameFacade.Screens: Update reads the input into
+    /// an UpdateState, runs the work queued on GameThread and updates the current screen; Draw runs the screen's
+    /// PreDraw pass (render targets) and then its Draw pass.
     /// </summary>
     public class CYVEFENGame : Game
     {
         private GraphicsDeviceManager Graphics;
-        private SpriteBatch Batch;
+        private UISpriteBatch Batch;
         private UpdateState State = new UpdateState();
+        private KeyboardState KeysWere;
+        /// <summary>Characters from the window's text input since the last Update.</summary>
+        private List<char> Typed = new List<char>();
 
         public CYVEFENGame()
         {
             Graphics = new GraphicsDeviceManager(this);
-            Graphics.PreferredBackBufferWidth = 1024;
-            Graphics.PreferredBackBufferHeight = 768;
+            Graphics.PreferredBackBufferWidth = GlobalSettings.Default.GraphicsWidth;
+            Graphics.PreferredBackBufferHeight = GlobalSettings.Default.GraphicsHeight;
             IsMouseVisible = true;
             Window.Title = "CYVEFEN";
+            Window.TextInput += (sender, e) => Typed.Add(e.Character);
             GameFacade.Game = this;
         }
 
@@ -31,26 +39,56 @@ namespace CYVEFEN.Client
         {
             base.Initialize();
             GameFacade.GraphicsDevice = GraphicsDevice;
-            Batch = new SpriteBatch(GraphicsDevice);
+            Batch = new UISpriteBatch(GraphicsDevice);
             GameFacade.Screens = new UILayer();
             GameFacade.Screens.AddScreen(new CoreGameScreen());
         }
 
         protected override void Update(GameTime time)
         {
+            var keys = Keyboard.GetState();
             State.MouseState = Mouse.GetState();
-            State.KeyboardState = Keyboard.GetState();
+            State.KeyboardState = keys;
             State.WindowFocused = IsActive;
+            State.NewKeys.Clear();
+            foreach (var key in keys.GetPressedKeys())
+            {
+                if (!KeysWere.IsKeyDown(key)) State.NewKeys.Add(key);
+            }
+            KeysWere = keys;
+            State.CtrlDown = keys.IsKeyDown(Keys.LeftControl) || keys.IsKeyDown(Keys.RightControl);
+            State.ShiftDown = keys.IsKeyDown(Keys.LeftShift) || keys.IsKeyDown(Keys.RightShift);
+            State.TextInput.Clear();
+            State.TextInput.AddRange(Typed);
+            Typed.Clear();
+
+            GameThread.RunQueued(State);
             GameFacade.Screens.Update(State);
+            CYVEFEN.Client.UI.Panels.PellenorUI.Tick(State);
             base.Update(time);
         }
 
         protected override void Draw(GameTime time)
         {
+            CYVEFEN.Client.UI.Panels.PellenorUI.BeforeDraw();
+            long start = Stopwatch.GetTimestamp();
+            GameFacade.Screens.PreDraw(Batch);
+            Longest(GameScreen.PellenorPreMax, 0, start);
+
             GraphicsDevice.Clear(new Color(24, 32, 40));
+            start = Stopwatch.GetTimestamp();
             GameFacade.Screens.Draw(Batch);
+            Longest(GameScreen.PellenorDrawMax, 1, start);
+            CYVEFEN.Client.UI.Panels.PellenorUI.AfterDraw(GraphicsDevice);
             PellenorPerf.Frame();
             base.Draw(time);
+        }
+
+        /// <summary>Keeps in the slot the longest span since it was cleared: this one, from start to now.</summary>
+        private static void Longest(long[] slots, int slot, long start)
+        {
+            long took = Stopwatch.GetTimestamp() - start;
+            if (took > slots[slot]) slots[slot] = took;
         }
     }
 }

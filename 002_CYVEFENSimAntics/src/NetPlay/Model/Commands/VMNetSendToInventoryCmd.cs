@@ -8,7 +8,9 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
     /// <summary>
     /// The object with ObjectPID has gone to ActorUID's inventory: every VM removes it from the
     /// lot and the owner's client lists it in its inventory. The server sends it verified, once
-    /// the city has moved the object.
+    /// the city has moved the object. A player asks for it with the ObjectPID of an object of
+    /// theirs on a lot they live on, not while the Repo Man locks the lot: the server has the city
+    /// move it and forwards the command, with Success false when the city refused.
     /// </summary>
     public class VMNetSendToInventoryCmd : VMNetCommandBodyAbstract
     {
@@ -37,7 +39,15 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
 
         public override bool Verify(VM vm, VMAvatar caller)
         {
-            return Verified;
+            if (Verified) return true;
+            var obj = vm.GetObjectByPersist(ObjectPID);
+            if (caller == null || obj == null || obj is VMAvatar || vm.GlobalLink == null || PellenorBills.Locked(vm)
+                || caller.AvatarState.Permissions < VMTSOAvatarPermissions.Roommate
+                || (obj.PlatformState as VMTSOObjectState)?.OwnerID != caller.PersistID) return false;
+            uint uid = ActorUID;
+            vm.GlobalLink.MoveToInventory(vm, obj.MultitileGroup, (success, pid) =>
+                vm.ForwardCommand(new VMNetSendToInventoryCmd { ActorUID = uid, ObjectPID = success ? pid : ObjectPID, Success = success, Verified = true }));
+            return false;
         }
 
         public override void SerializeInto(BinaryWriter writer)

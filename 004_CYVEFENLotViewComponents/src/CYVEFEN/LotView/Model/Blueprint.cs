@@ -1,3 +1,5 @@
+using Microsoft.Xna.Framework;
+
 namespace CYVEFEN.LotView.Model
 {
     /// <summary>
@@ -6,6 +8,13 @@ namespace CYVEFEN.LotView.Model
     public class Blueprint
     {
         public BlueprintChanges Changes;
+        /// <summary>The lot's size in tiles.</summary>
+        public int Width, Height;
+        /// <summary>The time of day the outside is lit for (0-1), and its light colour.</summary>
+        public float OutsideTime;
+        public Color OutsideColor;
+        /// <summary>SKELETON Per tile (row-major by Width), whether cutaway mode cuts the walls there.</summary>
+        public bool[] Cutaway;
 
         public Blueprint()
         {

@@ -29,6 +29,7 @@ namespace CYVEFEN.Files.Formats.IFF
             { "SLOT", typeof(SLOT) },
             { "GLOB", typeof(GLOB) },
             { "BCON", typeof(BCON) },
+            { "BMP_", typeof(BMP) },
         };
 
         /// <summary>The name of the file it was read from, e.g. "chair.iff".</summary>

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using CYVEFEN.Common.Rendering.Framework.Model;
-using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
 
 namespace CYVEFEN.Client.UI.Framework
 {
     /// <summary>
-    /// The screen manager: a stack of screens, the newest one current, updated and drawn each frame.
+    /// The screen manager: a stack of screens, the newest one current, updated and drawn each frame. Drawing is two
+    /// passes: PreDraw, before anything reaches the window (render targets), then Draw.
     /// </summary>
     public class UILayer
     {
@@ -26,9 +27,22 @@ namespace CYVEFEN.Client.UI.Framework
             CurrentUIScreen?.Update(state);
         }
 
-        public void Draw(SpriteBatch batch)
+        public void PreDraw(UISpriteBatch batch)
         {
-            CurrentUIScreen?.Draw(batch);
+            var screen = CurrentUIScreen;
+            if (screen == null) return;
+            batch.UIBegin(Matrix.Identity);
+            screen.PreDraw(batch);
+            batch.UIEnd();
+        }
+
+        public void Draw(UISpriteBatch batch)
+        {
+            var screen = CurrentUIScreen;
+            if (screen == null) return;
+            batch.UIBegin(Matrix.Identity);
+            screen.Draw(batch);
+            batch.UIEnd();
         }
     }
 }

@@ -4,13 +4,13 @@ using System.Globalization;
 using System.IO;
 using CYVEFEN.Client.Rendering;
 using CYVEFEN.Client.UI.Framework;
+using CYVEFEN.Client.UI.Panels;
 using CYVEFEN.Common.Rendering.Framework.Model;
 using CYVEFEN.LotView.Model;
 using CYVEFEN.SimAntics;
 using CYVEFEN.SimAntics.Engine.TSOTransaction;
 using CYVEFEN.SimAntics.Model;
 using CYVEFEN.SimAntics.Model.TSOPlatform;
-using Microsoft.Xna.Framework.Graphics;
 using Ninject;
 
 namespace CYVEFEN.Client.UI.Screens
@@ -36,6 +36,13 @@ namespace CYVEFEN.Client.UI.Screens
 
         public VM vm { get; private set; }
 
+        /// <summary>The bottom bar.</summary>
+        public UIUCP ucp;
+        /// <summary>The lot's view under the panels: mouse on the lot, pie menu and tools.</summary>
+        public UILotControl LotControl;
+        /// <summary>SKELETON the player's city avatar for auto-away.</summary>
+        public UIGizmo gizmo;
+
         private Stopwatch Clock = Stopwatch.StartNew();
         private long TicksRun;
         private PlainLotView View;
@@ -56,11 +63,16 @@ namespace CYVEFEN.Client.UI.Screens
                 vm.Tick();
                 TicksRun++;
             }
+            base.Update(state);
         }
 
-        public override void Draw(SpriteBatch batch)
+        public override void Draw(UISpriteBatch batch)
         {
+            // The plain lot view begins and ends its own batch, under the screen's elements.
+            batch.Pause();
             View.Draw(batch);
+            batch.Resume();
+            base.Draw(batch);
         }
 
         /// <summary>

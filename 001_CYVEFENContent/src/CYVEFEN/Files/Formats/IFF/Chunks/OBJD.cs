@@ -5,7 +5,8 @@ namespace CYVEFEN.Files.Formats.IFF.Chunks
     /// <summary>
     /// An object definition (OBJD). Payload (little-endian): uint32 GUID, uint16 price, uint16 catalogue strings ID
     /// (CTSS), uint16 tree table ID (TTAB and TTAs), uint16 slot ID (SLOT), uint16 entry point count, then per entry point
-    /// uint16 condition function and uint16 action function.
+    /// uint16 condition function and uint16 action function; then, when present, uint16 function flags (128 a light,
+    /// 32 decoration), uint16 object flags and uint16 wall placement flags.
     /// </summary>
     public class OBJD : IffChunk
     {
@@ -15,6 +16,9 @@ namespace CYVEFEN.Files.Formats.IFF.Chunks
         public ushort TreeTableID;
         public ushort SlotID;
         public OBJfFunctionEntry[] EntryPoints = new OBJfFunctionEntry[0];
+        public ushort FunctionFlags;
+        public ushort Flags;
+        public ushort WallPlacementFlags;
 
         public override void Read(IffFile iff, Stream stream)
         {
@@ -32,6 +36,10 @@ namespace CYVEFEN.Files.Formats.IFF.Chunks
                     entries[i].ActionFunction = io.ReadUInt16();
                 }
                 EntryPoints = entries;
+                if (stream.Length - stream.Position < 6) return;
+                FunctionFlags = io.ReadUInt16();
+                Flags = io.ReadUInt16();
+                WallPlacementFlags = io.ReadUInt16();
             }
         }
     }

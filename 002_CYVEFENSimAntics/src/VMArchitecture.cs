@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
 using CYVEFEN.LotView.Model;
+using CYVEFEN.SimAntics.Model;
 using Microsoft.Xna.Framework;
 
-namespace CYVEFEN.SimAntics.Model
+namespace CYVEFEN.SimAntics
 {
     /// <summary>
     /// The lot's walls, floors and terrain per story, with the quarter-tile layers and every
@@ -29,6 +30,19 @@ namespace CYVEFEN.SimAntics.Model
         public Dictionary<uint, PellenorArchUndo.History> PellenorHistory = new Dictionary<uint, PellenorArchUndo.History>();
         /// <summary>Bumped on every wall or floor change, so rooms and views know to rebuild.</summary>
         public int Version;
+        /// <summary>The lot's roof: its style and pitch (VMNetSetRoofCmd).</summary>
+        public uint RoofStyle;
+        public float RoofPitch;
+        /// <summary>The time of day the lot is lit for, as a fraction of the day (SetTimeOfDay).</summary>
+        public double TimeOfDay;
+        /// <summary>A time of day (fraction of the day) that SetTimeOfDay uses instead of the clock; -1 = off.</summary>
+        public static double PellenorTimeOverride = -1;
+        /// <summary>
+        /// Switches of the view's build try-out ("build.preview.narrow", "build.preview.light"):
+        /// rebuild only what the held tool changes, and redo the light at each try-out step.
+        /// </summary>
+        public static bool PellenorNarrow = true;
+        public static bool PellenorTryLight;
 
         public VMArchitecture(int width, int height, int stories, VMContext context)
         {
@@ -89,6 +103,25 @@ namespace CYVEFEN.SimAntics.Model
             Floors[level - 1][y * Width + x] = floor;
             Version++;
             return true;
+        }
+
+        /// <summary>
+        /// The floor pattern under a position in 1/16 tiles (0 = no floor): the pattern of the
+        /// tile it lies on.
+        /// </summary>
+        public ushort GetPreciseFloor(LotTilePos pos)
+        {
+            return GetFloor(pos.TileX, pos.TileY, pos.Level).Pattern;
+        }
+
+        /// <summary>
+        /// Sets the time of day the lot is lit for: the override when one is set, else the VM
+        /// clock's game minute within its day.
+        /// </summary>
+        public void SetTimeOfDay()
+        {
+            if (PellenorTimeOverride >= 0) TimeOfDay = PellenorTimeOverride;
+            else TimeOfDay = ((Context?.Clock.Minutes ?? 0) % 1440) / 1440.0;
         }
 
         public void SetTerrainHeight(short x, short y, short h)

@@ -1,0 +1,8 @@
+namespace CYVEFEN.Client.Utils
+{
+    // SKELETON
+    public class Binding<T>
+    {
+        public T Value;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CYVEFEN.Client.UI.Panels
+{
+    // SKELETON
+    public static class PellenorMarks
+    {
+        public static void Tick() { }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CYVEFEN.Client.UI.Panels
+{
+    // SKELETON
+    public class PellenorPeoplePanel
+    {
+        public static int HoverTick;
+    }
+}

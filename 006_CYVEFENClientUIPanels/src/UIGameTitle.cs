@@ -1,0 +1,8 @@
+namespace CYVEFEN.Client.UI.Panels
+{
+    // SKELETON
+    public class UIGameTitle
+    {
+        public static string PellenorTitle;
+    }
+}

@@ -1,0 +1,11 @@
+using CYVEFEN.Client.UI.Framework;
+
+namespace CYVEFEN.Client.UI.Panels
+{
+    // SKELETON
+    public class UILiveMode : UIContainer
+    {
+        public static float PellenorEodTop;
+        public static int PellenorEodTopTick;
+    }
+}
