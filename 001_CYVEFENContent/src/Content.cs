@@ -5,7 +5,7 @@ namespace CYVEFEN.Content
 {
     /// <summary>
     /// The game's data, read from the content folder given to Init: objects/*.iff (objects and their semi-globals),
-    /// catalog.txt, walls.txt and upgrades/*.txt. Without Init, or where a file is missing, it is empty.
+    /// catalog.txt, walls.txt, wallpapers.txt, floors.txt and upgrades/*.txt. Without Init, or where a file is missing, it is empty.
     /// </summary>
     public class Content
     {
@@ -15,6 +15,8 @@ namespace CYVEFEN.Content
         public WorldObjectProvider WorldObjects;
         public WorldObjectCatalog WorldCatalog;
         public WorldWallProvider WorldWalls;
+        public WorldPatternProvider WorldWallpapers;
+        public WorldPatternProvider WorldFloors;
         public ObjectUpgradeProvider Upgrades;
 
         private Content(string basePath)
@@ -23,6 +25,8 @@ namespace CYVEFEN.Content
             WorldObjects = new WorldObjectProvider(basePath);
             WorldCatalog = new WorldObjectCatalog(basePath);
             WorldWalls = new WorldWallProvider(basePath);
+            WorldWallpapers = new WorldPatternProvider(basePath, "wallpapers.txt");
+            WorldFloors = new WorldPatternProvider(basePath, "floors.txt");
             Upgrades = new ObjectUpgradeProvider(basePath, CataloguePrice);
         }
 

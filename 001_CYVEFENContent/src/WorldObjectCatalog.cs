@@ -34,5 +34,15 @@ namespace CYVEFEN.Content
             if (ItemsByGUID.TryGetValue(guid, out item)) return item;
             return null;
         }
+
+        /// <summary>
+        /// The items of one category, in the order of the file.
+        /// </summary>
+        public List<ObjectCatalogItem> GetItemsByCategory(sbyte category)
+        {
+            var result = new List<ObjectCatalogItem>();
+            foreach (var item in ItemsByGUID.Values) if (item.Category == category) result.Add(item);
+            return result;
+        }
     }
 }

@@ -35,5 +35,15 @@ namespace CYVEFEN.Content
             WallStyle style;
             return StylesByID.TryGetValue(id, out style) ? style : null;
         }
+
+        /// <summary>
+        /// Every style the content has, by id.
+        /// </summary>
+        public List<WallStyle> GetWallStyles()
+        {
+            var result = new List<WallStyle>(StylesByID.Values);
+            result.Sort((a, b) => a.ID.CompareTo(b.ID));
+            return result;
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using CYVEFEN.Content;
 using CYVEFEN.Files.Formats.IFF.Chunks;
 using CYVEFEN.LotView;
+using CYVEFEN.LotView.Components;
 using CYVEFEN.LotView.Model;
 using CYVEFEN.SimAntics.Entities;
 using CYVEFEN.SimAntics.Model;
@@ -227,6 +228,8 @@ namespace CYVEFEN.SimAntics
             uint guid = obj.OBJ?.GUID ?? obj.GUID;
             VMEntity e = guid == VMAvatar.TEMPLATE_PERSON ? (VMEntity)new VMAvatar(obj) : new VMGameObject(obj);
             if (e is VMGameObject) e.PlatformState = new VMTSOObjectState();
+            // How the lot view shows it: where it is drawn, and the view's switches for it (a tool's ghost, a hidden box).
+            if (e is VMGameObject) e.WorldUI = new ObjectComponent();
             if (e.Name == "" && e is VMAvatar) e.Name = "Sim";
             e.GhostImage = ghostImage;
             var group = new VMMultitileGroup { Name = e.Name, Price = obj?.OBJ?.Price ?? 0 };

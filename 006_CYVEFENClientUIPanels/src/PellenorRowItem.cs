@@ -5,7 +5,10 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace CYVEFEN.Client.UI.Panels
 {
-    // SKELETON
+    /// <summary>
+    /// One row of a PellenorRows list: the id handed to its click, the name and optional second line, a picture (or
+    /// none), and extra elements laid out at the row's right end with their width and height.
+    /// </summary>
     public class PellenorRowItem
     {
         public uint Id;

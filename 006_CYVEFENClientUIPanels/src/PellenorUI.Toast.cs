@@ -6,8 +6,8 @@ namespace CYVEFEN.Client.UI.Panels
 {
     public static partial class PellenorUI
     {
-        /// <summary>Updates a toast stays up for (three seconds at the game's 60 updates a second).</summary>
-        private const int ToastFrames = 180;
+        /// <summary>Updates a toast stays up for: three seconds.</summary>
+        private static int ToastFrames { get { return CYVEFEN.Common.CYVEFENEnvironment.RefreshRate * 3; } }
         private static readonly object ToastLock = new object();
 
         /// <summary>

@@ -3,7 +3,9 @@ using CYVEFEN.Common.DataService.Model;
 
 namespace CYVEFEN.Client.UI.Panels
 {
-    // SKELETON
+    /// <summary>
+    /// The city gizmo's state: the player's city avatar, set when the lot starts.
+    /// </summary>
     public class UIGizmo
     {
         public Binding<Avatar> CurrentAvatar = new Binding<Avatar>();

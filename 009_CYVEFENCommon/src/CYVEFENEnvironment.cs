@@ -12,5 +12,8 @@ namespace CYVEFEN.Common
 
         /// <summary>Screen pixels per UI pixel: 1 unless the UI scale changes it.</summary>
         public static float DPIScaleFactor = 1f;
+
+        /// <summary>Frames (and updates) a second the game runs at.</summary>
+        public static int RefreshRate = 60;
     }
 }

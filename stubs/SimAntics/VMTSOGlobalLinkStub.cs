@@ -3,6 +3,7 @@
 // budget and token in memory and answers from that state at once.
 using System;
 using System.Collections.Generic;
+using CYVEFEN.Common.DataService.Model;
 using CYVEFEN.SimAntics.Entities;
 using CYVEFEN.SimAntics.Model;
 using CYVEFEN.SimAntics.Model.TSOPlatform;
@@ -18,6 +19,8 @@ namespace CYVEFEN.SimAntics.Engine.TSOTransaction
         public Dictionary<ulong, int> TokenDays = new Dictionary<ulong, int>();
         /// <summary>Objects each player holds in inventory.</summary>
         public Dictionary<uint, List<VMInventoryItem>> Inventory = new Dictionary<uint, List<VMInventoryItem>>();
+        /// <summary>Item stacks each avatar holds, by persist id: the city's store, shared with the city server stand-in.</summary>
+        public Dictionary<uint, List<ItemStack>> ItemStacks = new Dictionary<uint, List<ItemStack>>();
         private uint NextPID = 0x10000;
 
         public uint Budget(uint uid)

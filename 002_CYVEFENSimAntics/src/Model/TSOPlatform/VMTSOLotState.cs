@@ -8,6 +8,8 @@ namespace CYVEFEN.SimAntics.Model.TSOPlatform
     public class VMTSOLotState
     {
         public uint LotID;
+        /// <summary>The lot's name.</summary>
+        public string Name = "";
         public uint OwnerID;
         public HashSet<uint> Roommates = new HashSet<uint>();
         public HashSet<uint> BuildRoommates = new HashSet<uint>();

@@ -40,6 +40,12 @@ namespace CYVEFEN.Client
             base.Initialize();
             GameFacade.GraphicsDevice = GraphicsDevice;
             Batch = new UISpriteBatch(GraphicsDevice);
+            OpenLot();
+        }
+
+        /// <summary>Opens the in-lot screen on a freshly loaded lot, as the only screen.</summary>
+        public void OpenLot()
+        {
             GameFacade.Screens = new UILayer();
             GameFacade.Screens.AddScreen(new CoreGameScreen());
         }
@@ -47,7 +53,11 @@ namespace CYVEFEN.Client
         protected override void Update(GameTime time)
         {
             var keys = Keyboard.GetState();
-            State.MouseState = Mouse.GetState();
+            // The interface works in UI pixels: the window's mouse is divided by the UI scale.
+            var mouse = Mouse.GetState();
+            float scale = CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor;
+            State.MouseState = new MouseState((int)(mouse.X / scale), (int)(mouse.Y / scale), mouse.ScrollWheelValue,
+                mouse.LeftButton, mouse.MiddleButton, mouse.RightButton, mouse.XButton1, mouse.XButton2);
             State.KeyboardState = keys;
             State.WindowFocused = IsActive;
             State.NewKeys.Clear();
@@ -62,10 +72,19 @@ namespace CYVEFEN.Client
             State.TextInput.AddRange(Typed);
             Typed.Clear();
 
-            GameThread.RunQueued(State);
-            GameFacade.Screens.Update(State);
-            CYVEFEN.Client.UI.Panels.PellenorUI.Tick(State);
+            Step(State);
             base.Update(time);
+        }
+
+        /// <summary>
+        /// One update of the game with this input: the work queued on GameThread, the current screen's elements, then
+        /// the layout's per-frame tick.
+        /// </summary>
+        public void Step(UpdateState state)
+        {
+            GameThread.RunQueued(state);
+            GameFacade.Screens.Update(state);
+            CYVEFEN.Client.UI.Panels.PellenorUI.Tick(state);
         }
 
         protected override void Draw(GameTime time)

@@ -38,6 +38,8 @@ namespace CYVEFEN.Client
         public string PellenorHideKinds = "59";
         /// <summary>Things marked one by one: comma-separated GUIDs in hex, each followed by + or -.</summary>
         public string PellenorHideList = "";
+        /// <summary>The folder the game server serves its files from (absolute, or beside the program); empty serves nothing.</summary>
+        public string PellenorServerFolder = "";
 
         private static GlobalSettings Load(string path)
         {
@@ -59,6 +61,7 @@ namespace CYVEFEN.Client
             if (values.TryGetValue("PellenorHideHung", out v) && bool.TryParse(v, out b)) settings.PellenorHideHung = b;
             if (values.TryGetValue("PellenorHideKinds", out v)) settings.PellenorHideKinds = v;
             if (values.TryGetValue("PellenorHideList", out v)) settings.PellenorHideList = v;
+            if (values.TryGetValue("PellenorServerFolder", out v)) settings.PellenorServerFolder = v;
             return settings;
         }
 
@@ -73,6 +76,7 @@ namespace CYVEFEN.Client
                 "PellenorHideHung=" + PellenorHideHung,
                 "PellenorHideKinds=" + PellenorHideKinds,
                 "PellenorHideList=" + PellenorHideList,
+                "PellenorServerFolder=" + PellenorServerFolder,
             });
         }
     }

@@ -13,7 +13,7 @@ namespace CYVEFEN.LotView.Model
         /// <summary>The time of day the outside is lit for (0-1), and its light colour.</summary>
         public float OutsideTime;
         public Color OutsideColor;
-        /// <summary>SKELETON Per tile (row-major by Width), whether cutaway mode cuts the walls there.</summary>
+        /// <summary>Per tile (row-major by Width), whether cutaway mode cuts the walls that tile carries.</summary>
         public bool[] Cutaway;
 
         public Blueprint()

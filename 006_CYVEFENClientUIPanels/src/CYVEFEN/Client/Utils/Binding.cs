@@ -1,8 +1,10 @@
 namespace CYVEFEN.Client.Utils
 {
-    // SKELETON
+    /// <summary>
+    /// A value a panel shows, set by whoever knows it.
+    /// </summary>
     public class Binding<T>
     {
-        public T Value;
+        public T Value { get; set; }
     }
 }

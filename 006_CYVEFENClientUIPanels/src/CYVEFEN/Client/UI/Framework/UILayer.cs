@@ -17,6 +17,12 @@ namespace CYVEFEN.Client.UI.Framework
             get { return Screens.Count == 0 ? null : Screens[Screens.Count - 1]; }
         }
 
+        /// <summary>The screens are drawn in UI pixels, scaled to the window by the UI scale.</summary>
+        private static Matrix Scale
+        {
+            get { return Matrix.CreateScale(CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor); }
+        }
+
         public void AddScreen(UIScreen screen)
         {
             Screens.Add(screen);
@@ -31,7 +37,7 @@ namespace CYVEFEN.Client.UI.Framework
         {
             var screen = CurrentUIScreen;
             if (screen == null) return;
-            batch.UIBegin(Matrix.Identity);
+            batch.UIBegin(Scale);
             screen.PreDraw(batch);
             batch.UIEnd();
         }
@@ -40,7 +46,7 @@ namespace CYVEFEN.Client.UI.Framework
         {
             var screen = CurrentUIScreen;
             if (screen == null) return;
-            batch.UIBegin(Matrix.Identity);
+            batch.UIBegin(Scale);
             screen.Draw(batch);
             batch.UIEnd();
         }

@@ -21,15 +21,18 @@ namespace CYVEFEN.Client.UI.Framework
             get { return GameFacade.Screens?.CurrentUIScreen; }
         }
 
-        /// <summary>The window's back-buffer size, 0 before there is a device.</summary>
+        /// <summary>
+        /// The window's back-buffer size in UI pixels (the screen is drawn scaled by the UI scale,
+        /// CYVEFENEnvironment.DPIScaleFactor, and the mouse comes in UI pixels); 0 before there is a device.
+        /// </summary>
         public int ScreenWidth
         {
-            get { return GameFacade.GraphicsDevice?.PresentationParameters.BackBufferWidth ?? 0; }
+            get { return (int)((GameFacade.GraphicsDevice?.PresentationParameters.BackBufferWidth ?? 0) / CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor); }
         }
 
         public int ScreenHeight
         {
-            get { return GameFacade.GraphicsDevice?.PresentationParameters.BackBufferHeight ?? 0; }
+            get { return (int)((GameFacade.GraphicsDevice?.PresentationParameters.BackBufferHeight ?? 0) / CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor); }
         }
 
         public override Vector2 Size

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using CYVEFEN.Client.Rendering;
 using CYVEFEN.Client.UI.Framework;
 using CYVEFEN.Client.UI.Panels;
 using CYVEFEN.Common.Rendering.Framework.Model;
@@ -40,17 +39,28 @@ namespace CYVEFEN.Client.UI.Screens
         public UIUCP ucp;
         /// <summary>The lot's view under the panels: mouse on the lot, pie menu and tools.</summary>
         public UILotControl LotControl;
-        /// <summary>SKELETON the player's city avatar for auto-away.</summary>
+        /// <summary>The player's city avatar (auto-away, the staff badge).</summary>
         public UIGizmo gizmo;
 
         private Stopwatch Clock = Stopwatch.StartNew();
         private long TicksRun;
-        private PlainLotView View;
+        /// <summary>The "hide things" panel, made when the bar's hide button first opens it; shown while PellenorUI.HidePanelOpen.</summary>
+        public PellenorHidePanel HidePanel;
 
         public CoreGameScreen()
         {
             vm = StartLot(ContentFolder, CYVEFENFacade.Kernel.Get<IVMTSOGlobalLink>());
-            View = new PlainLotView(vm);
+            // The lot's player joins the city as its avatar there.
+            CYVEFENFacade.Kernel.Get<Network.Network>().CityClient.Connect(vm.MyUID);
+            gizmo = new UIGizmo();
+            gizmo.CurrentAvatar.Value = CYVEFENFacade.Kernel.Get<CYVEFEN.Common.DataService.IClientDataService>()
+                .Get<CYVEFEN.Common.DataService.Model.Avatar>(vm.MyUID).Result;
+            // The lot's view and the mouse on it, under every panel.
+            LotControl = new UILotControl(vm);
+            Add(LotControl);
+            // The bottom bar, above the lot's view.
+            ucp = new UIUCP(this);
+            Add(ucp);
         }
 
         public override void Update(UpdateState state)
@@ -63,16 +73,13 @@ namespace CYVEFEN.Client.UI.Screens
                 vm.Tick();
                 TicksRun++;
             }
+            if (PellenorUI.HidePanelOpen && HidePanel == null)
+            {
+                HidePanel = new PellenorHidePanel(vm);
+                Add(HidePanel);
+            }
+            if (HidePanel != null) HidePanel.Visible = PellenorUI.HidePanelOpen;
             base.Update(state);
-        }
-
-        public override void Draw(UISpriteBatch batch)
-        {
-            // The plain lot view begins and ends its own batch, under the screen's elements.
-            batch.Pause();
-            View.Draw(batch);
-            batch.Resume();
-            base.Draw(batch);
         }
 
         /// <summary>
@@ -91,9 +98,10 @@ namespace CYVEFEN.Client.UI.Screens
                 switch (f[0])
                 {
                     case "lot":
-                        // lot | width | height | stories | community (1 or 0)
+                        // lot | width | height | stories | community (1 or 0) | lot id | name
                         vm.Context.Architecture = new VMArchitecture(Int(f[1]), Int(f[2]), Int(f[3]), vm.Context);
                         vm.TSOState.CommunityLot = f[4] == "1";
+                        if (f.Length > 6) { vm.TSOState.LotID = (uint)Int(f[5]); vm.TSOState.Name = f[6]; }
                         break;
                     case "room":
                         // room | x | y | width | height: walls around these tiles on the ground floor

@@ -3,7 +3,11 @@ using System.Collections.Generic;
 
 namespace CYVEFEN.Client.UI.Controls.Catalog
 {
-    // SKELETON
+    /// <summary>
+    /// A catalogue tile that is a tool rather than an object: choosing it makes a Control (a UICustomLotControl, made
+    /// with the VM, the world, the lot control and Parameters); ResID names what it lays. The roof tiles have no Control:
+    /// Parameters[0] is the roof style they set.
+    /// </summary>
     public class UISpecialCatalogElement
     {
         public Type Control;
