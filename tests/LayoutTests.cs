@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using CYVEFEN.Client.UI.Controls;
 using CYVEFEN.Client.UI.Framework;
+using CYVEFEN.Client;
 using CYVEFEN.Client.UI.Panels;
+using CYVEFEN.SimAntics;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace CYVEFEN.Tests
@@ -28,6 +31,82 @@ namespace CYVEFEN.Tests
             var l = new PellenorUI.Line { Verb = verb, Target = target };
             foreach (var a in args) l.Args[a.Split('=')[0]] = a.Split('=')[1];
             return l;
+        }
+
+        private const uint Lamp = 0x4C414D50;
+
+        /// <summary>Clicks a point of one of the bottom bar's layout frames, in the frame's own units.</summary>
+        private static void ClickFrame(GameHarness g, string frame, float x, float y)
+        {
+            g.Step();
+            Rectangle r;
+            Assert.True(PellenorUI.FrameUnion("ucp", new[] { frame }, out r));
+            g.ClickUI(new Vector2(r.X + x, r.Y + y));
+        }
+
+        /// <summary>A window point where the last draw put the entity.</summary>
+        private static Vector2 Drawn(GameHarness g, VMEntity e)
+        {
+            var world = g.Screen.LotControl.World;
+            for (int y = 0; y < 768; y += 2)
+                for (int x = 0; x < 1024; x += 2)
+                    if (world.GetObjectIDAtScreenPos(x, y, GameFacade.GraphicsDevice) == e.ObjectID) return new Vector2(x, y);
+            throw new Xunit.Sdk.XunitException("not drawn");
+        }
+
+        [Fact]
+        public void TheLookMenuOpensAndItsSwatchSetsThePlayersTint()
+        {
+            using (var g = new GameHarness())
+            {
+                try
+                {
+                    ClickFrame(g, "side", 171 + 14, 19);
+                    g.Step();
+                    ClickFrame(g, "lookmenu", 95 + 7, 13 + 7);
+                    Assert.Equal("2FB5A5", GlobalSettings.Default.PellenorTint);
+                    Assert.Equal(new Color(0x2F, 0xB5, 0xA5).ToVector4(), PellenorUI.Col("accent"));
+                }
+                finally
+                {
+                    GlobalSettings.Default.PellenorTint = "";
+                    GlobalSettings.Default.Save();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheBarsHideButtonOpensThePanelWhosePickFlipsAThingsMark()
+        {
+            using (var g = new GameHarness())
+            {
+                var lamp = g.Screen.vm.Entities.First(e => e.Object?.OBJ?.GUID == Lamp);
+                try
+                {
+                    // Wall lamps are hidden by their kind.
+                    Assert.True(PellenorHide.Marked(lamp));
+                    ClickFrame(g, "side", 115 + 14, 19);
+                    g.Step();
+                    var panel = g.Screen.HidePanel;
+                    Assert.True(panel.Visible);
+                    g.Click(panel.GetChildren().OfType<UIButton>().First(b => b.Caption == "This lot"));
+                    g.Step();
+                    g.Click(panel.GetChildren().OfType<UIButton>().First(b => b.Caption == "Pick an object"));
+                    Assert.True(g.Screen.LotControl.PellenorPick.PickingForHide);
+                    g.Click(Drawn(g, lamp));
+                    Assert.False(PellenorHide.Marked(lamp));
+                    // The panel's x closes it.
+                    g.Click(panel.GetChildren().OfType<UIButton>().ElementAt(1));
+                    g.Step();
+                    Assert.False(panel.Visible);
+                }
+                finally
+                {
+                    GlobalSettings.Default.PellenorHideList = "";
+                    GlobalSettings.Default.Save();
+                    PellenorUI.HidePanelOpen = false;
+                }
+            }
         }
 
         [Fact]
