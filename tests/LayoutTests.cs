@@ -71,6 +71,8 @@ namespace CYVEFEN.Tests
                 {
                     GlobalSettings.Default.PellenorTint = "";
                     GlobalSettings.Default.Save();
+                    PellenorUI.MenuOpen.Clear();
+                    PellenorUI.Version++;
                 }
             }
         }
