@@ -8,6 +8,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
+// The game's facade, the layout and the VM's client hooks are one per process: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CYVEFEN.Tests
 {
     /// <summary>Tests that start the game window run one at a time: the game's facade is one per process.</summary>

@@ -78,7 +78,7 @@ namespace CYVEFEN.Tests
             uint pid = bought.PersistID;
             Assert.True(Run(vm, new VMNetSendToInventoryCmd { ObjectPID = pid }).Success);
             Assert.True(bought.Dead);
-            Assert.Equal(pid, vm.MyInventory.Single().ObjectPID);
+            Assert.Contains(vm.MyInventory, i => i.ObjectPID == pid);
 
             var placed = Run(vm, new VMNetPlaceInventoryCmd { ObjectPID = pid, x = 20 * 16 + 8, y = 3 * 16 + 8, level = 1, dir = Direction.EAST });
             var back = vm.GetObjectById(placed.CreatedBaseID);
@@ -87,8 +87,8 @@ namespace CYVEFEN.Tests
             Assert.Equal(2, ((VMTSOObjectState)back.PlatformState).UpgradeLevel);
             Assert.Equal(120, back.MultitileGroup.InitialPrice);
             Assert.Equal(LotTilePos.FromBigTile(20, 3, 1), back.Position);
-            Assert.Empty(vm.MyInventory);
-            Assert.Empty(Link.Inventory[vm.MyUID]);
+            Assert.DoesNotContain(vm.MyInventory, i => i.ObjectPID == pid);
+            Assert.DoesNotContain(Link.Inventory[vm.MyUID], i => i.ObjectPID == pid);
         }
 
         [Fact]

@@ -56,9 +56,9 @@ namespace CYVEFEN.Tests
             PellenorBillRules.Path = rules;
             try
             {
-                // A week of 60 game minutes with the fridge running bills the player $1 a minute.
+                // A week of 60 game minutes with the fridge running bills $1 a minute, shared by the player and the roommate.
                 Minutes(vm, 61);
-                Assert.Equal(60, PellenorLedger.Get(me.PersistID).Due);
+                Assert.Equal(30, PellenorLedger.Get(me.PersistID).Due);
                 Assert.False(PellenorBills.Locked(vm));
                 // The next week's bill on the unpaid one is a miss, and the Repo Man comes.
                 Minutes(vm, 61);

@@ -318,7 +318,7 @@ namespace CYVEFEN.Tests
             for (; ticks < 200 && me.Thread.Queue.Count > 0; ticks++) vm.Tick();
             Assert.Equal(50, ticks);
             Assert.Equal(0u, PellenorArt.Pick(easel));
-            Assert.Equal(PellenorArt.Paintings[0], Link.Inventory[me.PersistID].Single().GUID);
+            Assert.Contains(Link.Inventory[me.PersistID], i => i.GUID == PellenorArt.Paintings[0]);
             // Selling it pays at once: the payout cheer is left out.
             easel.PushUserInteraction(1, me, vm.Context, false, new short[4]);
             vm.Tick();

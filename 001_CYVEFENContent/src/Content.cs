@@ -1,11 +1,12 @@
 using System;
+using CYVEFEN.Content.Framework;
 using CYVEFEN.Content.Upgrades;
 
 namespace CYVEFEN.Content
 {
     /// <summary>
     /// The game's data, read from the content folder given to Init: objects/*.iff (objects and their semi-globals),
-    /// catalog.txt, walls.txt, wallpapers.txt, floors.txt and upgrades/*.txt. Without Init, or where a file is missing, it is empty.
+    /// catalog.txt, walls.txt, wallpapers.txt, floors.txt, upgrades/*.txt and avatar/outfits.txt. Without Init, or where a file is missing, it is empty.
     /// </summary>
     public class Content
     {
@@ -18,6 +19,9 @@ namespace CYVEFEN.Content
         public WorldPatternProvider WorldWallpapers;
         public WorldPatternProvider WorldFloors;
         public ObjectUpgradeProvider Upgrades;
+        public AvatarOutfitProvider AvatarOutfits;
+        public AvatarAppearanceProvider AvatarAppearances;
+        public AvatarThumbnailProvider AvatarThumbnails;
 
         private Content(string basePath)
         {
@@ -28,6 +32,9 @@ namespace CYVEFEN.Content
             WorldWallpapers = new WorldPatternProvider(basePath, "wallpapers.txt");
             WorldFloors = new WorldPatternProvider(basePath, "floors.txt");
             Upgrades = new ObjectUpgradeProvider(basePath, CataloguePrice);
+            AvatarOutfits = new AvatarOutfitProvider(basePath);
+            AvatarAppearances = new AvatarAppearanceProvider(AvatarOutfits);
+            AvatarThumbnails = new AvatarThumbnailProvider(AvatarOutfits, AvatarAppearances);
         }
 
         /// <summary>

@@ -18,10 +18,40 @@ namespace CYVEFEN.SimAntics
         public const int PersonDataCount = 256;
 
         public bool IsPet;
-        public AppearanceType SkinTone;
+        public bool IsCat;
+        /// <summary>The sim as the 3D renderer draws it, dressed by its outfits and skin tone.</summary>
+        public SimAvatar Avatar = new SimAvatar();
         public VMAvatarDefaultSuits DefaultSuits = new VMAvatarDefaultSuits();
-        public VMOutfitReference BodyOutfit;
-        public VMOutfitReference HeadOutfit;
+        private AppearanceType _SkinTone;
+        private VMOutfitReference _BodyOutfit;
+        private VMOutfitReference _HeadOutfit;
+
+        public AppearanceType SkinTone
+        {
+            get { return _SkinTone; }
+            set { _SkinTone = value; Avatar.Appearance = value; }
+        }
+
+        public VMOutfitReference BodyOutfit
+        {
+            get { return _BodyOutfit; }
+            set
+            {
+                _BodyOutfit = value;
+                Avatar.Body = value != null ? CYVEFEN.Content.Content.Get().AvatarOutfits.Get(value.ID) : null;
+                Avatar.Handgroup = Avatar.Body;
+            }
+        }
+
+        public VMOutfitReference HeadOutfit
+        {
+            get { return _HeadOutfit; }
+            set
+            {
+                _HeadOutfit = value;
+                Avatar.Head = value != null ? CYVEFEN.Content.Content.Get().AvatarOutfits.Get(value.ID) : null;
+            }
+        }
         /// <summary>The money shown over the sim's head, and until which tick.</summary>
         public int MoneyHeadline;
         public uint MoneyHeadlineUntil;
@@ -33,6 +63,12 @@ namespace CYVEFEN.SimAntics
         public bool PellenorHasVisit2 = true;
         /// <summary>Times a sim was hurried, since the perf log last took them.</summary>
         public static int PellenorStatHurry;
+        /// <summary>The animations the sim is playing (AnimateSim adds and removes them).</summary>
+        public System.Collections.Generic.List<VMAnimationState> Animations = new System.Collections.Generic.List<VMAnimationState>();
+        /// <summary>Animation layers the pose log reports: a tail, a pinned pose and a blend out.</summary>
+        public CYVEFEN.Vitaboy.Animation PellenorTailAnim, PellenorPinAnim, PellenorBlendAnim;
+        public bool PellenorTailOn;
+        public int PellenorBlendLeft;
 
         private short[] PersonData = new short[PersonDataCount];
         private short[] MotiveData = new short[16];

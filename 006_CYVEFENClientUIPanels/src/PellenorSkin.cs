@@ -306,7 +306,7 @@ namespace CYVEFEN.Client.UI.Panels
                 outA);
         }
 
-        public static void Box(Vector4[] buf, int bw, int bh, float x, float y, float w, float h, float tl, float tr, float br, float bl, Vector4 fill, Vector4 border, float borderWidth)
+        public static void Box(Vector4[] buf, int bw, int bh, float x, float y, float w, float h, float tl, float tr, float br, float bl, Vector4 fill, Vector4 border, float borderWidth = 1f)
         {
             // Logical coordinates become buffer pixels. Radii and border use the smaller axis
             // factor so corners stay circular. The border never drops below one pixel. The passed
@@ -443,7 +443,7 @@ namespace CYVEFEN.Client.UI.Panels
             return (int)Math.Ceiling(radius) + 2;
         }
 
-        public static Texture2D Panel(float tl, float tr, float br, float bl, Vector4 fill, Vector4 border, float borderWidth)
+        public static Texture2D Panel(float tl, float tr, float br, float bl, Vector4 fill, Vector4 border, float borderWidth = 1f)
         {
             int margin = PanelMargin(Math.Max(Math.Max(tl, tr), Math.Max(br, bl)));
             // Four corners plus a 4-pixel stretchable middle. Example: radius 8 gives margin 10

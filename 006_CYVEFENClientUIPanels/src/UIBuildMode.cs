@@ -50,7 +50,7 @@ namespace CYVEFEN.Client.UI.Panels
             RoofSteepBtn.OnButtonClick += b => SetPitch(Pitch() + PitchStep);
             RoofShallowBtn = Button("-", 248, 112, 22, 18);
             RoofShallowBtn.OnButtonClick += b => SetPitch(Pitch() - PitchStep);
-            RoofSlider = new UISlider { MinValue = MinPitch, MaxValue = MaxPitch, Position = new Vector2(255, 54) };
+            RoofSlider = new UISlider { Orientation = UISlider.VERTICAL, MinValue = MinPitch, MaxValue = MaxPitch, Position = new Vector2(255, 54) };
             RoofSlider.Texture = PellenorSkin.SliderV(8, 28, 4f, PellenorUI.Col("text", 0.18f), PellenorUI.Col("accent"));
             RoofSlider.SetSize(8, 56);
             RoofSlider.Value = MinPitch + MaxPitch - Pitch();

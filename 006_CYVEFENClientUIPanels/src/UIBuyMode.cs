@@ -87,7 +87,8 @@ namespace CYVEFEN.Client.UI.Panels
             var tiles = new List<UIGridViewerItem>();
             var vm = Ucp.Game.vm;
             foreach (var item in vm.MyInventory)
-                tiles.Add(new UIGridViewerItem { Data = item, Text = item.Name, Thumb = UICatalogItem.Thumbnail(item.GUID) });
+                // Seeds and produce (tokens, counted in attributes) are no objects to place.
+                if (item.AttributeMode == 0) tiles.Add(new UIGridViewerItem { Data = item, Text = item.Name, Thumb = UICatalogItem.Thumbnail(item.GUID) });
             foreach (var stack in Stacks)
                 tiles.Add(new UIGridViewerItem { Data = stack, Text = stack.Name, Swatch = stack.IconColor, IconText = stack.IconText, Count = stack.Count });
             Shown = Key();

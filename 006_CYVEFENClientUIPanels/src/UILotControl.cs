@@ -37,6 +37,8 @@ namespace CYVEFEN.Client.UI.Panels
         public PlainLotView View;
         /// <summary>The open pie menu, or null.</summary>
         public UIPieMenu PieMenu;
+        /// <summary>The lot's object windows.</summary>
+        public CYVEFEN.Client.UI.Panels.EODs.UIEODController EODs;
         /// <summary>Whether the press now held went to the eyedropper, so its release is offered to it.</summary>
         private bool PickPress;
 
@@ -52,6 +54,14 @@ namespace CYVEFEN.Client.UI.Panels
             ObjectHolder = new UIObjectHolder(vm, World, this);
             PellenorPick = new PellenorEyedropper(this);
             ActiveEntity = vm.GetAvatarByPersist(vm.MyUID);
+            // The object dialogs' hooks (stand, fridge, art, craft); the player's sim starting to paint picks the picture.
+            PellenorStandDialog.Hook(World);
+            VMThread.PellenorAskPicture = (v, who, easel) =>
+            {
+                if (who.PersistID == v.MyUID) CYVEFEN.Common.Utils.GameThread.NextUpdate(s => PellenorArtDialog.Show(v, guid =>
+                    v.SendCommand(new CYVEFEN.SimAntics.NetPlay.Model.Commands.VMNetPellenorArtCmd { Easel = easel.ObjectID, GUID = guid })));
+            };
+            EODs = new CYVEFEN.Client.UI.Panels.EODs.UIEODController(this);
         }
 
         /// <summary>Fits the view to the window, so the camera is set before the first draw.</summary>
@@ -85,6 +95,8 @@ namespace CYVEFEN.Client.UI.Panels
             ActiveEntity = vm.GetAvatarByPersist(vm.MyUID);
             Layout();
             PellenorUndo.Tick(vm);
+            PellenorMakeoverPanel.Tick(this);
+            PellenorPoseLog.Tick(this);
             // Keys, unless a text field has them.
             if (UIScreen.Current?.Focus == null)
             {
@@ -164,6 +176,10 @@ namespace CYVEFEN.Client.UI.Panels
             var obj = id > 0 ? vm.GetObjectById(id) : null;
             if (obj == null) return;
             var entries = VMPieMenu.Build(vm, obj, me);
+            // On a community lot, a staff post offers its hiring and a table or counter its chefs' tables.
+            var staff = PellenorCashierPanel.Entry(vm, obj);
+            if (staff != null) entries.Add(staff);
+            entries.AddRange(PellenorCashierPanel.TableEntries(vm, obj));
             if (entries.Count == 0) return;
             PieMenu = new UIPieMenu(this, obj, entries, VMPieMenu.Hover(vm, obj, me));
             var at = GetMousePosition(state.MouseState);

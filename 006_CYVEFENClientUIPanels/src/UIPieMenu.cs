@@ -21,6 +21,8 @@ namespace CYVEFEN.Client.UI.Panels
         private const int ItemWidth = 170, ItemHeight = 24, TitleHeight = 20;
 
         private UILotControl Lot;
+        /// <summary>The object the menu is on.</summary>
+        private VMEntity Obj;
         /// <summary>The line above the entries: the hover text, else the object's name.</summary>
         public string Title;
         public List<UIButton> Buttons = new List<UIButton>();
@@ -29,6 +31,7 @@ namespace CYVEFEN.Client.UI.Panels
         public UIPieMenu(UILotControl lot, VMEntity obj, List<VMPieMenuInteraction> entries, string hover)
         {
             Lot = lot;
+            Obj = obj;
             Title = hover ?? obj.Name;
             int y = TitleHeight + 2;
             foreach (var entry in entries)
@@ -48,6 +51,28 @@ namespace CYVEFEN.Client.UI.Panels
         /// <summary>Sends the pick for the player's sim and closes the menu.</summary>
         public void Pick(VMPieMenuInteraction entry)
         {
+            // A bench's "Bring an object..." opens the crafter's dialog.
+            if (entry.ID == 255 && entry.Param0 == PellenorCraft.BringParam)
+            {
+                var crafter = PellenorCraft.CrafterOnLot(Lot.vm);
+                if (crafter != null) PellenorCraftDialog.Show(Lot.vm, crafter.PersistID);
+                Lot.ClosePie();
+                return;
+            }
+            // A post's "Cashier" (or Maid, Gardener, Chef) opens its hiring panel; a table's "Chef's table: ..."
+            // gives that stove's chef this table.
+            if (entry.ID == 255 && entry.Param0 == PellenorCashierPanel.MenuParam)
+            {
+                Lot.ClosePie();
+                PellenorCashierPanel.Open(Lot, entry.Callee);
+                return;
+            }
+            if (entry.ID == 255 && entry.Param0 == PellenorCashierPanel.TableParam)
+            {
+                Lot.vm.SendCommand(new VMNetPellenorChefTableCmd { Stove = entry.Callee.ObjectID, Surface = Obj.ObjectID });
+                Lot.ClosePie();
+                return;
+            }
             Lot.vm.SendCommand(new VMNetInteractionCmd { ObjectID = entry.Callee.ObjectID, Interaction = entry.ID });
             Lot.ClosePie();
         }

@@ -10,5 +10,7 @@ namespace CYVEFEN.SimAntics.Engine
         public Animation Anim;
         public float CurrentFrame;
         public bool PlayingBackwards;
+        public bool EndReached;
+        public float Weight = 1f;
     }
 }

@@ -26,14 +26,18 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
                 if (PellenorMoney.NoCheer(frame, BitConverter.ToUInt16(o, 0), (VMAnimationScope)o[2])) return VMPrimitiveExitCode.RETURN_TRUE;
                 st = frame.Animation = new VMAnimationState { Anim = new Animation { Name = act?.Name ?? "", NumFrames = BitConverter.ToUInt16(o, 4) } };
                 st.CurrentFrame = Math.Max(0, PellenorMoney.Resume(frame, av, st));
+                av.Animations.Add(st);
             }
             if (act != null && act.NotifyIdle)
             {
                 PellenorMoney.OnCut(av, st, act);
+                av.Animations.Remove(st);
                 frame.Animation = null;
                 return VMPrimitiveExitCode.RETURN_FALSE;
             }
             if (++st.CurrentFrame < st.Anim.NumFrames) return VMPrimitiveExitCode.CONTINUE_NEXT_TICK;
+            st.EndReached = true;
+            av.Animations.Remove(st);
             frame.Animation = null;
             return VMPrimitiveExitCode.RETURN_TRUE;
         }

@@ -20,6 +20,7 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
         public const ushort FarmStep = 12;
         public const ushort FinishPainting = 13;
         public const ushort Burn = 14;
+        public const ushort GardenPocket = 15;
 
         /// <summary>Runs one primitive step; an opcode with no primitive is an error.</summary>
         public static VMPrimitiveExitCode Execute(VMStackFrame frame, VMInstruction inst)
@@ -42,6 +43,7 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
                 case FarmStep: return VMFarmStep.Execute(frame, o);
                 case FinishPainting: return VMFinishPainting.Execute(frame, o);
                 case Burn: return VMBurn.Execute(frame, o);
+                case GardenPocket: return CYVEFEN.SimAntics.Primitives.VMPellenorGardenPocket.Execute(frame, o);
                 default: return VMPrimitiveExitCode.ERROR;
             }
         }

@@ -26,6 +26,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
         PlaceInventory = 19,
         SetRoof = 20,
         PellenorRowLink = 21,
-        Interaction = 22
+        Interaction = 22,
+        PellenorMakeover = 23
     }
 }

@@ -35,6 +35,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
             { VMCommandType.SetRoof, () => new VMNetSetRoofCmd() },
             { VMCommandType.PellenorRowLink, () => new VMNetPellenorRowLinkCmd() },
             { VMCommandType.Interaction, () => new VMNetInteractionCmd() },
+            { VMCommandType.PellenorMakeover, () => new VMNetPellenorMakeoverCmd() },
         };
 
         private static readonly Dictionary<Type, VMCommandType> Ids = new Dictionary<Type, VMCommandType>();

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using CYVEFEN.Client.UI.Framework;
 using CYVEFEN.Common.Rendering.Framework;
 using Microsoft.Xna.Framework;
@@ -6,7 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace CYVEFEN.Client
 {
     /// <summary>
-    /// The running game's window, device, screens and cursor, for code that has no reference to them.
+    /// The running game's window, device, screens, cursor and string tables, for code that has no reference to them.
     /// </summary>
     public static class GameFacade
     {
@@ -14,5 +16,7 @@ namespace CYVEFEN.Client
         public static GraphicsDevice GraphicsDevice;
         public static UILayer Screens;
         public static CursorManager Cursor = new CursorManager();
+        /// <summary>The UI's string tables, in the content folder beside the program.</summary>
+        public static StringTables Strings = new StringTables(Path.Combine(AppContext.BaseDirectory, "content", "strings"));
     }
 }

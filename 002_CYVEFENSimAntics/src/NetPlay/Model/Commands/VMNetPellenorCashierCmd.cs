@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using CYVEFEN.SimAntics.Engine;
 using CYVEFEN.SimAntics.Model.TSOPlatform;
 
@@ -21,6 +22,9 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
             if (post == null || !PellenorStaff.IsPost(post)) return false;
             PellenorStaff.WriteLook(post, Clear ? (short)0 : LookA, Clear ? (short)0 : LookB);
             post.SetAttribute(PellenorStaff.NameSlot, Clear ? (short)0 : NameIdx);
+            // The post's worker leaves; the staff tick brings in one with the new look.
+            foreach (var e in vm.Entities.ToList())
+                if (PellenorStaff.IsStaff(e) && ((VMAvatar)e).PellenorStaffOf == post.ObjectID) e.Delete(true, vm.Context);
             return true;
         }
 

@@ -83,6 +83,14 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
                 if (Veg[i] <= 0) continue;
                 int bucket = (VMNetPellenorStandCmd.IsFish(i / 4) ? PellenorFarm.FishStar : PellenorFarm.FoodStar) + i % 4;
                 f.SetAttribute(bucket, (short)(f.GetAttribute(bucket) + Veg[i]));
+                // The sender's client mirrors the produce the city took.
+                var held = mine ? vm.MyInventory.Find(x => x.GUID == VMNetPellenorStandCmd.Crops[i / 4]) : null;
+                if (held != null)
+                {
+                    var counts = new[] { -1, -1, -1, -1 };
+                    counts[i % 4] = Math.Max(0, PellenorFarm.At(held.Attributes, i % 4) - Veg[i]);
+                    PellenorFarm.SetLocal(vm, held.GUID, counts);
+                }
             }
             PellenorFarm.Clamp(f);
             if (PellenorDone != null) { try { PellenorDone(vm, this); } catch (Exception) { } }

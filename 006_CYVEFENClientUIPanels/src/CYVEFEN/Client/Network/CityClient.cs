@@ -21,10 +21,17 @@ namespace CYVEFEN.Client.Network
             Received = received;
         }
 
+        /// <summary>
+        /// The attempt under way to get back a lost connection (0 while connected). The city server stand-in never
+        /// drops a connection, so nothing here counts one up.
+        /// </summary>
+        public int ReconnectAttempt;
+
         /// <summary>Logs in to the city as this avatar; stays offline when the city does not know it.</summary>
         public void Connect(uint avatar)
         {
             Session = Server.Connect(avatar, Deliver);
+            if (Session != null) ReconnectAttempt = 0;
         }
 
         /// <summary>Sends a packet to the city server; throws while offline.</summary>

@@ -150,7 +150,7 @@ namespace CYVEFEN.Client.UI.Controls
                 int fw = FrameWidth, h = _Texture.Height;
                 var src = new Rectangle(Math.Min(frame, 3) * fw, 0, fw, h);
                 float w = Width;
-                if (Math.Abs(w - fw) < 0.01f) DrawLocalTexture(batch, _Texture, src, Vector2.Zero, new Vector2(fw, h), Color.White);
+                if (Math.Abs(w - fw) < 0.01f) DrawLocalStretched(batch, _Texture, src, Vector2.Zero, new Vector2(fw, h), Color.White);
                 else
                 {
                     // Three slices: the ends as drawn, the middle stretched.

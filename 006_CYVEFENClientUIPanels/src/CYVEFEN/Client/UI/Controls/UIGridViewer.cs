@@ -143,7 +143,7 @@ namespace CYVEFEN.Client.UI.Controls
                 if (plate != null && !plate.IsDisposed)
                 {
                     int fw = plate.Width / 4;
-                    DrawLocalTexture(batch, plate, new Rectangle(frame * fw, 0, fw, plate.Height), at, TileSize, Color.White);
+                    DrawLocalStretched(batch, plate, new Rectangle(frame * fw, 0, fw, plate.Height), at, TileSize, Color.White);
                 }
                 else
                 {
@@ -167,7 +167,7 @@ namespace CYVEFEN.Client.UI.Controls
                 float fit = Math.Min(room.X / thumb.Width, room.Y / thumb.Height);
                 fit = Math.Min(fit, PellenorFitMax != null ? PellenorFitMax() : 1f);
                 var size = new Vector2(thumb.Width, thumb.Height) * fit;
-                DrawLocalTexture(batch, thumb, new Rectangle(0, 0, thumb.Width, thumb.Height), at + (TileSize - size) / 2, size, tint);
+                DrawLocalStretched(batch, thumb, new Rectangle(0, 0, thumb.Width, thumb.Height), at + (TileSize - size) / 2, size, tint);
             }
             else
             {

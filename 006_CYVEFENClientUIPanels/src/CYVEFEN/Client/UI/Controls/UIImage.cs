@@ -81,7 +81,7 @@ namespace CYVEFEN.Client.UI.Controls
             if (_Texture == null || _Texture.IsDisposed) return;
             var src = new Rectangle(0, 0, _Texture.Width, _Texture.Height);
             if (NineSlice) DrawLocalSlices(batch, _Texture, src, Left, Right, Top, Bottom, Vector2.Zero, Size, Color.White);
-            else DrawLocalTexture(batch, _Texture, src, Vector2.Zero, Size, Color.White);
+            else DrawLocalStretched(batch, _Texture, src, Vector2.Zero, Size, Color.White);
         }
     }
 }

@@ -8,13 +8,21 @@ using Microsoft.Xna.Framework.Input;
 namespace CYVEFEN.Client.UI.Controls
 {
     /// <summary>
-    /// A slider: a track with a thumb that the mouse drags between MinValue and MaxValue. The texture sets the way it
-    /// runs: a tall one (w by 4h: the track in the top three quarters, the thumb in the last) runs down, a wide one
-    /// (4h by h: the track in the left three quarters, the thumb at the right) runs across. The track is stretched
-    /// along the slider, ends kept; the thumb keeps its length.
+    /// A slider: a track with a thumb that the mouse drags between MinValue and MaxValue. Orientation sets the way it
+    /// runs: HORIZONTAL across, with a wide texture (4h by h: the track in the left three quarters, the thumb at the
+    /// right), VERTICAL down, with a tall one (w by 4h: the track in the top three quarters, the thumb in the last).
+    /// The track is stretched along the slider, ends kept; the thumb keeps its length. OnChange is raised whenever
+    /// the value changes, by a drag or set in code.
     /// </summary>
     public class UISlider : UIElement
     {
+        public const int HORIZONTAL = 0, VERTICAL = 1;
+
+        /// <summary>HORIZONTAL (the default) or VERTICAL.</summary>
+        public int Orientation = HORIZONTAL;
+
+        public event Action<UIElement> OnChange;
+
         private Texture2D _Texture;
         public Texture2D Texture
         {
@@ -33,7 +41,10 @@ namespace CYVEFEN.Client.UI.Controls
             set
             {
                 var v = Math.Max(MinValue, Math.Min(MaxValue, value));
-                if (v != _Value) { _Value = v; Invalidate(); }
+                if (v == _Value) return;
+                _Value = v;
+                Invalidate();
+                OnChange?.Invoke(this);
             }
         }
 
@@ -48,7 +59,7 @@ namespace CYVEFEN.Client.UI.Controls
 
         private bool Vertical
         {
-            get { return _Texture != null ? _Texture.Height > _Texture.Width : Size.Y > Size.X; }
+            get { return Orientation == VERTICAL; }
         }
 
         /// <summary>The thumb's length along the slider, its texture length scaled to the slider's breadth.</summary>
@@ -116,13 +127,13 @@ namespace CYVEFEN.Client.UI.Controls
             {
                 int w = _Texture.Width, q = _Texture.Height / 4, end = Math.Min(w, q) / 2;
                 DrawLocalSlices(batch, _Texture, new Rectangle(0, 0, w, q * 3), 0, 0, end, end, Vector2.Zero, size, Color.White);
-                DrawLocalTexture(batch, _Texture, new Rectangle(0, q * 3, w, q), new Vector2(0, at), new Vector2(size.X, thumb), Color.White);
+                DrawLocalStretched(batch, _Texture, new Rectangle(0, q * 3, w, q), new Vector2(0, at), new Vector2(size.X, thumb), Color.White);
             }
             else
             {
                 int h = _Texture.Height, q = _Texture.Width / 4, end = Math.Min(h, q) / 2;
                 DrawLocalSlices(batch, _Texture, new Rectangle(0, 0, q * 3, h), end, end, 0, 0, Vector2.Zero, size, Color.White);
-                DrawLocalTexture(batch, _Texture, new Rectangle(q * 3, 0, q, h), new Vector2(at, 0), new Vector2(thumb, size.Y), Color.White);
+                DrawLocalStretched(batch, _Texture, new Rectangle(q * 3, 0, q, h), new Vector2(at, 0), new Vector2(thumb, size.Y), Color.White);
             }
         }
     }

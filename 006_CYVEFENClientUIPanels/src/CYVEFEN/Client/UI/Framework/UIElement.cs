@@ -154,21 +154,42 @@ namespace CYVEFEN.Client.UI.Framework
         }
 
         /// <summary>
-        /// Draws the source rectangle of the texture into the rectangle at pos, size (own units). When the texture
-        /// holds a hi-res twin in its Tag, the twin is drawn instead, from the source rectangle scaled to it.
+        /// Draws the source rectangle of the texture (the whole texture when null) at pos (own units), at the source's
+        /// size times scale. When the texture holds a hi-res twin in its Tag, the twin is drawn instead, from the
+        /// source rectangle scaled to it.
         /// </summary>
-        public void DrawLocalTexture(UISpriteBatch batch, Texture2D tex, Rectangle src, Vector2 pos, Vector2 size, Color tint)
+        public void DrawLocalTexture(UISpriteBatch batch, Texture2D tex, Rectangle? src, Vector2 pos, Vector2 scale, Color tint)
         {
+            var s = src ?? new Rectangle(0, 0, tex.Width, tex.Height);
             var a = LocalPoint(pos);
-            var b = LocalPoint(pos + size);
+            var b = LocalPoint(pos + new Vector2(s.Width, s.Height) * scale);
             // Whole screen pixels, so a texture drawn at its own size stays sharp.
-            DrawScreen(batch, tex, src, Round(a.X), Round(a.Y), Round(b.X), Round(b.Y), tint);
+            DrawScreen(batch, tex, s, Round(a.X), Round(a.Y), Round(b.X), Round(b.Y), tint);
+        }
+
+        public void DrawLocalTexture(UISpriteBatch batch, Texture2D tex, Rectangle? src, Vector2 pos, Vector2 scale)
+        {
+            DrawLocalTexture(batch, tex, src, pos, scale, Color.White);
         }
 
         /// <summary>Draws the whole texture at pos (own units), at its own size times scale.</summary>
         public void DrawLocalTexture(UISpriteBatch batch, Texture2D tex, Vector2 pos, Vector2 scale, Color tint)
         {
-            DrawLocalTexture(batch, tex, new Rectangle(0, 0, tex.Width, tex.Height), pos, new Vector2(tex.Width, tex.Height) * scale, tint);
+            DrawLocalTexture(batch, tex, null, pos, scale, tint);
+        }
+
+        /// <summary>Draws the source rectangle of the texture stretched over the rectangle at pos, size (own units).</summary>
+        public void DrawLocalStretched(UISpriteBatch batch, Texture2D tex, Rectangle src, Vector2 pos, Vector2 size, Color tint)
+        {
+            DrawLocalTexture(batch, tex, src, pos, size / new Vector2(src.Width, src.Height), tint);
+        }
+
+        /// <summary>The rectangle at x, y, w, h of this element's own units, in screen (UI) pixels, as the mouse is given.</summary>
+        public Rectangle LocalRect(float x, float y, float w, float h)
+        {
+            var a = LocalPoint(new Vector2(x, y));
+            var b = LocalPoint(new Vector2(x + w, y + h));
+            return new Rectangle((int)Math.Round(a.X), (int)Math.Round(a.Y), (int)Math.Round(b.X - a.X), (int)Math.Round(b.Y - a.Y));
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CYVEFEN.Client.UI.Controls;
 using CYVEFEN.Common.Rendering.Framework.Model;
 using Microsoft.Xna.Framework;
@@ -10,6 +11,10 @@ namespace CYVEFEN.Client.UI.Framework
     /// A whole-window screen, the root of an element tree; the current one is GameFacade.Screens.CurrentUIScreen.
     /// Each update it hands the mouse to its elements (see UIElement), keeps the keyboard focus, then updates them;
     /// it draws them and, over everything, the tooltip of UpdateState.UIState.
+    ///
+    /// Dialogs (GlobalShowDialog) lie over all its other elements, the newest on top, centred when shown. While a
+    /// modal dialog is up, the newest modal one takes all the mouse: nothing outside it gets a click, hover or wheel
+    /// until it is removed.
     /// </summary>
     public class UIScreen : UIContainer
     {
@@ -51,6 +56,56 @@ namespace CYVEFEN.Client.UI.Framework
         private int WheelWas;
         private bool WheelKnown;
         private UIState Tip;
+        /// <summary>The dialogs, over everything else (made with the first).</summary>
+        private UIContainer Dialogs;
+        private List<UIElement> Modals = new List<UIElement>();
+
+        /// <summary>Shows the dialog on the current screen, centred, over everything; a modal one takes all the mouse.</summary>
+        public static void GlobalShowDialog(UIElement dialog, bool modal)
+        {
+            var screen = Current;
+            if (screen == null) return;
+            if (screen.Dialogs == null)
+            {
+                screen.Dialogs = new UIContainer();
+                screen.Add(screen.Dialogs);
+            }
+            var size = dialog.GetBounds();
+            dialog.Position = new Vector2((float)Math.Floor((screen.ScreenWidth - size.Width * dialog.ScaleX) / 2),
+                (float)Math.Floor((screen.ScreenHeight - size.Height * dialog.ScaleY) / 2));
+            screen.Dialogs.Add(dialog);
+            screen.Modals.Remove(dialog);
+            if (modal) screen.Modals.Add(dialog);
+        }
+
+        /// <summary>Takes the dialog (or alert) away, wherever it was shown; a modal one gives the mouse back.</summary>
+        public static void RemoveDialog(UIElement dialog)
+        {
+            var screen = dialog?.Parent?.Parent as UIScreen;
+            if (screen == null || dialog.Parent != screen.Dialogs) return;
+            screen.Dialogs.Remove(dialog);
+            screen.Modals.Remove(dialog);
+        }
+
+        /// <summary>Shows a message box made from the options (see GlobalShowDialog) and returns it.</summary>
+        public static UIAlert GlobalShowAlert(UIAlertOptions options, bool modal)
+        {
+            var alert = new UIAlert(options);
+            GlobalShowDialog(alert, modal);
+            return alert;
+        }
+
+        protected override void ChildrenChanged()
+        {
+            // The dialogs stay over what is added after them.
+            var children = GetChildren();
+            if (Dialogs != null && Dialogs.Parent == this && children[children.Count - 1] != Dialogs)
+            {
+                SendToFront(Dialogs);
+                return;
+            }
+            base.ChildrenChanged();
+        }
 
         public override void Update(UpdateState state)
         {
@@ -76,7 +131,14 @@ namespace CYVEFEN.Client.UI.Framework
         private void RouteMouse(UpdateState state)
         {
             var mouse = state.MouseState;
-            var over = GetElementAt(mouse);
+            UIElement over;
+            if (Modals.Count > 0)
+            {
+                var modal = Modals[Modals.Count - 1];
+                var box = modal as UIContainer;
+                over = box != null ? box.GetElementAt(mouse) : modal.HitTest(modal.GetMousePosition(mouse)) ? modal : null;
+            }
+            else over = GetElementAt(mouse);
             if (over != Over)
             {
                 var old = Over;

@@ -18,10 +18,18 @@ namespace CYVEFEN.Client.UI.Framework
         private Stack<Matrix> Passes = new Stack<Matrix>();
         private bool Running;
 
+        /// <summary>
+        /// True while the device is being reset (its render targets are lost): drawing into one now would be lost,
+        /// so off-screen renders wait.
+        /// </summary>
+        public static bool Invalidated;
+
         public UISpriteBatch(GraphicsDevice device) : base(device)
         {
             Pixel = new Texture2D(device, 1, 1);
             Pixel.SetData(new[] { Color.White });
+            device.DeviceResetting += (s, e) => Invalidated = true;
+            device.DeviceReset += (s, e) => Invalidated = false;
         }
 
         /// <summary>Begins a pass drawing through the transform (identity: screen pixels). An outer pass is ended first.</summary>

@@ -5,6 +5,7 @@ namespace CYVEFEN.Client.UI.Model
     /// </summary>
     public static class UISounds
     {
+        public const string Click = "ui_click";
         public const string BuildDragToolDown = "ui_buildtool_down";
         public const string BuildDragToolUp = "ui_buildtool_up";
         public const string BuildDragToolPlace = "ui_buildtool_place";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -46,6 +47,12 @@ namespace CYVEFEN.Client.UI.Screens
         private long TicksRun;
         /// <summary>The "hide things" panel, made when the bar's hide button first opens it; shown while PellenorUI.HidePanelOpen.</summary>
         public PellenorHidePanel HidePanel;
+        /// <summary>The people here, made when the bar's people button first opens it; shown while PellenorUI.PeopleOpen.</summary>
+        public PellenorPeoplePanel PeoplePanel;
+        /// <summary>Opens a sim's page.</summary>
+        public CYVEFEN.Client.Controllers.CoreGameScreenController Controller;
+        /// <summary>The city and lot connections' reconnect state, top right.</summary>
+        public UINetStatusTray NetStatusTray;
 
         public CoreGameScreen()
         {
@@ -61,6 +68,9 @@ namespace CYVEFEN.Client.UI.Screens
             // The bottom bar, above the lot's view.
             ucp = new UIUCP(this);
             Add(ucp);
+            Controller = new CYVEFEN.Client.Controllers.CoreGameScreenController(this);
+            NetStatusTray = new UINetStatusTray();
+            Add(NetStatusTray);
         }
 
         public override void Update(UpdateState state)
@@ -79,6 +89,12 @@ namespace CYVEFEN.Client.UI.Screens
                 Add(HidePanel);
             }
             if (HidePanel != null) HidePanel.Visible = PellenorUI.HidePanelOpen;
+            if (PellenorUI.PeopleOpen && PeoplePanel == null)
+            {
+                PeoplePanel = new PellenorPeoplePanel(vm, Controller.ShowPersonPage);
+                Add(PeoplePanel);
+            }
+            if (PeoplePanel != null) PeoplePanel.Visible = PellenorUI.PeopleOpen;
             base.Update(state);
         }
 
@@ -98,10 +114,11 @@ namespace CYVEFEN.Client.UI.Screens
                 switch (f[0])
                 {
                     case "lot":
-                        // lot | width | height | stories | community (1 or 0) | lot id | name
+                        // lot | width | height | stories | community (1 or 0) | lot id | name | category
                         vm.Context.Architecture = new VMArchitecture(Int(f[1]), Int(f[2]), Int(f[3]), vm.Context);
                         vm.TSOState.CommunityLot = f[4] == "1";
                         if (f.Length > 6) { vm.TSOState.LotID = (uint)Int(f[5]); vm.TSOState.Name = f[6]; }
+                        if (f.Length > 7) vm.TSOState.PropertyCategory = Int(f[7]);
                         break;
                     case "room":
                         // room | x | y | width | height: walls around these tiles on the ground floor
@@ -118,14 +135,41 @@ namespace CYVEFEN.Client.UI.Screens
                         }
                         break;
                     case "avatar":
-                        // avatar | persist id | x | y | direction | name | budget: the player, who runs the lot
+                    case "roommate":
+                        // avatar | persist id | x | y | direction | name | budget | person data index=value ...: the player,
+                        // who runs the lot; roommate | the same: a sim who lives here too
                         var sim = (VMAvatar)vm.Context.CreateObjectInstance(VMAvatar.TEMPLATE_PERSON, Tile(f[2], f[3]), Dir(f[4])).BaseObject;
                         sim.PersistID = (uint)Int(f[1]);
                         sim.Name = f[5];
+                        foreach (var a in f.Length > 7 ? f[7].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0])
+                        {
+                            var kv = a.Split('=');
+                            sim.SetPersonData((VMPersonDataVariable)Int(kv[0]), (short)Int(kv[1]));
+                        }
+                        link.PerformTransaction(vm, false, VMTSOGlobalLinkStub.Bank, sim.PersistID, Int(f[6]), null);
+                        if (f[0] == "roommate")
+                        {
+                            sim.AvatarState.Permissions = VMTSOAvatarPermissions.Roommate;
+                            vm.TSOState.Roommates.Add(sim.PersistID);
+                            break;
+                        }
                         sim.AvatarState.Permissions = VMTSOAvatarPermissions.Admin;
                         vm.MyUID = sim.PersistID;
                         vm.TSOState.OwnerID = sim.PersistID;
-                        link.PerformTransaction(vm, false, VMTSOGlobalLinkStub.Bank, sim.PersistID, Int(f[6]), null);
+                        break;
+                    case "inventory":
+                        // inventory | owner's persist id | guid | value | upgrade level: an object the owner holds, moved to the
+                        // inventory through the global link (the owner's client lists it after the first tick)
+                        CYVEFEN.SimAntics.Engine.PellenorArt.Give(vm, (uint)Int(f[2]), (uint)Int(f[1]), Int(f[4]), Int(f[3]));
+                        break;
+                    case "token":
+                        // token | owner's persist id | guid | counts by star (0 to 3): seeds or produce the owner holds
+                        uint holder = (uint)Int(f[1]), guid = (uint)Int(f[2]);
+                        var counts = new List<int>();
+                        foreach (var n in f[3].Split(' ', StringSplitOptions.RemoveEmptyEntries)) counts.Add(Int(n));
+                        for (int star = 0; star < counts.Count; star++)
+                            link.TokenRequest(vm, holder, guid, VMTokenRequestMode.ModifyAttribute, new List<int> { star, counts[star] }, null);
+                        if (holder == vm.MyUID) vm.MyInventory.Add(new VMInventoryItem { GUID = guid, AttributeMode = 1, Attributes = counts });
                         break;
                 }
             }
