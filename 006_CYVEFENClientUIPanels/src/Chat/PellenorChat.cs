@@ -10,13 +10,11 @@ using CYVEFEN.Common.DataService;
 using CYVEFEN.Common.DataService.Model;
 using CYVEFEN.Common.Enum;
 using CYVEFEN.Common.Utils;
-using CYVEFEN.Files.Formats.tsodata;
 using CYVEFEN.HIT;
 using CYVEFEN.Client.Controllers;
 using CYVEFEN.Client.Network;
 using CYVEFEN.Client.UI.Panels;
 using CYVEFEN.SimAntics.NetPlay.Model;
-using CYVEFEN.Server.Protocol.CitySelector;
 using CYVEFEN.Server.Protocol.Electron.Packets;
 
 namespace CYVEFEN.Client.UI.Panels.Chat
