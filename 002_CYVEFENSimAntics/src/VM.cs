@@ -45,6 +45,8 @@ namespace CYVEFEN.SimAntics
         public bool ServerTicking;
         /// <summary>Whether the lot is loaded (LotLoaded has run).</summary>
         public bool Ready;
+        /// <summary>What is said on the lot (the chat command), as it runs.</summary>
+        public event Action<VMChatEvent> OnChatEvent;
 
         private Dictionary<short, VMEntity> ObjectsById = new Dictionary<short, VMEntity>();
         private short NextObjectID = 1;
@@ -117,6 +119,12 @@ namespace CYVEFEN.SimAntics
         public void SendDirectCommand(uint uid, VMNetCommandBodyAbstract cmd)
         {
             Driver.Submit(this, new VMNetCommand(cmd) { ActorUID = cmd.ActorUID, Forwarded = true, To = uid });
+        }
+
+        /// <summary>Hands a chat event to those listening to the lot's chat.</summary>
+        public void SignalChatEvent(VMChatEvent evt)
+        {
+            OnChatEvent?.Invoke(evt);
         }
 
         /// <summary>An avatar's rules state, as the server saves it when the avatar leaves the lot.</summary>

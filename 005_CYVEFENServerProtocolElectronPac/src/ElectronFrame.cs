@@ -54,6 +54,10 @@ namespace CYVEFEN.Server.Protocol.Electron.Packets
                     return new InventoryRequest();
                 case ElectronPacketType.InventoryResponse:
                     return new InventoryResponse();
+                case ElectronPacketType.InstantMessage:
+                    return new InstantMessage();
+                case ElectronPacketType.MailRequest:
+                    return new MailRequest();
                 default:
                     throw new InvalidDataException("Unknown packet type " + (ushort)type);
             }

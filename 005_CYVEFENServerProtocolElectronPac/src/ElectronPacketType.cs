@@ -6,6 +6,8 @@ namespace CYVEFEN.Server.Protocol.Electron.Packets
     public enum ElectronPacketType : ushort
     {
         InventoryRequest,
-        InventoryResponse
+        InventoryResponse,
+        InstantMessage,
+        MailRequest
     }
 }

@@ -138,7 +138,7 @@ namespace CYVEFEN.Client.UI.Panels
                     it.Extras.Add(Tuple.Create((UIElement)img, 8, 8));
                 }
                 items.Add(it);
-                key.Append(id).Append(a.Name).Append(status).Append(badge).Append(pic != null).Append(it.Sub).Append('|');
+                key.Append(id).Append(a.Name).Append(status).Append(badge).Append(pic == null ? 0 : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(pic)).Append(it.Sub).Append('|');
             }
             Title.Caption = "People here (" + items.Count + ")";
             if (key.ToString() != Key)

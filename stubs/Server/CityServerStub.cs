@@ -1,11 +1,13 @@
 // Stands in for the city server (a host not rebuilt here), in memory: the city's avatars read from a plain data file,
-// who is connected, and the item stacks each avatar holds (one store, shared with the lot's global link stand-in).
-// Packets arrive in their wire form on a connection and are answered in the same form, sent to the connections of
-// the avatar they are for.
+// who is connected, the letters kept for each avatar, and the item stacks each avatar holds (one store, shared with the
+// lot's global link stand-in). Packets arrive in their wire form on a connection and are answered in the same form,
+// sent to the connections of the avatar they are for: whispers go to their receiver, city lines to everybody online.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using CYVEFEN.Common.DatabaseService.Model;
 using CYVEFEN.Common.DataService.Model;
 using CYVEFEN.Server.Protocol.Electron.Packets;
 
@@ -16,8 +18,8 @@ namespace CYVEFEN.Server
         private readonly object Lock = new object();
         /// <summary>The city's avatars by persist id: the server's own copies.</summary>
         private Dictionary<uint, Avatar> Avatars = new Dictionary<uint, Avatar>();
-        /// <summary>The avatars' names by persist id.</summary>
-        private Dictionary<uint, string> Names = new Dictionary<uint, string>();
+        /// <summary>The letters sent to each avatar, by its persist id, oldest first.</summary>
+        private Dictionary<uint, List<MessageItem>> Letters = new Dictionary<uint, List<MessageItem>>();
         /// <summary>Item stacks by the holder's persist id.</summary>
         public Dictionary<uint, List<ItemStack>> ItemStacks;
         private List<CityConnection> Connections = new List<CityConnection>();
@@ -35,7 +37,9 @@ namespace CYVEFEN.Server
             ItemStacks = itemStacks;
             Handlers = new Dictionary<ElectronPacketType, Action<CityConnection, AbstractElectronPacket>>
             {
-                { ElectronPacketType.InventoryRequest, (from, p) => Inventory(from, (InventoryRequest)p) }
+                { ElectronPacketType.InventoryRequest, (from, p) => Inventory(from, (InventoryRequest)p) },
+                { ElectronPacketType.InstantMessage, (from, p) => Message(from, (InstantMessage)p) },
+                { ElectronPacketType.MailRequest, (from, p) => Mail(from, (MailRequest)p) }
             };
             var seeded = new Dictionary<uint, List<ItemStack>>();
             foreach (var line in File.ReadAllLines(avatarsFile))
@@ -46,8 +50,7 @@ namespace CYVEFEN.Server
                 {
                     case "avatar":
                         var id = UInt(f[1]);
-                        Avatars[id] = new Avatar { Avatar_Id = id, Avatar_PrivacyMode = (byte)UInt(f[3]) };
-                        Names[id] = f[2];
+                        Avatars[id] = new Avatar { Avatar_Id = id, Avatar_Name = f[2], Avatar_PrivacyMode = (byte)UInt(f[3]) };
                         break;
                     case "item":
                         List<ItemStack> list;
@@ -122,6 +125,86 @@ namespace CYVEFEN.Server
                 }).ToArray();
             }
             Send(from.Avatar, answer);
+        }
+
+        /// <summary>
+        /// An instant message, sent on as from the connection's avatar. A city line (AckID "pellenor:city") goes to
+        /// every avatar online, its AckID then "pellenor:city|" and the speaker's name; "pellenor:who" is answered to
+        /// the asker with "count|names" of the avatars online; any other goes to the connections of its receiver, and a
+        /// line for one not connected comes back FAILED (RECIEVERNOTFOUND) with its AckID.
+        /// </summary>
+        private void Message(CityConnection from, InstantMessage m)
+        {
+            m.From = from.Avatar;
+            var online = Connections.Select(c => c.Avatar).Distinct().ToList();
+            if (m.Type == InstantMessageType.MESSAGE && m.AckID == "pellenor:city")
+            {
+                m.AckID = "pellenor:city|" + Avatars[from.Avatar].Avatar_Name;
+                foreach (var avatar in online)
+                {
+                    m.To = avatar;
+                    Send(avatar, m);
+                }
+                return;
+            }
+            if (m.Type == InstantMessageType.MESSAGE && m.AckID == "pellenor:who")
+            {
+                Send(from.Avatar, new InstantMessage
+                {
+                    FromType = UserReferenceType.AVATAR, To = from.Avatar, Type = InstantMessageType.MESSAGE,
+                    AckID = m.AckID, Message = online.Count + "|" + string.Join(", ", online.Select(a => Avatars[a].Avatar_Name))
+                });
+                return;
+            }
+            if (!online.Contains(m.To))
+            {
+                // Only a line is answered; a note (received) for somebody gone since is dropped.
+                if (m.Type != InstantMessageType.MESSAGE) return;
+                Send(from.Avatar, new InstantMessage
+                {
+                    FromType = UserReferenceType.AVATAR, From = m.To, To = from.Avatar, Type = InstantMessageType.FAILED,
+                    AckID = m.AckID, Reason = InstantMessageFailureReason.RECIEVERNOTFOUND
+                });
+                return;
+            }
+            Send(m.To, m);
+        }
+
+        /// <summary>Send: the letter kept for its receiver, as from the connection's avatar.</summary>
+        private void Mail(CityConnection from, MailRequest request)
+        {
+            request.Item.SenderID = from.Avatar;
+            List<MessageItem> box;
+            if (!Letters.TryGetValue(request.Item.TargetID, out box)) Letters[request.Item.TargetID] = box = new List<MessageItem>();
+            box.Add(request.Item);
+        }
+
+        /// <summary>The letters kept for an avatar, oldest first.</summary>
+        public List<MessageItem> LettersTo(uint avatar)
+        {
+            lock (Lock)
+            {
+                List<MessageItem> box;
+                return Letters.TryGetValue(avatar, out box) ? new List<MessageItem>(box) : new List<MessageItem>();
+            }
+        }
+
+        /// <summary>The city's sims whose name is the query (exact, ignoring case) or holds it.</summary>
+        public SearchResponse Search(SearchRequest request, bool exact)
+        {
+            var answer = new SearchResponse();
+            lock (Lock)
+            {
+                foreach (var a in Avatars.Values)
+                {
+                    if (exact ? string.Equals(a.Avatar_Name, request.Query, StringComparison.OrdinalIgnoreCase)
+                        : a.Avatar_Name.IndexOf(request.Query, StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        answer.Items.Add(new SearchResponseItem { Name = a.Avatar_Name, EntityId = a.Avatar_Id });
+                    }
+                }
+            }
+            return answer;
         }
 
         /// <summary>A copy of the avatar as the city holds it; null for an avatar the city does not know.</summary>

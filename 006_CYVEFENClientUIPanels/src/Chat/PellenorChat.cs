@@ -30,11 +30,11 @@ namespace CYVEFEN.Client.UI.Panels.Chat
         /// Kind numbers are keys in saved colors and in skin names like "chat.kind.2". Changing one
         /// drops colors already saved for it.
         /// </summary>
-        const int KindSay = 1;
-        const int KindEmote = 2;
-        const int KindInfo = 8;
-        const int KindWhisper = 32;
-        const int KindCity = 64;
+        const int KindSay = PellenorChatKind.Say;
+        const int KindEmote = PellenorChatKind.Emote;
+        const int KindInfo = PellenorChatKind.Info;
+        const int KindWhisper = PellenorChatKind.Whisper;
+        const int KindCity = PellenorChatKind.City;
 
         /// <summary>
         /// Put at the front of a line so the property shows it as something the sim does.
@@ -966,7 +966,7 @@ namespace CYVEFEN.Client.UI.Panels.Chat
             {
                 string ack = m.AckID ?? "";
                 // City lines come back with the AckID "pellenor:city|" followed by the speaker's name.
-                // That prefix is 10 characters, so Substring(10) gives the name: "pellenor:city|Bibi"
+                // Cutting that prefix off gives the name: "pellenor:city|Bibi"
                 // gives "Bibi". Outgoing city lines use "pellenor:city" without the bar, so they never
                 // match here.
                 if (m.Type == InstantMessageType.MESSAGE && ack.StartsWith("pellenor:city|"))
@@ -975,7 +975,7 @@ namespace CYVEFEN.Client.UI.Panels.Chat
                     Add(new PellenorChatLine {
                         Kind = KindCity,
                         UID = m.From,
-                        Name = ack.Substring(10),
+                        Name = ack.Substring("pellenor:city|".Length),
                         Text = m.Message ?? "",
                         Col = new Color(m.Color)
                     });

@@ -424,12 +424,12 @@ namespace CYVEFEN.Client.UI.Panels.Chat
             var rowsWanted = PellenorLive.S("chat.keysmenu.rows", "sewrc") ?? "";
             if (onProperty)
             {
-                if (rowsWanted.Contains("s")) row("/s", "Say", "talk on this property", kindCol(1));
-                if (rowsWanted.Contains("e")) row("/e", "Emote", "what your sim does, one line", kindCol(2));
+                if (rowsWanted.Contains("s")) row("/s", "Say", "talk on this property", kindCol(PellenorChatKind.Say));
+                if (rowsWanted.Contains("e")) row("/e", "Emote", "what your sim does, one line", kindCol(PellenorChatKind.Emote));
             }
-            if (rowsWanted.Contains("w")) row("/w", "Whisper", "private, to one sim anywhere", kindCol(32));
-            if (rowsWanted.Contains("r")) row("/r", "Reply", "answer the last whisper", kindCol(32));
-            if (rowsWanted.Contains("c")) row("/c", "City", "talk to everyone online", kindCol(64));
+            if (rowsWanted.Contains("w")) row("/w", "Whisper", "private, to one sim anywhere", kindCol(PellenorChatKind.Whisper));
+            if (rowsWanted.Contains("r")) row("/r", "Reply", "answer the last whisper", kindCol(PellenorChatKind.Whisper));
+            if (rowsWanted.Contains("c")) row("/c", "City", "talk to everyone online", kindCol(PellenorChatKind.City));
             if (rowsWanted.Contains("n") && onProperty && channels != null && channels.Count > 1)
                 foreach (var ch in channels)
                 {

@@ -20,5 +20,7 @@ namespace CYVEFEN.SimAntics.Model.TSOPlatform
         public int Size;
         public VMTSONameStore Names = new VMTSONameStore();
         public VMTSOBillState Bills = new VMTSOBillState();
+        /// <summary>The lot's chat channels, besides its own chat (channel 0).</summary>
+        public List<VMTSOChatChannel> ChatChannels = new List<VMTSOChatChannel>();
     }
 }

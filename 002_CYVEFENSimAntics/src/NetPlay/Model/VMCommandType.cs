@@ -27,6 +27,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
         SetRoof = 20,
         PellenorRowLink = 21,
         Interaction = 22,
-        PellenorMakeover = 23
+        PellenorMakeover = 23,
+        Chat = 24
     }
 }

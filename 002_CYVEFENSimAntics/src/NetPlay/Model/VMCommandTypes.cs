@@ -36,6 +36,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Model
             { VMCommandType.PellenorRowLink, () => new VMNetPellenorRowLinkCmd() },
             { VMCommandType.Interaction, () => new VMNetInteractionCmd() },
             { VMCommandType.PellenorMakeover, () => new VMNetPellenorMakeoverCmd() },
+            { VMCommandType.Chat, () => new VMNetChatCmd() },
         };
 
         private static readonly Dictionary<Type, VMCommandType> Ids = new Dictionary<Type, VMCommandType>();

@@ -18,5 +18,7 @@ namespace CYVEFEN.Client
         public static CursorManager Cursor = new CursorManager();
         /// <summary>The UI's string tables, in the content folder beside the program.</summary>
         public static StringTables Strings = new StringTables(Path.Combine(AppContext.BaseDirectory, "content", "strings"));
+        /// <summary>Cuts chat text down to emoji.</summary>
+        public static EmojiFilter Emojis = new EmojiFilter();
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using CYVEFEN.Client.DataService;
 using CYVEFEN.Client.Regulators;
+using CYVEFEN.Client.UI.Panels.Chat;
 using CYVEFEN.Client.UI.Screens;
+using CYVEFEN.Common.DatabaseService;
 using CYVEFEN.Common.DataService;
 using CYVEFEN.Server;
 using CYVEFEN.Server.Clients;
@@ -41,10 +43,13 @@ namespace CYVEFEN.Client
                 ((VMTSOGlobalLinkStub)c.Kernel.Get<IVMTSOGlobalLink>()).ItemStacks)).InSingletonScope();
             // The client's side: the game server's regulator, the city connection and the city's data.
             CYVEFENFacade.Kernel.Bind<LoginRegulator>().ToSelf().InSingletonScope();
-            CYVEFENFacade.Kernel.Bind<Network.Network>().ToSelf().InSingletonScope();
+            // What the city says to the player's avatar goes to the chat.
+            CYVEFENFacade.Kernel.Bind<Network.Network>().ToSelf().InSingletonScope()
+                .OnActivation(n => n.OnInstantMessage += m => PellenorChat.Incoming(m));
             CYVEFENFacade.Kernel.Bind<AriesClient>().ToMethod(c => c.Kernel.Get<Network.Network>().CityClient).Named("City");
             // No "Lot" connection: the lot runs in this process.
             CYVEFENFacade.Kernel.Bind<IClientDataService>().To<ClientDataService>().InSingletonScope();
+            CYVEFENFacade.Kernel.Bind<IDatabaseService>().To<ClientDatabaseService>().InSingletonScope();
             // Pictures the game writes (design screenshots) are encoded by MonoGame.
             CYVEFEN.Files.ImageLoaderHelpers.SavePNGFunc = SavePNG;
         }

@@ -14,6 +14,18 @@ namespace CYVEFEN.Client.Network
         public CityClient CityClient { get; private set; }
 
         public event Action<InventoryResponse> OnInventoryResponse;
+        public event Action<InstantMessage> OnInstantMessage;
+
+        /// <summary>The avatar this client plays: the one its city connection is logged in as; throws while offline.</summary>
+        public uint MyCharacter
+        {
+            get
+            {
+                var connection = CityClient.Session as CityConnection;
+                if (connection == null) throw new InvalidOperationException("Not connected to the city");
+                return connection.Avatar;
+            }
+        }
 
         /// <summary>What each type of packet from the city is handed to.</summary>
         private Dictionary<ElectronPacketType, Action<AbstractElectronPacket>> Handlers;
@@ -23,7 +35,8 @@ namespace CYVEFEN.Client.Network
             CityClient = new CityClient(city, Dispatch);
             Handlers = new Dictionary<ElectronPacketType, Action<AbstractElectronPacket>>
             {
-                { ElectronPacketType.InventoryResponse, p => OnInventoryResponse?.Invoke((InventoryResponse)p) }
+                { ElectronPacketType.InventoryResponse, p => OnInventoryResponse?.Invoke((InventoryResponse)p) },
+                { ElectronPacketType.InstantMessage, p => OnInstantMessage?.Invoke((InstantMessage)p) }
             };
         }
 

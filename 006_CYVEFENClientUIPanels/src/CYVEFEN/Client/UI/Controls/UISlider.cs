@@ -32,6 +32,8 @@ namespace CYVEFEN.Client.UI.Controls
 
         public float MinValue = 0;
         public float MaxValue = 100;
+        /// <summary>False: the value is rounded to whole numbers.</summary>
+        public bool AllowDecimals = true;
 
         private float _Value;
         /// <summary>The value, kept between MinValue and MaxValue.</summary>
@@ -40,7 +42,7 @@ namespace CYVEFEN.Client.UI.Controls
             get { return _Value; }
             set
             {
-                var v = Math.Max(MinValue, Math.Min(MaxValue, value));
+                var v = Math.Max(MinValue, Math.Min(MaxValue, AllowDecimals ? value : (float)Math.Round(value)));
                 if (v == _Value) return;
                 _Value = v;
                 Invalidate();

@@ -14,6 +14,8 @@ namespace CYVEFEN.Client.UI.Framework
         Right = 0xF00,
         Top = 0xF000,
         Middle = 0xF0000,
+        /// <summary>The same as Middle.</summary>
+        CenterVertical = Middle,
         Bottom = 0xF00000
     }
 }

@@ -105,6 +105,23 @@ namespace CYVEFEN.Client.UI.Framework
             Parent?.Invalidate();
         }
 
+        /// <summary>The controller of the nearest element, this one or a parent, that has one of this type; null when none has.</summary>
+        public T FindController<T>() where T : class
+        {
+            for (var e = this; e != null; e = e.Parent)
+            {
+                var found = e.GetController() as T;
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>What this element's controller is (a screen's game controller), or null.</summary>
+        protected virtual object GetController()
+        {
+            return null;
+        }
+
         /// <summary>Runs once per game update while the element is visible.</summary>
         public virtual void Update(UpdateState state)
         {
@@ -231,12 +248,15 @@ namespace CYVEFEN.Client.UI.Framework
         public void DrawLocalString(UISpriteBatch batch, string text, Vector2 pos, TextStyle style, Color color)
         {
             if (string.IsNullOrEmpty(text)) return;
-            var scale = ScreenScale;
-            var font = style.GetFont(scale.Y);
+            // The glyphs are made at the size they reach the window at, and drawn back down to the pass's units, so
+            // small text stays whole under the UI scale.
+            float f = batch.PixelScale;
+            var font = style.GetFont(ScreenScale.Y * f);
             var p = LocalPoint(pos);
-            p = new Vector2(Round(p.X), Round(p.Y));
-            if (style.Shadow) font.DrawText(batch, text, p + Vector2.One, Color.Black * (color.A / 255f));
-            font.DrawText(batch, text, p, color);
+            p = new Vector2(Round(p.X * f), Round(p.Y * f)) / f;
+            var back = new Vector2(1f / f);
+            if (style.Shadow) font.DrawText(batch, text, p + Vector2.One, Color.Black * (color.A / 255f), scale: back);
+            font.DrawText(batch, text, p, color, scale: back);
         }
 
         private static float Round(float v)

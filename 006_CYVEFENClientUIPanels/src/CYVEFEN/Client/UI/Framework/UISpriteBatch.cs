@@ -32,6 +32,12 @@ namespace CYVEFEN.Client.UI.Framework
             device.DeviceReset += (s, e) => Invalidated = false;
         }
 
+        /// <summary>Window pixels per drawn unit in the current pass (the UI scale on the screen, 1 in an image).</summary>
+        public float PixelScale
+        {
+            get { return Passes.Count == 0 ? 1f : Passes.Peek().M11; }
+        }
+
         /// <summary>Begins a pass drawing through the transform (identity: screen pixels). An outer pass is ended first.</summary>
         public void UIBegin(Matrix transform)
         {

@@ -53,6 +53,8 @@ namespace CYVEFEN.Client.UI.Screens
         public CYVEFEN.Client.Controllers.CoreGameScreenController Controller;
         /// <summary>The city and lot connections' reconnect state, top right.</summary>
         public UINetStatusTray NetStatusTray;
+        /// <summary>The chat on the lot.</summary>
+        public CYVEFEN.Client.UI.Panels.Chat.UIChatPanel ChatPanel;
 
         public CoreGameScreen()
         {
@@ -69,8 +71,17 @@ namespace CYVEFEN.Client.UI.Screens
             ucp = new UIUCP(this);
             Add(ucp);
             Controller = new CYVEFEN.Client.Controllers.CoreGameScreenController(this);
+            // The chat window: the chat is bound to the player as the lot starts.
+            ChatPanel = new CYVEFEN.Client.UI.Panels.Chat.UIChatPanel(vm, Controller);
+            Add(ChatPanel);
             NetStatusTray = new UINetStatusTray();
             Add(NetStatusTray);
+        }
+
+        /// <summary>The screen's controller, for its panels (FindController).</summary>
+        protected override object GetController()
+        {
+            return Controller;
         }
 
         public override void Update(UpdateState state)
@@ -156,6 +167,19 @@ namespace CYVEFEN.Client.UI.Screens
                         sim.AvatarState.Permissions = VMTSOAvatarPermissions.Admin;
                         vm.MyUID = sim.PersistID;
                         vm.TSOState.OwnerID = sim.PersistID;
+                        break;
+                    case "channel":
+                        // channel | id (1 to 255) | name | description | colour (RRGGBB) | text to speech (1 or 0): a chat
+                        // channel of the lot
+                        int rgb = Int("0x" + f[4]);
+                        vm.TSOState.ChatChannels.Add(new VMTSOChatChannel
+                        {
+                            ID = (byte)Int(f[1]),
+                            Name = f[2],
+                            Description = f[3],
+                            TextColor = new Microsoft.Xna.Framework.Color(rgb >> 16 & 255, rgb >> 8 & 255, rgb & 255),
+                            EnableTTS = f[5] == "1"
+                        });
                         break;
                     case "inventory":
                         // inventory | owner's persist id | guid | value | upgrade level: an object the owner holds, moved to the
