@@ -10,6 +10,7 @@ using CYVEFEN.SimAntics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -62,11 +63,6 @@ namespace CYVEFEN.Tests
         private static VMEntity At(VM vm, uint guid, int x, int y)
         {
             return vm.Entities.FirstOrDefault(e => !e.Dead && !e.GhostImage && e.Object?.OBJ?.GUID == guid && e.Position == LotTilePos.FromBigTile((short)x, (short)y, 1));
-        }
-
-        private static bool Toasted(GameHarness g, string text)
-        {
-            return g.Screen.GetChildren().OfType<UILabel>().Any(l => l.Caption == text);
         }
 
         [Fact]

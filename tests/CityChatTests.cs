@@ -7,6 +7,7 @@ using CYVEFEN.Server;
 using CYVEFEN.Server.Protocol.Electron.Packets;
 using Ninject;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -23,17 +24,6 @@ namespace CYVEFEN.Tests
         public void Dispose()
         {
             PellenorChat.SayNow();
-        }
-
-        private static void StepUntil(GameHarness g, Func<bool> done)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (!done() && DateTime.UtcNow < until)
-            {
-                g.Step();
-                System.Threading.Thread.Sleep(10);
-            }
-            Assert.True(done());
         }
 
         /// <summary>A line typed into the chat window and sent with Enter.</summary>

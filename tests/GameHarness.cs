@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CYVEFEN.Client;
+using CYVEFEN.Client.UI.Controls;
 using CYVEFEN.Client.UI.Framework;
 using CYVEFEN.Client.UI.Screens;
 using CYVEFEN.Common.Rendering.Framework.Model;
+using CYVEFEN.SimAntics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -119,6 +122,64 @@ namespace CYVEFEN.Tests
         {
             var b = e.GetBounds();
             ClickUI(e.LocalPoint(new Vector2(b.X + b.Width / 2f, b.Y + b.Height / 2f)));
+        }
+
+        /// <summary>The first live object of the lot made from this GUID.</summary>
+        public static VMEntity Obj(VM vm, uint guid)
+        {
+            return vm.Entities.First(e => !e.Dead && !e.GhostImage && e.Object?.OBJ?.GUID == guid);
+        }
+
+        /// <summary>In live mode, clicks the object and picks the pie entry named so.</summary>
+        public static void Pie(GameHarness g, VMEntity obj, string entry)
+        {
+            var lot = g.Screen.LotControl;
+            g.Frame();
+            g.Screen.ucp.SetPanel(1);
+            g.Click(lot.World.State.TileToScreen(obj.Position.x / 16f, obj.Position.y / 16f, 0));
+            Assert.NotNull(lot.PieMenu);
+            g.Click(lot.PieMenu.Buttons.First(b => b.Caption == entry));
+        }
+
+        /// <summary>Ticks the lot and steps the screen until the value is there (not null, not false; at most 300 times).</summary>
+        public static T Until<T>(GameHarness g, Func<T> got)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                var v = got();
+                if (v != null && !v.Equals(false)) return v;
+                g.Screen.vm.Tick();
+                g.Step();
+            }
+            return got();
+        }
+
+        /// <summary>Steps the game (the lot runs at its own rate) until the condition holds, for up to 20 s.</summary>
+        public static void StepUntil(GameHarness g, Func<bool> done)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!done() && DateTime.UtcNow < until)
+            {
+                g.Step();
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>Whether a toast with this text is on the screen.</summary>
+        public static bool Toasted(GameHarness g, string text)
+        {
+            return g.Screen.GetChildren().OfType<UILabel>().Any(l => l.Caption == text);
+        }
+
+        /// <summary>A window point where the last draw put the entity.</summary>
+        public static Vector2 Drawn(GameHarness g, VMEntity e)
+        {
+            var world = g.Screen.LotControl.World;
+            for (int y = 0; y < 768; y += 2)
+                for (int x = 0; x < 1024; x += 2)
+                    if (world.GetObjectIDAtScreenPos(x, y, GameFacade.GraphicsDevice) == e.ObjectID) return new Vector2(x, y);
+            throw new Xunit.Sdk.XunitException("not drawn");
         }
 
         /// <summary>The window stays for the next test; its lot is replaced then.</summary>

@@ -7,6 +7,7 @@ using CYVEFEN.Client.UI.Panels;
 using CYVEFEN.SimAntics;
 using Microsoft.Xna.Framework;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -42,16 +43,6 @@ namespace CYVEFEN.Tests
             Rectangle r;
             Assert.True(PellenorUI.FrameUnion("ucp", new[] { frame }, out r));
             g.ClickUI(new Vector2(r.X + x, r.Y + y));
-        }
-
-        /// <summary>A window point where the last draw put the entity.</summary>
-        private static Vector2 Drawn(GameHarness g, VMEntity e)
-        {
-            var world = g.Screen.LotControl.World;
-            for (int y = 0; y < 768; y += 2)
-                for (int x = 0; x < 1024; x += 2)
-                    if (world.GetObjectIDAtScreenPos(x, y, GameFacade.GraphicsDevice) == e.ObjectID) return new Vector2(x, y);
-            throw new Xunit.Sdk.XunitException("not drawn");
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -20,11 +21,6 @@ namespace CYVEFEN.Tests
     public class LotControlTests
     {
         private const uint Stove = 0x53544F56, Window = 0x57494E44, Lamp = 0x4C414D50;
-
-        private static VMEntity Obj(VM vm, uint guid)
-        {
-            return vm.Entities.First(e => !e.Dead && !e.GhostImage && e.Object?.OBJ?.GUID == guid);
-        }
 
         /// <summary>The screen point of the middle of an object's tile, on the floor.</summary>
         private static Vector2 Floor(GameHarness g, VMEntity e)

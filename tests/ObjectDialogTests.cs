@@ -10,6 +10,7 @@ using CYVEFEN.SimAntics.Engine.TSOTransaction;
 using CYVEFEN.SimAntics.NetPlay.Model.Commands;
 using Microsoft.Xna.Framework;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -22,11 +23,6 @@ namespace CYVEFEN.Tests
     {
         private const uint Easel = 0x9FB223CE, Bench = 0x42454E43, Fridge = 0x46524447, Stand = 0x43415254, Laptop = 0x4C415054;
         private const uint Me = 1001, Sasha = 1002;
-
-        private static VMEntity Obj(VM vm, uint guid)
-        {
-            return vm.Entities.First(e => !e.Dead && !e.GhostImage && e.Object?.OBJ?.GUID == guid);
-        }
 
         private static IEnumerable<UIElement> All(UIContainer c)
         {
@@ -45,35 +41,6 @@ namespace CYVEFEN.Tests
         private static UIButton Button(UIContainer c, string starts)
         {
             return c.GetChildren().OfType<UIButton>().First(b => b.Visible && (b.Caption ?? "").StartsWith(starts));
-        }
-
-        private static bool Toasted(GameHarness g, string text)
-        {
-            return g.Screen.GetChildren().OfType<UILabel>().Any(l => l.Caption == text);
-        }
-
-        /// <summary>Ticks the lot and steps the screen until the condition holds (at most 300 times).</summary>
-        private static T Until<T>(GameHarness g, Func<T> got)
-        {
-            for (int i = 0; i < 300; i++)
-            {
-                var v = got();
-                if (v != null && !v.Equals(false)) return v;
-                g.Screen.vm.Tick();
-                g.Step();
-            }
-            return got();
-        }
-
-        /// <summary>In live mode, clicks the object and picks the pie entry named so.</summary>
-        private static void Pie(GameHarness g, VMEntity obj, string entry)
-        {
-            var lot = g.Screen.LotControl;
-            g.Frame();
-            g.Screen.ucp.SetPanel(1);
-            g.Click(lot.World.State.TileToScreen(obj.Position.x / 16f, obj.Position.y / 16f, 0));
-            Assert.NotNull(lot.PieMenu);
-            g.Click(lot.PieMenu.Buttons.First(b => b.Caption == entry));
         }
 
         private static uint Budget(VM vm, uint pid)

@@ -11,6 +11,7 @@ using CYVEFEN.SimAntics.Model;
 using CYVEFEN.SimAntics.NetPlay.Model.Commands;
 using Microsoft.Xna.Framework;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -131,16 +132,6 @@ namespace CYVEFEN.Tests
                     if (me.TSOState.Budget.Value == 0) vm.GlobalLink.PerformTransaction(vm, false, VMTSOGlobalLinkStub.Bank, me.PersistID, 5000, null);
                 }
             }
-        }
-
-        /// <summary>A window point where the last draw put the object.</summary>
-        private static Vector2 Drawn(GameHarness g, VMEntity e)
-        {
-            var world = g.Screen.LotControl.World;
-            for (int y = 0; y < 768; y += 2)
-                for (int x = 0; x < 1024; x += 2)
-                    if (world.GetObjectIDAtScreenPos(x, y, GameFacade.GraphicsDevice) == e.ObjectID) return new Vector2(x, y);
-            throw new Xunit.Sdk.XunitException("not drawn");
         }
 
         /// <summary>The player sits in the makeover chair, through its pie entry.</summary>

@@ -16,6 +16,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Ninject;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -45,17 +46,6 @@ namespace CYVEFEN.Tests
         private static string Text(Type t)
         {
             return (string)t.GetField("LastText", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        }
-
-        private static void StepUntil(GameHarness g, Func<bool> done)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (!done() && DateTime.UtcNow < until)
-            {
-                g.Step();
-                System.Threading.Thread.Sleep(10);
-            }
-            Assert.True(done());
         }
 
         private static UILabel Toast(GameHarness g, string text)

@@ -8,6 +8,7 @@ using CYVEFEN.SimAntics.Engine;
 using CYVEFEN.SimAntics.Model.TSOPlatform;
 using Microsoft.Xna.Framework;
 using Xunit;
+using static CYVEFEN.Tests.GameHarness;
 
 namespace CYVEFEN.Tests
 {
@@ -20,36 +21,9 @@ namespace CYVEFEN.Tests
     {
         private const uint Laptop = 0x4C415054, Stove = 0x53544F56, Buffet = 0x42554646;
 
-        private static VMEntity Obj(VM vm, uint guid)
-        {
-            return vm.Entities.First(e => !e.Dead && !e.GhostImage && e.Object?.OBJ?.GUID == guid);
-        }
-
         private static VMAvatar Worker(VM vm, VMEntity post)
         {
             return vm.Entities.OfType<VMAvatar>().FirstOrDefault(a => !a.Dead && PellenorStaff.IsStaff(a) && a.PellenorStaffOf == post.ObjectID);
-        }
-
-        /// <summary>Ticks the lot and steps the screen until the condition holds (at most 300 times).</summary>
-        private static bool Until(GameHarness g, Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                g.Screen.vm.Tick();
-                g.Step();
-            }
-            return done();
-        }
-
-        /// <summary>In live mode, clicks the object and picks the pie entry named so.</summary>
-        private static void Pie(GameHarness g, VMEntity obj, string entry)
-        {
-            var lot = g.Screen.LotControl;
-            g.Frame();
-            g.Screen.ucp.SetPanel(1);
-            g.Click(lot.World.State.TileToScreen(obj.Position.x / 16f, obj.Position.y / 16f, 0));
-            Assert.NotNull(lot.PieMenu);
-            g.Click(lot.PieMenu.Buttons.First(b => b.Caption == entry));
         }
 
         private static UIButton Button(UICashierEOD eod, string caption)
