@@ -97,6 +97,26 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void AnUndoneBuyIsPaidBackAndItsRedoChargesOnce()
+        {
+            using (var g = new GameHarness())
+            {
+                var vm = g.Screen.vm;
+                var me = vm.GetAvatarByPersist(vm.MyUID);
+                uint before = me.TSOState.Budget.Value;
+                ClickBar(g, 36);
+                g.Screen.ucp.BuyPanel.ShowCategory(16);
+                ClickTile(g, Stove);
+                ClickLot(g, 16, 12);
+                Assert.True(Until(g, () => At(vm, Stove, 16, 12) != null && g.Screen.ucp.PellenorCanUndo));
+                g.Step(Keys.LeftControl, Keys.Z);
+                Assert.True(Until(g, () => At(vm, Stove, 16, 12) == null && me.TSOState.Budget.Value == before));
+                g.Step(Keys.LeftControl, Keys.Y);
+                Assert.True(Until(g, () => At(vm, Stove, 16, 12) != null && me.TSOState.Budget.Value == before - 800));
+            }
+        }
+
+        [Fact]
         public void AMoveIsUndoneAndRedoneWithTheKeys()
         {
             using (var g = new GameHarness())

@@ -7,7 +7,8 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
     /// Deletes an object (and with CleanupAll, its whole group). A player may only delete
     /// objects of a lot they may build on, and not while the Repo Man locks it; the server's own
     /// deletes are forwarded. Mode is Demolish (by ObjectID); Success tells whether it was
-    /// deleted.
+    /// deleted. A sale pays the owner (else the lot's owner) back the object's price, read before
+    /// the delete, for persisted objects only.
     /// </summary>
     public class VMNetDeleteObjectCmd : VMNetCommandBodyAbstract
     {
@@ -24,8 +25,13 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
         {
             var obj = vm.GetObjectById(ObjectID);
             if (obj == null || obj is VMAvatar) return false;
+            int price = (obj.PersistID != 0u) ? obj.MultitileGroup.Price : 0;
+            uint owner = (obj.PlatformState as VMTSOObjectState)?.OwnerID ?? 0u;
+            if (owner == 0u) owner = vm.TSOState?.OwnerID ?? 0u;
             obj.Delete(CleanupAll, vm.Context);
             Success = true;
+            if (vm.IsServer && vm.GlobalLink != null && price > 0 && owner != 0u)
+                vm.GlobalLink.PerformTransaction(vm, false, uint.MaxValue, owner, price, (success, amount, uid1, budget1, uid2, budget2) => { });
             return true;
         }
 
