@@ -22,6 +22,7 @@ namespace CYVEFEN.Tests
     public class BuyModeTests
     {
         private const uint Stove = 0x53544F56;
+        private const uint Lamp = 0x4C414D50;
 
         /// <summary>Steps the game (and so the lot's VM, at its own rate) until the condition holds, for up to 5 s.</summary>
         private static bool Until(GameHarness g, Func<bool> done)
@@ -167,6 +168,24 @@ namespace CYVEFEN.Tests
                 Assert.Null(At(vm, Stove, 16, 12));
                 Assert.Equal(100u, me.TSOState.Budget.Value);
                 Assert.True(Toasted(g, "You don't have the money for that"));
+            }
+        }
+
+        [Fact]
+        public void AWallLampOnOpenFloorIsRefusedWithNoCharge()
+        {
+            using (var g = new GameHarness())
+            {
+                var vm = g.Screen.vm;
+                var me = vm.GetAvatarByPersist(vm.MyUID);
+                uint before = me.TSOState.Budget.Value;
+                ClickBar(g, 36);
+                g.Screen.ucp.BuyPanel.ShowCategory(18);
+                ClickTile(g, Lamp);
+                ClickLot(g, 16, 12);
+                for (int i = 0; i < 30; i++) vm.Tick();
+                Assert.Null(At(vm, Lamp, 16, 12));
+                Assert.Equal(before, me.TSOState.Budget.Value);
             }
         }
 

@@ -195,8 +195,9 @@ namespace CYVEFEN.SimAntics
         }
 
         /// <summary>
-        /// Places the entity on the lot: inside the lot, and (unless PellenorFree) on a tile where
-        /// no other object of another group stands. Out of world always succeeds.
+        /// Places the entity on the lot: inside the lot, a wall thing with a wall on the tile edge
+        /// behind its facing, and (unless PellenorFree) on a tile where no other object of another
+        /// group stands. Out of world always succeeds.
         /// </summary>
         public VMPlacementResult SetPosition(LotTilePos pos, Direction dir, VMContext context, VMPlaceRequestFlags flags)
         {
@@ -206,6 +207,16 @@ namespace CYVEFEN.SimAntics
                 if (pos.x < 0 || pos.y < 0 || pos.TileX >= arch.Width || pos.TileY >= arch.Height
                     || pos.Level < 1 || pos.Level > arch.Stories)
                     return new VMPlacementResult(VMPlacementError.LocationOutOfBounds);
+                if ((GetValue(VMStackObjectVariable.Flags) & 4) != 0 && (GetValue(VMStackObjectVariable.WallPlacementFlags) & 15) != 0)
+                {
+                    // Facing south, its wall is the tile's north edge (TopRight); north, the next
+                    // tile south's; east, the tile's west edge (TopLeft); west, the next tile east's.
+                    bool ns = (dir & (Direction.EAST | Direction.WEST)) == 0;
+                    bool own = (dir & (Direction.SOUTH | Direction.SOUTHEAST | Direction.SOUTHWEST | Direction.EAST)) != 0;
+                    var wall = arch.GetWall((short)(pos.TileX + (ns || own ? 0 : 1)), (short)(pos.TileY + (ns && !own ? 1 : 0)), pos.Level);
+                    if ((wall.Segments & (ns ? WallSegments.TopRight : WallSegments.TopLeft)) == 0)
+                        return new VMPlacementResult(VMPlacementError.MustBeAgainstWall);
+                }
                 if ((flags & VMPlaceRequestFlags.PellenorFree) == 0)
                 {
                     var here = context.ObjectQueries.GetObjectsAt(pos);

@@ -8,6 +8,7 @@ namespace CYVEFEN.SimAntics.Model
         Success,
         LocationOutOfBounds,
         CantIntersectOtherObjects,
-        WallInWay
+        WallInWay,
+        MustBeAgainstWall
     }
 }
