@@ -92,6 +92,26 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void ANonArtistsFinishedPaintingSellsOnce()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            me.SetPersonData((CYVEFEN.SimAntics.Model.VMPersonDataVariable)PellenorProfession.First, 0);
+            me.SetPersonData((CYVEFEN.SimAntics.Model.VMPersonDataVariable)(PellenorProfession.First + 1), 0);
+            var easel = File(vm, "easel.iff");
+            easel.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(10, easel.GetAttribute(0));
+            for (int sale = 0; sale < 2; sale++)
+            {
+                easel.PushUserInteraction(1, me, vm.Context, false, new short[4]);
+                RunOut(vm, me);
+            }
+            Assert.Equal(5000u + 50, Link.Budget(me.PersistID));
+            Assert.Equal(0, easel.GetAttribute(0));
+        }
+
+        [Fact]
         public void AnActionRefusedOnQueueingNeverStarts()
         {
             var vm = Start();
