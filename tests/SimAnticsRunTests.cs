@@ -9,6 +9,7 @@ using CYVEFEN.LotView.Model;
 using CYVEFEN.SimAntics;
 using CYVEFEN.SimAntics.Engine;
 using CYVEFEN.SimAntics.Engine.TSOTransaction;
+using CYVEFEN.SimAntics.NetPlay.Model.Commands;
 using Xunit;
 
 namespace CYVEFEN.Tests
@@ -299,14 +300,20 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
-        public void APlanterIsPlantedGrowsHourByHourAndIsHarvestedWhenRipe()
+        public void APlanterIsPlantedWithASeedGrowsHourByHourAndIsHarvestedIntoThePlantersCrops()
         {
             var vm = Start();
             var me = vm.GetAvatarByPersist(vm.MyUID);
             var plot = File(vm, "farmplot.iff");
+            // No carrot seed: nothing is planted.
+            plot.PushUserInteraction(0, me, vm.Context, false, new short[4]);
+            RunOut(vm, me);
+            Assert.Equal(0, plot.GetAttribute(PellenorFarm.CropAttr));
+            Link.TokenRequest(vm, me.PersistID, VMNetPellenorStandCmd.Seeds[0], VMTokenRequestMode.ModifyAttribute, new List<int> { 0, 1 }, null);
             plot.PushUserInteraction(0, me, vm.Context, false, new short[4]);
             RunOut(vm, me);
             Assert.Equal(me.PersistID, PellenorFarm.Planter(plot));
+            Assert.Equal(0, PellenorFarm.Sum(vm.MyInventory.First(i => i.GUID == VMNetPellenorStandCmd.Seeds[0]).Attributes));
             Assert.Equal(7, plot.GetAttribute(6));
             // Not ripe yet: nothing to harvest.
             plot.PushUserInteraction(1, me, vm.Context, false, new short[4]);
@@ -316,7 +323,8 @@ namespace CYVEFEN.Tests
             plot.PushUserInteraction(1, me, vm.Context, false, new short[4]);
             RunOut(vm, me);
             Assert.Equal(0, plot.GetAttribute(PellenorFarm.CropAttr));
-            Assert.Equal(3, me.Thread.TempRegisters[0]);
+            // The lot file's 6 plain and 2 one-star carrots, and the 3 harvested.
+            Assert.Equal(8 + 3, PellenorFarm.Sum(vm.MyInventory.First(i => i.GUID == VMNetPellenorStandCmd.Crops[0]).Attributes));
         }
 
         [Fact]

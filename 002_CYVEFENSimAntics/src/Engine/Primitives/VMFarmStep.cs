@@ -1,12 +1,20 @@
+using System;
+using System.Collections.Generic;
+using CYVEFEN.SimAntics.Engine.TSOTransaction;
+using CYVEFEN.SimAntics.NetPlay.Model.Commands;
+
 namespace CYVEFEN.SimAntics.Engine.Primitives
 {
     /// <summary>
     /// Farm Step: a step of a planter's (the stack object's) or a fishing spot's code. Operand:
-    /// byte step, byte value, 6 zero bytes. Steps: 0 plant (crop kind = value; false when the
-    /// caller may plant no more), 1 grow (run each game hour: one hour less to ripe; true when
-    /// ripe), 2 harvest (harvest size = value; the yield goes to temp 0; false when nothing is
-    /// ripe), 3 fish (a catch's kind and stars go to temps 0 and 1; false when nothing bites). A
-    /// planted crop's kind is in attribute CropAttr and its hours to ripe in attribute HoursLeft.
+    /// byte step, byte value, 6 zero bytes. Steps: 0 plant (crop kind = value, 1 to 4 for
+    /// VMNetPellenorStandCmd.Seeds and Crops in order; takes one seed of that kind from the
+    /// caller's tokens; false without one or when the caller may plant no more), 1 grow (run each
+    /// game hour: one hour less to ripe; true when ripe), 2 harvest (harvest size = value; the
+    /// yield goes to the planter as crop tokens at the plot's star grade, and to temp 0; false
+    /// when nothing is ripe), 3 fish (a catch's kind and stars go to temps 0 and 1; false when
+    /// nothing bites). A planted crop's kind is in attribute CropAttr and its hours to ripe in
+    /// attribute HoursLeft. The lot's global link answers token requests before they return.
     /// </summary>
     public static class VMFarmStep
     {
@@ -20,8 +28,17 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
             switch (o[0])
             {
                 case 0:
-                    if (plot == null || !PellenorFarm.MayPlant(vm, frame.Caller as VMAvatar, plot)) return VMPrimitiveExitCode.RETURN_FALSE;
-                    PellenorFarm.Stamp(vm, plot, frame.Caller as VMAvatar);
+                    var who = frame.Caller as VMAvatar;
+                    if (plot == null || o[1] < 1 || o[1] > VMNetPellenorStandCmd.Seeds.Length || !PellenorFarm.MayPlant(vm, who, plot)) return VMPrimitiveExitCode.RETURN_FALSE;
+                    uint seed = VMNetPellenorStandCmd.Seeds[o[1] - 1];
+                    bool took = false;
+                    PellenorFarm.Take(vm, who?.PersistID ?? 0, seed, 1, (ok, taken, left) =>
+                    {
+                        took = ok;
+                        if (ok && who?.PersistID == vm.MyUID) PellenorFarm.SetLocal(vm, seed, left);
+                    });
+                    if (!took) return VMPrimitiveExitCode.RETURN_FALSE;
+                    PellenorFarm.Stamp(vm, plot, who);
                     plot.SetAttribute(PellenorFarm.CropAttr, o[1]);
                     plot.SetAttribute(HoursLeft, (short)PellenorFarm.GrowHours(vm, plot));
                     return VMPrimitiveExitCode.RETURN_TRUE;
@@ -31,8 +48,21 @@ namespace CYVEFEN.SimAntics.Engine.Primitives
                     return plot.GetAttribute(HoursLeft) <= 0 ? VMPrimitiveExitCode.RETURN_TRUE : VMPrimitiveExitCode.RETURN_FALSE;
                 case 2:
                     if (!ripe) return VMPrimitiveExitCode.RETURN_FALSE;
-                    frame.Thread.TempRegisters[0] = (short)PellenorFarm.Harvest(vm, plot, plot.GetAttribute(PellenorFarm.CropAttr), o[1]);
+                    int planted = plot.GetAttribute(PellenorFarm.CropAttr);
+                    int yield = PellenorFarm.Harvest(vm, plot, planted, o[1]);
+                    frame.Thread.TempRegisters[0] = (short)yield;
                     plot.SetAttribute(PellenorFarm.CropAttr, 0);
+                    uint planter = PellenorFarm.Planter(plot);
+                    if (planter == 0 || planted < 1 || planted > VMNetPellenorStandCmd.Seeds.Length || vm.GlobalLink == null) return VMPrimitiveExitCode.RETURN_TRUE;
+                    uint crop = VMNetPellenorStandCmd.Crops[planted - 1];
+                    int star = Math.Max(0, Math.Min(3, plot.GetAttribute(PellenorFarm.StarAttr) - 1));
+                    vm.GlobalLink.TokenRequest(vm, planter, crop, VMTokenRequestMode.ModifyAttribute, new List<int> { star, yield }, (ok, res) =>
+                    {
+                        if (!ok || planter != vm.MyUID || res == null || res.Count < 2) return;
+                        var counts = new[] { -1, -1, -1, -1 };
+                        counts[star] = res[1];
+                        PellenorFarm.SetLocal(vm, crop, counts);
+                    });
                     return VMPrimitiveExitCode.RETURN_TRUE;
                 case 3:
                     int kind, stars;
