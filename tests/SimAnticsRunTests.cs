@@ -372,6 +372,20 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void TheMaidsJobIsNotOfferedToThePlayerAndSheStillFindsIt()
+        {
+            var vm = Start();
+            var me = vm.GetAvatarByPersist(vm.MyUID);
+            var bin = File(vm, "trashcan.iff");
+            Assert.Equal(new[] { "Empty Trash" }, VMPieMenu.Build(vm, bin, me).Select(p => p.Name));
+            vm.Tick();
+            vm.Tick();
+            var maid = vm.Entities.OfType<VMAvatar>().Single(a => a.PellenorStaffOf == bin.ObjectID);
+            for (int i = 0; i < 30 && maid.Thread.ActiveAction?.Callee != bin; i++) vm.Tick();
+            Assert.Equal("Empty Trash", maid.Thread.ActiveAction?.Name);
+        }
+
+        [Fact]
         public void AMaidSentToFeedAnObjectFeedsItFree()
         {
             var vm = Start();
