@@ -92,6 +92,23 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void AnObjectBroughtToTheCrafterIsUpgradedAndPaidFor()
+        {
+            using (var g = new GameHarness())
+            {
+                var vm = g.Screen.vm;
+                Until(g, () => vm.MyInventory.Any(i => i.GUID == Laptop));
+                Pie(g, Obj(vm, Bench), "Bring an object...");
+                var dialog = Find<PellenorCraftDialog>(g);
+                // The laptop, worth $250: its next level is worth $400 + $150, and the crafter's fee is $50.
+                g.Click(Button(dialog, "Upgrade $350"));
+                var laptop = vm.MyInventory.First(i => i.GUID == Laptop);
+                Assert.True(Until(g, () => laptop.UpgradeLevel == 1));
+                Assert.Equal(5000u - 350, Budget(vm, Me));
+            }
+        }
+
+        [Fact]
         public void TheFridgeIsRestockedWithMoney()
         {
             using (var g = new GameHarness())
