@@ -258,6 +258,10 @@ namespace CYVEFEN.Tests
                     var here = panel.Here();
                     Assert.True(here.Count > 1);
                     Assert.Equal(here.Count, panel.List.Count);
+                    // The sims who live here wear the lot file's looks, so each has a portrait.
+                    var residents = here.Where(a => a.PersistID != 0).ToList();
+                    for (int i = 0; i < 20 && residents.Any(a => PellenorHeadRender.Get(a) == null); i++) g.Frame();
+                    Assert.All(residents, a => Assert.NotNull(PellenorHeadRender.Get(a)));
                     g.Step();
                     // The player's own row is the first.
                     g.Click(panel.List.GetChildren().OfType<UIButton>().First());

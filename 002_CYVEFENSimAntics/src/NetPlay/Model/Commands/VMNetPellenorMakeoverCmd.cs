@@ -41,16 +41,22 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
             return new PellenorStaff.Look { Female = (LookA & PellenorStaff.Female) != 0, Skin = (LookA >> 10) & 3, Head = LookA & 0x3FF, Body = LookB & 0xFF };
         }
 
-        public override bool Execute(VM vm, VMAvatar caller)
+        /// <summary>Dresses the sim in this look; false, and nothing changed, when the look isn't whole.</summary>
+        public bool Dress(VMAvatar sim)
         {
-            if (caller == null) return false;
             var l = Look();
             if (!PellenorStaff.Valid(l)) return false;
-            caller.SetPersonData(VMPersonDataVariable.Gender, (short)(l.Female ? 1 : 0));
-            caller.SkinTone = (CYVEFEN.Vitaboy.AppearanceType)l.Skin;
-            caller.DefaultSuits.Daywear = new VMOutfitReference(PellenorStaff.Bodies(l.Female)[l.Body]);
-            caller.BodyOutfit = caller.DefaultSuits.Daywear;
-            caller.HeadOutfit = new VMOutfitReference(PellenorStaff.Heads(l.Female)[l.Head]);
+            sim.SetPersonData(VMPersonDataVariable.Gender, (short)(l.Female ? 1 : 0));
+            sim.SkinTone = (CYVEFEN.Vitaboy.AppearanceType)l.Skin;
+            sim.DefaultSuits.Daywear = new VMOutfitReference(PellenorStaff.Bodies(l.Female)[l.Body]);
+            sim.BodyOutfit = sim.DefaultSuits.Daywear;
+            sim.HeadOutfit = new VMOutfitReference(PellenorStaff.Heads(l.Female)[l.Head]);
+            return true;
+        }
+
+        public override bool Execute(VM vm, VMAvatar caller)
+        {
+            if (caller == null || !Dress(caller)) return false;
             PellenorDone?.Invoke(vm, this);
             return true;
         }

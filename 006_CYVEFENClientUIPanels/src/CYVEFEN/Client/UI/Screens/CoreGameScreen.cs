@@ -147,8 +147,9 @@ namespace CYVEFEN.Client.UI.Screens
                         break;
                     case "avatar":
                     case "roommate":
-                        // avatar | persist id | x | y | direction | name | budget | person data index=value ...: the player,
-                        // who runs the lot; roommate | the same: a sim who lives here too
+                        // avatar | persist id | x | y | direction | name | budget | person data index=value ... | look A B (as
+                        // a post's: PellenorStaff.LookA and LookB): the player, who runs the lot; roommate | the same: a sim
+                        // who lives here too
                         var sim = (VMAvatar)vm.Context.CreateObjectInstance(VMAvatar.TEMPLATE_PERSON, Tile(f[2], f[3]), Dir(f[4])).BaseObject;
                         sim.PersistID = (uint)Int(f[1]);
                         sim.Name = f[5];
@@ -156,6 +157,11 @@ namespace CYVEFEN.Client.UI.Screens
                         {
                             var kv = a.Split('=');
                             sim.SetPersonData((VMPersonDataVariable)Int(kv[0]), (short)Int(kv[1]));
+                        }
+                        if (f.Length > 8)
+                        {
+                            var look = f[8].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                            new CYVEFEN.SimAntics.NetPlay.Model.Commands.VMNetPellenorMakeoverCmd { LookA = (short)Int(look[0]), LookB = (short)Int(look[1]) }.Dress(sim);
                         }
                         link.PerformTransaction(vm, false, VMTSOGlobalLinkStub.Bank, sim.PersistID, Int(f[6]), null);
                         if (f[0] == "roommate")
