@@ -86,7 +86,9 @@ namespace CYVEFEN.Client.UI.Screens
 
         public override void Update(UpdateState state)
         {
-            long due = (long)(Clock.Elapsed.TotalSeconds * TickRate);
+            // The lot's first tick runs on the first update, before the controls below look at it: the lot file's
+            // inventory reaches its owner there, and isn't taken for the player's own steps to undo.
+            long due = (long)(Clock.Elapsed.TotalSeconds * TickRate) + 1;
             // Ticks left over past the cap are dropped: the lot runs slower rather than in bursts.
             if (due - TicksRun > MaxTicksPerUpdate) TicksRun = due - MaxTicksPerUpdate;
             while (TicksRun < due)
