@@ -127,6 +127,20 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void TheWindowOpensAtTheBottomLeftWhereItsResetPutsIt()
+        {
+            using (var g = new GameHarness())
+            {
+                var chat = g.Screen.ChatPanel.ChatDialog;
+                var opened = chat.Position;
+                Assert.InRange(opened.Y + chat.Size.Y, g.Screen.ScreenHeight - 120, g.Screen.ScreenHeight);
+                Assert.InRange(opened.X, 0, 40);
+                chat.PellenorResetPlace();
+                Assert.Equal(opened, chat.Position);
+            }
+        }
+
+        [Fact]
         public void ALineSaidOnTheLotAppearsInTheWindowInItsColours()
         {
             using (var g = new GameHarness())

@@ -478,7 +478,8 @@ namespace CYVEFEN.Client.UI.Panels.Chat
         public void PellenorResetPlace()
         {
             var screen = UIScreen.Current;
-            float sh = screen != null && screen.ScreenHeight > 0 ? screen.ScreenHeight : GlobalSettings.Default.GraphicsHeight;
+            // Before the screen is set (the window is made with it), the window's height in UI pixels.
+            float sh = screen != null && screen.ScreenHeight > 0 ? screen.ScreenHeight : GlobalSettings.Default.GraphicsHeight / CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor;
             Size = new Vector2(DefaultW, DefaultH);
             Position = new Vector2(DefaultLeft, (float)Math.Floor(sh - DefaultBottom - DefaultH));
             Layout();

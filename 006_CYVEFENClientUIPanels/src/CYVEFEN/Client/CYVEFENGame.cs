@@ -40,6 +40,8 @@ namespace CYVEFEN.Client
             base.Initialize();
             GameFacade.GraphicsDevice = GraphicsDevice;
             Batch = new UISpriteBatch(GraphicsDevice);
+            // The UI scale is known before the first screen is laid out in UI pixels.
+            CYVEFEN.Client.UI.Panels.UIDPIScaleDialog.PellenorAutoTick();
             OpenLot();
         }
 
