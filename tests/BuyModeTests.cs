@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using CYVEFEN.Client;
 using CYVEFEN.Client.UI.Controls;
+using CYVEFEN.Client.UI.Framework;
 using CYVEFEN.Client.UI.Controls.Catalog;
 using CYVEFEN.Client.UI.Panels;
 using CYVEFEN.LotView.Model;
@@ -75,6 +77,30 @@ namespace CYVEFEN.Tests
                 Assert.Equal(2, g.Screen.ucp.CurrentPanel);
                 Assert.True(g.Screen.ucp.BuyPanel.Visible);
                 Assert.False(g.Screen.ucp.LivePanel.Visible);
+            }
+        }
+
+        /// <summary>The tooltips of the buttons shown (those whose parents are shown too).</summary>
+        private static IEnumerable<string> ShownTips(UIContainer c)
+        {
+            foreach (var e in c.GetChildren().Where(e => e.Visible))
+            {
+                if (e is UIButton b && b.Tooltip != null) yield return b.Tooltip;
+                if (e is UIContainer inner) foreach (var t in ShownTips(inner)) yield return t;
+            }
+        }
+
+        [Fact]
+        public void TheModeAndCategoryButtonsCarryTheirNamesAsTooltips()
+        {
+            using (var g = new GameHarness())
+            {
+                ClickBar(g, 36);
+                var tips = ShownTips(g.Screen).ToList();
+                Assert.Contains("Live", tips);
+                Assert.Contains("Buy", tips);
+                Assert.Contains("Build", tips);
+                Assert.Contains("Appliances", tips);
             }
         }
 

@@ -35,16 +35,16 @@ namespace CYVEFEN.Client.UI.Panels
 
         public UIBuildMode(UIUCP ucp) : base(ucp)
         {
-            TerrainButton = CategoryButton(6, "Land", 10, 34);
+            TerrainButton = CategoryButton(6, "Terrain", 10, 34);
             WaterButton = CategoryButton(5, "Water", 46, 34);
-            WallButton = CategoryButton(7, "Wall", 82, 34);
-            WallpaperButton = CategoryButton(8, "Paint", 118, 34);
-            StairButton = CategoryButton(2, "Stair", 154, 34);
-            FireplaceButton = CategoryButton(4, "Fire", 190, 34);
-            PlantButton = CategoryButton(3, "Plant", 10, 80);
-            FloorButton = CategoryButton(9, "Floor", 46, 80);
-            DoorButton = CategoryButton(0, "Door", 82, 80);
-            WindowButton = CategoryButton(1, "Wind", 118, 80);
+            WallButton = CategoryButton(7, "Walls", 82, 34);
+            WallpaperButton = CategoryButton(8, "Wallpaper", 118, 34);
+            StairButton = CategoryButton(2, "Stairs", 154, 34);
+            FireplaceButton = CategoryButton(4, "Fireplaces", 190, 34);
+            PlantButton = CategoryButton(3, "Plants", 10, 80);
+            FloorButton = CategoryButton(9, "Floors", 46, 80);
+            DoorButton = CategoryButton(0, "Doors", 82, 80);
+            WindowButton = CategoryButton(1, "Windows", 118, 80);
             RoofButton = CategoryButton(RoofCategory, "Roof", 154, 80);
             RoofSteepBtn = Button("+", 248, 34, 22, 18);
             RoofSteepBtn.OnButtonClick += b => SetPitch(Pitch() + PitchStep);

@@ -32,13 +32,13 @@ namespace CYVEFEN.Client.UI.Panels
 
         public UIBuyMode(UIUCP ucp) : base(ucp)
         {
-            SeatingButton = CategoryButton(12, "Seat", 12, 34);
-            SurfacesButton = CategoryButton(13, "Surf", 52, 34);
-            DecorativeButton = CategoryButton(14, "Deco", 92, 34);
-            ElectronicsButton = CategoryButton(15, "Elec", 132, 34);
-            AppliancesButton = CategoryButton(16, "Appl", 12, 80);
+            SeatingButton = CategoryButton(12, "Seating", 12, 34);
+            SurfacesButton = CategoryButton(13, "Surfaces", 52, 34);
+            DecorativeButton = CategoryButton(14, "Decorative", 92, 34);
+            ElectronicsButton = CategoryButton(15, "Electronics", 132, 34);
+            AppliancesButton = CategoryButton(16, "Appliances", 12, 80);
             SkillButton = CategoryButton(17, "Skill", 52, 80);
-            LightingButton = CategoryButton(18, "Light", 92, 80);
+            LightingButton = CategoryButton(18, "Lighting", 92, 80);
             MiscButton = CategoryButton(19, "Misc", 132, 80);
             PetsButton = CategoryButton(20, "Pets", 172, 34);
             InventoryButton = CategoryButton(InventoryTab, "Inv", 172, 80);

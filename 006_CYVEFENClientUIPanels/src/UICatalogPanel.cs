@@ -62,6 +62,8 @@ namespace CYVEFEN.Client.UI.Panels
         protected UIButton CategoryButton(int category, string caption, float x, float y)
         {
             var b = Button(caption, x, y, 36, 36);
+            // The layout hides the caption and draws an icon: the name stays as the tooltip.
+            b.Tooltip = caption;
             b.OnButtonClick += e => ShowCategory(category);
             Categories.Add(new KeyValuePair<UIButton, int>(b, category));
             return b;

@@ -67,7 +67,8 @@ namespace CYVEFEN.Client.UI.Panels
 
         private UIButton ModeButton(string caption, int mode, float x, float y)
         {
-            var b = new UIButton(PellenorUI.FlatButton(36, 36, 8, null, 18)) { Caption = caption, Position = new Vector2(x, y) };
+            // The layout hides the caption and draws an icon: the name stays as the tooltip.
+            var b = new UIButton(PellenorUI.FlatButton(36, 36, 8, null, 18)) { Caption = caption, Tooltip = caption, Position = new Vector2(x, y) };
             b.OnButtonClick += e => SetPanel(mode);
             Add(b);
             return b;

@@ -67,13 +67,14 @@ namespace CYVEFEN.Client.UI.Screens
             // The lot's view and the mouse on it, under every panel.
             LotControl = new UILotControl(vm);
             Add(LotControl);
-            // The bottom bar, above the lot's view.
-            ucp = new UIUCP(this);
-            Add(ucp);
             Controller = new CYVEFEN.Client.Controllers.CoreGameScreenController(this);
-            // The chat window: the chat is bound to the player as the lot starts.
+            // The chat window: the chat is bound to the player as the lot starts. It sits at the bottom left, under
+            // the mode panels that open over it.
             ChatPanel = new CYVEFEN.Client.UI.Panels.Chat.UIChatPanel(vm, Controller);
             Add(ChatPanel);
+            // The bottom bar, above the lot's view and the chat.
+            ucp = new UIUCP(this);
+            Add(ucp);
             NetStatusTray = new UINetStatusTray();
             Add(NetStatusTray);
         }
