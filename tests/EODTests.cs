@@ -33,7 +33,7 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
-        public void AnEODMessageOpensItsPanelAboveTheBarAndCloseEODRemovesIt()
+        public void AnEODMessageOpensItsPanelAboveTheBarAndItsCloseButtonRemovesIt()
         {
             using (var g = new GameHarness())
             {
@@ -53,7 +53,8 @@ namespace CYVEFEN.Tests
                 Assert.True(top > 0 && bottom < g.Screen.ScreenHeight - 48, top + ".." + bottom);
                 Assert.True(UILiveMode.PellenorEodTop > 0 && UILiveMode.PellenorEodTop < top);
 
-                eods.CloseEOD();
+                // The close button in the box's head line.
+                g.Click(g.Screen.ucp.LivePanel.GetChildren().OfType<UIButton>().Single(b => b.Visible && b.Tooltip == "Close"));
                 g.Frame();
                 Assert.Null(eods.ActiveEOD);
                 Assert.Null(eod.Parent);

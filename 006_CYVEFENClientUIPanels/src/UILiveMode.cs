@@ -10,7 +10,8 @@ namespace CYVEFEN.Client.UI.Panels
     /// <summary>
     /// The live mode panel above the bottom bar (layout section livepanel1024): the place of the object windows.
     /// An open window (UIEODController) gets its area centred above the bar, in a box whose head line shows the
-    /// object's message and timer; the box takes the clicks that miss the window's parts.
+    /// object's message and timer and a close button (UIEOD.OnClose); the box takes the clicks that miss the window's
+    /// parts.
     /// PellenorEodTop is the screen y of an open object window's top edge, stamped with PellenorEodTopTick
     /// (Environment.TickCount), which the trade panel keeps above.
     /// </summary>
@@ -29,6 +30,7 @@ namespace CYVEFEN.Client.UI.Panels
         private UIEOD EOD;
         private UIImage EODBox;
         private UILabel EODMessage, EODTime;
+        private UIButton EODClose;
         private string BoxKey = "";
 
         public UILiveMode()
@@ -40,6 +42,9 @@ namespace CYVEFEN.Client.UI.Panels
             Add(EODMessage);
             EODTime = new UILabel { Visible = false, Alignment = TextAlignment.Right | TextAlignment.Middle };
             Add(EODTime);
+            EODClose = new UIButton(PellenorUI.MakeButton(20, 20, 8, "x", 12)) { Tooltip = "Close", Visible = false };
+            EODClose.OnButtonClick += b => EOD?.OnClose();
+            Add(EODClose);
             PellenorUI.RegisterAs(this, "livepanel1024");
         }
 
@@ -61,7 +66,7 @@ namespace CYVEFEN.Client.UI.Panels
             if (EOD != eod) return;
             Remove(eod);
             EOD = null;
-            EODBox.Visible = EODMessage.Visible = EODTime.Visible = false;
+            EODBox.Visible = EODMessage.Visible = EODTime.Visible = EODClose.Visible = false;
             PellenorEodTop = 0;
         }
 
@@ -101,11 +106,12 @@ namespace CYVEFEN.Client.UI.Panels
             EODMessage.Position = box + new Vector2(18, 0);
             EODMessage.Size = new Vector2(BoxW - 36, HeadH);
             EODTime.Position = EODMessage.Position;
-            EODTime.Size = EODMessage.Size;
+            EODTime.Size = EODMessage.Size - new Vector2(24, 0);
+            EODClose.Position = box + new Vector2(BoxW - 28, (HeadH - 20) / 2);
             var ctl = EOD.EODController;
             if (EODMessage.Caption != ctl.EODMessage) EODMessage.Caption = ctl.EODMessage;
             if (EODTime.Caption != ctl.EODTime) EODTime.Caption = ctl.EODTime;
-            EODBox.Visible = EODMessage.Visible = EODTime.Visible = true;
+            EODBox.Visible = EODMessage.Visible = EODTime.Visible = EODClose.Visible = true;
             PellenorEodTop = top.Y;
             PellenorEodTopTick = Environment.TickCount;
         }

@@ -14,5 +14,11 @@ namespace CYVEFEN.Client.UI.Panels.EODs
         {
             EODController = controller;
         }
+
+        /// <summary>The close button of the window's box: closes the window.</summary>
+        public virtual void OnClose()
+        {
+            EODController.CloseEOD();
+        }
     }
 }

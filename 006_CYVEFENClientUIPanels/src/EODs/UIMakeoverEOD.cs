@@ -179,6 +179,11 @@ namespace CYVEFEN.Client.UI.Panels.EODs
             Vm.SendCommand(new VMNetPellenorMakeoverCmd { LookA = PellenorStaff.EncodeA(Look), LookB = PellenorStaff.EncodeB(Look) });
         }
 
+        public override void OnClose()
+        {
+            Leave();
+        }
+
         /// <summary>The player closes the mirror: the old look back, and it stays shut while they sit.</summary>
         private void Leave()
         {
