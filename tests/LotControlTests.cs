@@ -140,25 +140,26 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
-        public void TheHideSwitchHidesTheWallLamp()
+        public void AMarkedWallLampHidesWithItsWallNotWithTheHideSwitch()
         {
             using (var g = new GameHarness())
             {
+                var lot = g.Screen.LotControl;
                 var lamp = Obj(g.Screen.vm, Lamp);
-                var shown = Render(g);
-                var at = Drawn(g, lamp);
-                Assert.NotNull(at);
+                Assert.True(PellenorHide.Marked(lamp));
                 g.Step(Keys.H);
                 try
                 {
                     Assert.True(GlobalSettings.Default.PellenorHideHung);
-                    var hidden = Render(g);
+                    Render(g);
+                    Assert.NotNull(Drawn(g, lamp));
+                    lot.WallsMode = 0;
+                    Render(g);
                     Assert.Null(Drawn(g, lamp));
-                    int i = at.Value.Y * GameFacade.GraphicsDevice.PresentationParameters.BackBufferWidth + at.Value.X;
-                    Assert.NotEqual(shown[i], hidden[i]);
                 }
                 finally
                 {
+                    lot.WallsMode = 1;
                     if (GlobalSettings.Default.PellenorHideHung) PellenorUI.HideHungToggle();
                 }
             }

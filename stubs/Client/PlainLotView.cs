@@ -149,10 +149,11 @@ namespace CYVEFEN.Client.Rendering
                     list.Add(e);
                     continue;
                 }
-                if (hideOn && PellenorHide.Marked(e)) continue;
+                // The hide switch hides marked ceiling things and things picked; a wall thing goes with its wall.
+                if (hideOn && PellenorHide.HowOf(e) != 1 && PellenorHide.Marked(e)) continue;
                 AddEntity(batch, items, e, floorH, wallsMode);
             }
-            AddWalls(batch, items, level, floorH, wallsMode, hung, hideOn);
+            AddWalls(batch, items, level, floorH, wallsMode, hung);
 
             foreach (var item in items.OrderBy(i => i.Key.Y).ThenBy(i => i.Key.X)) item.Draw();
             // Every name over the boxes and walls, so none hides one; a roof hides the names under it.
@@ -398,7 +399,7 @@ namespace CYVEFEN.Client.Rendering
             return EdgeKey(x + 1, y, 1);
         }
 
-        private void AddWalls(SpriteBatch batch, List<Item> items, sbyte level, float floorH, int wallsMode, Dictionary<long, List<VMEntity>> hung, bool hideOn)
+        private void AddWalls(SpriteBatch batch, List<Item> items, sbyte level, float floorH, int wallsMode, Dictionary<long, List<VMEntity>> hung)
         {
             var arch = Vm.Context.Architecture;
             var s = World.State;
@@ -425,7 +426,7 @@ namespace CYVEFEN.Client.Rendering
                         var a = new Vector2(x, y);
                         var b = axis == 0 ? new Vector2(x + 1, y) : new Vector2(x, y + 1);
                         var mid = s.Turn((a.X + b.X) / 2, (a.Y + b.Y) / 2);
-                        items.Add(new Item { Key = mid, Draw = () => DrawWall(batch, a, b, floorH, height, color, windows, hideOn) });
+                        items.Add(new Item { Key = mid, Draw = () => DrawWall(batch, a, b, floorH, height, color, windows) });
                     }
                 }
             }
@@ -457,7 +458,7 @@ namespace CYVEFEN.Client.Rendering
         /// window, and with the window-shape switches the light mask of its glass (WindowFill, JointFit).
         /// </summary>
         private void DrawWall(SpriteBatch batch, Vector2 a, Vector2 b, float floorH, float height, Color color,
-            List<VMEntity> windows, bool hideOn)
+            List<VMEntity> windows)
         {
             var s = World.State;
             var gd = batch.GraphicsDevice;
@@ -496,8 +497,8 @@ namespace CYVEFEN.Client.Rendering
                 {
                     var win = windows[i];
                     float l = lifts[i];
-                    // A window shows where its wall stands up to it, unless the hide switch hides it.
-                    if (height <= OpenH0 + l || (hideOn && PellenorHide.Marked(win))) continue;
+                    // A window shows where its wall stands up to it.
+                    if (height <= OpenH0 + l) continue;
                     int dx, up;
                     Shift(l, out dx, out up);
                     DrawClipped(batch, piece.Win.GetTexture(gd), new Point(at.X + dx, at.Y - up), clip, Color.White);
