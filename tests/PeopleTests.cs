@@ -59,6 +59,25 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void ThePageOfASimElsewhereIsTitledWithTheNameTheCityGives()
+        {
+            using (var g = new GameHarness())
+            {
+                try
+                {
+                    // Jules lives in the city (content/city/avatars.txt), not on this lot.
+                    g.Screen.Controller.ShowPersonPage(1003);
+                    var page = Dialog<PellenorSimPage>(g);
+                    Assert.Equal("Jules", Until(g, () => page.Caption == "Jules" ? page.Caption : null));
+                }
+                finally
+                {
+                    CloseDialogs(g);
+                }
+            }
+        }
+
+        [Fact]
         public void AProfessionIsChangedOnTheSimPageKeepingItsProgressOrStartingOver()
         {
             using (var g = new GameHarness())
@@ -264,7 +283,8 @@ namespace CYVEFEN.Tests
                     Assert.All(residents, a => Assert.NotNull(PellenorHeadRender.Get(a)));
                     g.Step();
                     // The player's own row is the first.
-                    g.Click(panel.List.GetChildren().OfType<UIButton>().First());
+                    // The rows are made again when the city's answer about the sims comes in: the row shown is clicked.
+                    for (int i = 0; i < 10 && Dialog<PellenorSimPage>(g) == null; i++) g.Click(panel.List.GetChildren().OfType<UIButton>().First());
                     Assert.Equal(g.Screen.vm.MyUID, Dialog<PellenorSimPage>(g).AvatarId);
                 }
                 finally

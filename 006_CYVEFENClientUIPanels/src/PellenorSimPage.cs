@@ -1,8 +1,12 @@
 using System;
 using CYVEFEN.Client.UI.Controls;
 using CYVEFEN.Client.UI.Framework;
+using CYVEFEN.Common.DataService;
+using CYVEFEN.Common.DataService.Model;
+using CYVEFEN.Common.Utils;
 using CYVEFEN.SimAntics;
 using Microsoft.Xna.Framework;
+using Ninject;
 
 namespace CYVEFEN.Client.UI.Panels
 {
@@ -25,6 +29,19 @@ namespace CYVEFEN.Client.UI.Panels
             AvatarId = avatarId;
             var a = Sim();
             Caption = a != null ? a.Name : "Sim " + avatarId;
+            // A sim elsewhere is named by the data service, as the chat names them.
+            if (a == null)
+            {
+                try
+                {
+                    CYVEFENFacade.Kernel.Get<IClientDataService>().Get<Avatar>(avatarId).ContinueWith(t => GameThread.InUpdate(() =>
+                    {
+                        string name = t.IsCompletedSuccessfully ? t.Result?.Avatar_Name : null;
+                        if (!string.IsNullOrEmpty(name)) Caption = name;
+                    }));
+                }
+                catch (Exception) { }
+            }
 
             var style = TextStyle.DefaultLabel.Clone();
             style.Size = 9; style.Shadow = false;
