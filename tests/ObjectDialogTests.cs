@@ -154,6 +154,28 @@ namespace CYVEFEN.Tests
             }
         }
 
+        /// <summary>Where a centred label's letters lie in its parent: their bounds, in the line centred in the label's box.</summary>
+        private static Rectangle TextBox(UILabel l)
+        {
+            var at = l.Position + (l.Size - l.CaptionStyle.MeasureString(l.Caption)) / 2;
+            var ink = l.CaptionStyle.GetFont().TextBounds(l.Caption, at);
+            return new Rectangle((int)ink.X, (int)ink.Y, (int)(ink.X2 - ink.X), (int)(ink.Y2 - ink.Y));
+        }
+
+        [Fact]
+        public void TheStandsSellerLineClearsTheColumnsStock()
+        {
+            using (var g = new GameHarness())
+            {
+                Pie(g, Obj(g.Screen.vm, Stand), "Trade");
+                g.Click(Button(Until(g, () => Find<PellenorStandDialog>(g)), "Buy"));
+                var dialog = Until(g, () => Find<PellenorStandDialog>(g).GetChildren().OfType<UILabel>().Any(l => (l.Caption ?? "").StartsWith("From Sasha")) ? Find<PellenorStandDialog>(g) : null);
+                var labels = dialog.GetChildren().OfType<UILabel>().ToList();
+                var seller = TextBox(labels.First(l => (l.Caption ?? "").StartsWith("From Sasha")));
+                Assert.All(labels.Where(l => l.Caption == "none"), l => Assert.False(seller.Intersects(TextBox(l)), l.Caption + " at " + l.Position));
+            }
+        }
+
         [Fact]
         public void TheirRefusalsShowAsToasts()
         {

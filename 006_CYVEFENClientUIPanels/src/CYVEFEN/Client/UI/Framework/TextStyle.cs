@@ -50,7 +50,7 @@ namespace CYVEFEN.Client.UI.Framework
             Shadow = false
         };
 
-        /// <summary>Size in points (a point is 4/3 of a pixel).</summary>
+        /// <summary>Size: the font's height in pixels, as the panels and the layout place their text.</summary>
         public int Size;
         public Color Color;
         public Color SelectedColor;
@@ -67,7 +67,7 @@ namespace CYVEFEN.Client.UI.Framework
         /// <summary>The font at this style's size, at the given pixel scale.</summary>
         public SpriteFontBase GetFont(float scale = 1f)
         {
-            return Fonts.GetFont(System.Math.Max(1f, Size * 4f / 3f * scale));
+            return Fonts.GetFont(System.Math.Max(1f, Size * scale));
         }
 
         /// <summary>The height of one line, in pixels.</summary>
