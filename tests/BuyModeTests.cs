@@ -216,6 +216,21 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void TheNamePillsLotPageNamesTheLotsCategory()
+        {
+            using (var g = new GameHarness())
+            {
+                g.Step();
+                Rectangle pill;
+                Assert.True(PellenorUI.FrameUnion("ucp", new[] { "tname" }, out pill));
+                g.ClickUI(pill.Center.ToVector2());
+                // The lot file's category 1, a workshop.
+                Assert.True(g.Screen.ucp.LotPage.Visible);
+                Assert.Equal("Workshop", g.Screen.ucp.LotPage.CatButton.Tooltip);
+            }
+        }
+
+        [Fact]
         public void UndoWithNothingDoneSaysSo()
         {
             using (var g = new GameHarness())

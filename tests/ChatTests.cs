@@ -127,6 +127,14 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void TheEmojiOnlyFilterKeepsEmojiRegisteredAsPrivateUseCharacters()
+        {
+            char pua = CYVEFEN.Common.Rendering.Emoji.EmojiPua.Register(new CYVEFEN.Common.Rendering.Emoji.EmojiEntry { Names = new[] { "wave" } });
+            var kept = GameFacade.Emojis.EmojiOnly("hi " + pua + " there \u2600", 1);
+            Assert.Equal(pua + "\u2600", kept.Replace(" ", ""));
+        }
+
+        [Fact]
         public void TheWindowOpensAtTheBottomLeftWhereItsResetPutsIt()
         {
             using (var g = new GameHarness())

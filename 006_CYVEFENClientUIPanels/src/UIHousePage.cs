@@ -1,5 +1,6 @@
 using CYVEFEN.Client.UI.Controls;
 using CYVEFEN.Client.UI.Framework;
+using CYVEFEN.Common.Enum;
 using CYVEFEN.Common.Rendering.Framework.Model;
 using Microsoft.Xna.Framework;
 
@@ -7,13 +8,14 @@ namespace CYVEFEN.Client.UI.Panels
 {
     /// <summary>
     /// The page of the lot you are on (layout section housepage), opened from the name pill: the lot's name, how many
-    /// people are here and what the lot's objects are worth, with a close button. It is the page's small card only: its
+    /// people are here, what the lot's objects are worth and its category (CatButton: its icon, named by its tooltip),
+    /// with a close button. It is the page's small card only: its
     /// open half (BackgroundExpandedImage and the description behind it) stays hidden.
     /// </summary>
     public class UIHousePage : UIContainer
     {
         public UILabel LotName, StatusText, HouseValueLabel;
-        public UIButton ContractedCloseButton;
+        public UIButton ContractedCloseButton, CatButton;
         public UIImage BackgroundExpandedImage, BackgroundDescriptionImage, BackgroundDescriptionEditImage;
 
         private UIUCP Ucp;
@@ -30,6 +32,9 @@ namespace CYVEFEN.Client.UI.Panels
             ContractedCloseButton = new UIButton(PellenorUI.FlatButton(20, 20, 6, null, 14)) { Caption = "x", Position = new Vector2(164, 8) };
             ContractedCloseButton.OnButtonClick += b => Visible = false;
             Add(ContractedCloseButton);
+            var category = (LotCategory)ucp.Game.vm.TSOState.PropertyCategory;
+            CatButton = new UIButton(PellenorUI.MakeButton(30, 30, 15, PellenorLotCategoryInfo.Icon(category), 18)) { Tooltip = PellenorLotCategoryInfo.Name(category) };
+            Add(CatButton);
             Position = new Vector2(PellenorLive.F("lotpage.x", 20f), PellenorLive.F("lotpage.y", 360f));
             PellenorUI.RegisterAs(this, "housepage");
         }

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text;
+using CYVEFEN.Common.Rendering.Emoji;
 
 namespace CYVEFEN.Client
 {
@@ -22,11 +23,12 @@ namespace CYVEFEN.Client
             return sb.ToString().Trim();
         }
 
-        /// <summary>A picture character: one outside the basic plane (the emoji blocks), or one of the symbol blocks.</summary>
+        /// <summary>A picture character: one outside the basic plane (the emoji blocks), one of the symbol blocks, or an
+        /// emoji registered as a private-use character (EmojiPua).</summary>
         private static bool IsEmoji(string el)
         {
             int c = el.Length > 1 && char.IsSurrogatePair(el, 0) ? char.ConvertToUtf32(el, 0) : el[0];
-            return c >= 0x1F000 || (c >= 0x2600 && c <= 0x27BF) || (c >= 0x2B00 && c <= 0x2BFF);
+            return c >= 0x1F000 || (c >= 0x2600 && c <= 0x27BF) || (c >= 0x2B00 && c <= 0x2BFF) || EmojiPua.IsEmoji(el[0]);
         }
     }
 }

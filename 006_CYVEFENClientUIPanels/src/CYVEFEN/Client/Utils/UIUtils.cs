@@ -15,9 +15,10 @@ namespace CYVEFEN.Client.Utils
         {
             var drag = new UIDragHandler(handle, owner, stayOnScreen);
             var parent = handle.Parent ?? owner;
-            // Just over the handle, so the parts added after it still get their own clicks.
+            // Just over the handle, so the parts added after it still get their own clicks. A handle not added yet (a
+            // layout frame, put behind the panel's parts next) gets it at the bottom, under the frame it comes with.
             int at = parent.GetChildren().IndexOf(handle);
-            parent.AddAt(at < 0 ? parent.GetChildren().Count : at + 1, drag);
+            parent.AddAt(at < 0 ? 0 : at + 1, drag);
             return drag;
         }
     }
