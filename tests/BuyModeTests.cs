@@ -63,6 +63,15 @@ namespace CYVEFEN.Tests
             g.Click(g.Screen.LotControl.World.State.TileToScreen(x + 0.5f, y + 0.5f, 0));
         }
 
+        /// <summary>In buy mode, takes the object from its category's tiles and puts it down on a tile of the lot.</summary>
+        private static void Buy(GameHarness g, int category, uint guid, int x, int y)
+        {
+            ClickBar(g, 36);
+            g.Screen.ucp.BuyPanel.ShowCategory(category);
+            ClickTile(g, guid);
+            ClickLot(g, x, y);
+        }
+
         private static VMEntity At(VM vm, uint guid, int x, int y)
         {
             return vm.Entities.FirstOrDefault(e => !e.Dead && !e.GhostImage && e.Object?.OBJ?.GUID == guid && e.Position == LotTilePos.FromBigTile((short)x, (short)y, 1));
@@ -131,10 +140,7 @@ namespace CYVEFEN.Tests
                 var vm = g.Screen.vm;
                 var me = vm.GetAvatarByPersist(vm.MyUID);
                 uint before = me.TSOState.Budget.Value;
-                ClickBar(g, 36);
-                g.Screen.ucp.BuyPanel.ShowCategory(16);
-                ClickTile(g, Stove);
-                ClickLot(g, 16, 12);
+                Buy(g, 16, Stove, 16, 12);
                 Assert.True(Until(g, () => At(vm, Stove, 16, 12) != null && g.Screen.ucp.PellenorCanUndo));
                 g.Step(Keys.LeftControl, Keys.Z);
                 Assert.True(Until(g, () => At(vm, Stove, 16, 12) == null && me.TSOState.Budget.Value == before));
@@ -186,10 +192,7 @@ namespace CYVEFEN.Tests
                 var vm = g.Screen.vm;
                 var me = vm.GetAvatarByPersist(vm.MyUID);
                 me.TSOState.Budget.Value = 100;
-                ClickBar(g, 36);
-                g.Screen.ucp.BuyPanel.ShowCategory(16);
-                ClickTile(g, Stove);
-                ClickLot(g, 16, 12);
+                Buy(g, 16, Stove, 16, 12);
                 for (int i = 0; i < 20; i++) g.Step();
                 Assert.Null(At(vm, Stove, 16, 12));
                 Assert.Equal(100u, me.TSOState.Budget.Value);
@@ -205,10 +208,7 @@ namespace CYVEFEN.Tests
                 var vm = g.Screen.vm;
                 var me = vm.GetAvatarByPersist(vm.MyUID);
                 uint before = me.TSOState.Budget.Value;
-                ClickBar(g, 36);
-                g.Screen.ucp.BuyPanel.ShowCategory(18);
-                ClickTile(g, Lamp);
-                ClickLot(g, 16, 12);
+                Buy(g, 18, Lamp, 16, 12);
                 for (int i = 0; i < 30; i++) vm.Tick();
                 Assert.Null(At(vm, Lamp, 16, 12));
                 Assert.Equal(before, me.TSOState.Budget.Value);
