@@ -209,12 +209,10 @@ namespace CYVEFEN.SimAntics
                     return new VMPlacementResult(VMPlacementError.LocationOutOfBounds);
                 if ((GetValue(VMStackObjectVariable.Flags) & 4) != 0 && (GetValue(VMStackObjectVariable.WallPlacementFlags) & 15) != 0)
                 {
-                    // Facing south, its wall is the tile's north edge (TopRight); north, the next
-                    // tile south's; east, the tile's west edge (TopLeft); west, the next tile east's.
-                    bool ns = (dir & (Direction.EAST | Direction.WEST)) == 0;
-                    bool own = (dir & (Direction.SOUTH | Direction.SOUTHEAST | Direction.SOUTHWEST | Direction.EAST)) != 0;
-                    var wall = arch.GetWall((short)(pos.TileX + (ns || own ? 0 : 1)), (short)(pos.TileY + (ns && !own ? 1 : 0)), pos.Level);
-                    if ((wall.Segments & (ns ? WallSegments.TopRight : WallSegments.TopLeft)) == 0)
+                    short wx, wy;
+                    WallSegments side;
+                    WallBehind(pos, dir, out wx, out wy, out side);
+                    if ((arch.GetWall(wx, wy, pos.Level).Segments & side) == 0)
                         return new VMPlacementResult(VMPlacementError.MustBeAgainstWall);
                 }
                 if ((flags & VMPlaceRequestFlags.PellenorFree) == 0)
@@ -232,6 +230,20 @@ namespace CYVEFEN.SimAntics
             if (MultitileGroup != null && VMContext.PellenorAsked.TryGetValue(MultitileGroup, out lift) && lift != short.MinValue)
                 PellenorLift = lift;
             return new VMPlacementResult(VMPlacementError.Success);
+        }
+
+        /// <summary>
+        /// The tile edge a wall thing at this spot hangs on, the one behind its facing (a diagonal takes its
+        /// north-south part): facing south, the tile's north edge (its TopRight wall); north, the next tile
+        /// south's; east, the tile's west edge (TopLeft); west, the next tile east's.
+        /// </summary>
+        public static void WallBehind(LotTilePos pos, Direction dir, out short x, out short y, out WallSegments side)
+        {
+            bool ns = (dir & (Direction.EAST | Direction.WEST)) == 0;
+            bool own = (dir & (Direction.SOUTH | Direction.SOUTHEAST | Direction.SOUTHWEST | Direction.EAST)) != 0;
+            x = (short)(pos.TileX + (ns || own ? 0 : 1));
+            y = (short)(pos.TileY + (ns && !own ? 1 : 0));
+            side = ns ? WallSegments.TopRight : WallSegments.TopLeft;
         }
 
         public void Delete(bool cleanupAll, VMContext context)

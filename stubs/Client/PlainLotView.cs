@@ -388,15 +388,13 @@ namespace CYVEFEN.Client.Rendering
             return ((long)(x & 0xFFFF) << 32) | ((long)(y & 0xFFFF) << 1) | (long)axis;
         }
 
-        /// <summary>The edge of a wall thing: the one behind its facing.</summary>
+        /// <summary>The edge of a wall thing: the one behind its facing, where the VM places it (VMEntity.WallBehind).</summary>
         private static long EdgeBehind(VMEntity e)
         {
-            int x = e.Position.TileX, y = e.Position.TileY;
-            var f = Facing(e.Direction);
-            if (f.Y > 0) return EdgeKey(x, y, 0);
-            if (f.Y < 0) return EdgeKey(x, y + 1, 0);
-            if (f.X > 0) return EdgeKey(x, y, 1);
-            return EdgeKey(x + 1, y, 1);
+            short x, y;
+            WallSegments side;
+            VMEntity.WallBehind(e.Position, e.Direction, out x, out y, out side);
+            return EdgeKey(x, y, side == WallSegments.TopRight ? 0 : 1);
         }
 
         private void AddWalls(SpriteBatch batch, List<Item> items, sbyte level, float floorH, int wallsMode, Dictionary<long, List<VMEntity>> hung)
