@@ -149,6 +149,23 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void TheOptionsMenuAtTheResetPlaceLiesOverTheBottomBar()
+        {
+            using (var g = new GameHarness())
+            using (new Saved())
+            {
+                var chat = g.Screen.ChatPanel.ChatDialog;
+                chat.PellenorResetPlace();
+                g.Click(chat.OptionsButton);
+                var reset = chat.OptionsMenu.GetChildren().OfType<UIButton>().Single(b => b.Caption == "Reset position and size");
+                Assert.True(chat.OptionsMenu.Visible);
+                var at = Middle(reset);
+                Assert.Same(reset, g.Screen.GetElementAt(new MouseState((int)at.X, (int)at.Y, 0, ButtonState.Released,
+                    ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released)));
+            }
+        }
+
+        [Fact]
         public void ALineSaidOnTheLotAppearsInTheWindowInItsColours()
         {
             using (var g = new GameHarness())

@@ -69,6 +69,42 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void ATooltipsBoxHoldsItsTextAsDrawnAtTheWindowsScale()
+        {
+            using (var g = new GameHarness())
+            {
+                float scale = CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor;
+                Assert.Equal(0.7f, scale, 3);
+                // The pointer held on the bar's hide button, past the tooltip's delay.
+                g.Step();
+                Rectangle side;
+                Assert.True(PellenorUI.FrameUnion("ucp", new[] { "side" }, out side));
+                g.MoveTo(new Vector2(side.X + 115 + 14, side.Y + 19) * scale);
+                System.Threading.Thread.Sleep(600);
+                g.Step();
+                var gd = GameFacade.GraphicsDevice;
+                int w = gd.PresentationParameters.BackBufferWidth, h = gd.PresentationParameters.BackBufferHeight;
+                var px = new Color[w * h];
+                using (var target = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(gd, w, h))
+                using (var batch = new UISpriteBatch(gd))
+                {
+                    GameFacade.Screens.PreDraw(batch);
+                    gd.SetRenderTarget(target);
+                    GameFacade.Screens.Draw(batch);
+                    gd.SetRenderTarget(null);
+                    target.GetData(px);
+                }
+                // The box's pale inside: its last columns hold no ink of the text.
+                var pale = new Color(255, 252, 226);
+                var inside = Enumerable.Range(0, w * h).Where(i => px[i] == pale).ToList();
+                Assert.NotEmpty(inside);
+                int right = inside.Max(i => i % w), top = inside.Min(i => i / w), bottom = inside.Max(i => i / w);
+                for (int y = top; y <= bottom; y++)
+                    for (int x = right - 1; x <= right; x++) Assert.True(px[y * w + x] == pale, "ink at " + x + "," + y);
+            }
+        }
+
+        [Fact]
         public void TheBarsHideButtonOpensThePanelWhosePickFlipsAThingsMark()
         {
             using (var g = new GameHarness())

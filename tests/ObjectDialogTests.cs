@@ -6,6 +6,7 @@ using CYVEFEN.Client.UI.Framework;
 using CYVEFEN.Client.UI.Panels;
 using CYVEFEN.SimAntics;
 using CYVEFEN.SimAntics.Engine;
+using CYVEFEN.SimAntics.Engine.Primitives;
 using CYVEFEN.SimAntics.Engine.TSOTransaction;
 using CYVEFEN.SimAntics.NetPlay.Model.Commands;
 using Microsoft.Xna.Framework;
@@ -151,6 +152,27 @@ namespace CYVEFEN.Tests
                 Assert.True(Budget(vm, Me) > 5000u - 5);
                 g.Click(Find<PellenorStandDialog>(g).CloseButton);
                 Assert.Null(Find<PellenorStandDialog>(g));
+            }
+        }
+
+        [Fact]
+        public void ATomatoSeedFromTheStandIsPlantedAndItsHarvestIsTomatoes()
+        {
+            using (var g = new GameHarness())
+            {
+                var vm = g.Screen.vm;
+                vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Obj(vm, Stand).ObjectID, Action = VMNetPellenorStandCmd.BuySeeds, Kind = 2, Count = 1 });
+                var seeds = Until(g, () => vm.MyInventory.FirstOrDefault(i => i.GUID == VMNetPellenorStandCmd.Seeds[2] && PellenorFarm.Sum(i.Attributes) == 1));
+                var tomatoes = vm.MyInventory.First(i => i.GUID == VMNetPellenorStandCmd.Crops[2]);
+                int before = PellenorFarm.Sum(tomatoes.Attributes);
+                var plot = Obj(vm, PellenorFarm.PlotGUID);
+                Pie(g, plot, "Plant Tomatoes");
+                Assert.True(Until(g, () => plot.GetAttribute(PellenorFarm.CropAttr) == 3));
+                Assert.Equal(0, PellenorFarm.Sum(seeds.Attributes));
+                // Ripe at once, and harvested.
+                plot.SetAttribute(VMFarmStep.HoursLeft, 0);
+                Pie(g, plot, "Harvest");
+                Assert.True(Until(g, () => PellenorFarm.Sum(tomatoes.Attributes) > before));
             }
         }
 

@@ -156,7 +156,7 @@ namespace CYVEFEN.Tests
                 g.Step();
 
                 Assert.Equal(InventoryResponseType.ITEMS, got.Type);
-                Assert.Equal(new[] { "Tomato seeds", "Carrot seeds", "Wood plank", "Gem" }, got.Items.Select(i => i.Name));
+                Assert.Equal(new[] { "Clay", "Rope", "Wood plank", "Gem" }, got.Items.Select(i => i.Name));
                 Assert.Equal(12u, got.Items[0].Quantity);
                 Assert.Equal(0xC0392Bu, got.Items[0].IconColor);
             }

@@ -41,6 +41,8 @@ namespace CYVEFEN.Client.UI.Panels.Chat
         public PellenorChatKeysMenu KeysMenu;
         public PellenorChatNameMenu NameMenu;
         public PellenorChatMenu OptionsMenu;
+        /// <summary>The menus, over the bottom bar (the screen adds it after the bar); it follows the window.</summary>
+        public UIContainer MenuLayer = new UIContainer();
 
         /// <summary>The menus closed by the press now held, so the release on their own button does not open them again.</summary>
         private HashSet<UIElement> ClosedOnPress = new HashSet<UIElement>();
@@ -92,7 +94,7 @@ namespace CYVEFEN.Client.UI.Panels.Chat
             NameMenu = new PellenorChatNameMenu(this) { Visible = false };
             OptionsMenu = new PellenorChatMenu(this) { Visible = false };
             // The menus are drawn live over the window's picture, so they may reach past its edges.
-            foreach (var menu in Menus) DynamicOverlay.Add(menu);
+            foreach (var menu in Menus) MenuLayer.Add(menu);
 
             PellenorResetPlace();
         }
@@ -533,6 +535,7 @@ namespace CYVEFEN.Client.UI.Panels.Chat
             }
             if (newRight && Mine(mouse)) RightClick(p);
             Move(state);
+            MenuLayer.Position = Position;
             Keyboard(state);
 
             if (PellenorChat.Serial != SeenSerial) RenderEvents();

@@ -73,15 +73,19 @@ namespace CYVEFEN.Client.UI.Framework
         /// <summary>The height of one line, in pixels.</summary>
         public float LineHeight
         {
-            get { return GetFont().LineHeight; }
+            get { return GetFont(CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor).LineHeight / CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor; }
         }
 
-        /// <summary>The size of the text in pixels: its width, and the height of its lines.</summary>
+        /// <summary>
+        /// The size of the text in UI pixels: its width, and the height of its lines. It is measured with the font it
+        /// is drawn with, made at the size the text reaches the window (the UI scale).
+        /// </summary>
         public Vector2 MeasureString(string text)
         {
             if (string.IsNullOrEmpty(text)) return Vector2.Zero;
-            var font = GetFont();
-            return new Vector2(font.MeasureString(text).X, font.LineHeight * (text.Split('\n').Length));
+            float s = CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor;
+            var font = GetFont(s);
+            return new Vector2(font.MeasureString(text).X, font.LineHeight * (text.Split('\n').Length)) / s;
         }
 
         /// <summary>The text cut to fit the width in pixels, ending in the tail when cut.</summary>

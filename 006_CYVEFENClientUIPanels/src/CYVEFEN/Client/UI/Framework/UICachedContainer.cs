@@ -7,7 +7,8 @@ namespace CYVEFEN.Client.UI.Framework
     /// <summary>
     /// A container that draws its children once into an image of its Size and then draws the image, until something
     /// in it changes (Invalidate, which the elements call on their own changes). DynamicOverlay, always its top child,
-    /// is drawn live over the image. A container without a Size draws its children directly.
+    /// is drawn live over the image. A container without a Size draws its children directly. The image is made in the
+    /// window's pixels (the UI scale), so its text is drawn with the font it is measured with.
     /// </summary>
     public class UICachedContainer : UIContainer
     {
@@ -46,7 +47,7 @@ namespace CYVEFEN.Client.UI.Framework
         public override void PreDraw(UISpriteBatch batch)
         {
             base.PreDraw(batch);
-            var scale = ScreenScale;
+            var scale = ScreenScale * CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor;
             int w = (int)Math.Ceiling(Size.X * scale.X), h = (int)Math.Ceiling(Size.Y * scale.Y);
             if (w <= 0 || h <= 0)
             {
@@ -68,7 +69,7 @@ namespace CYVEFEN.Client.UI.Framework
             batch.Pause();
             gd.SetRenderTarget(Target);
             gd.Clear(Color.Transparent);
-            batch.UIBegin(Matrix.CreateTranslation(-origin.X, -origin.Y, 0));
+            batch.UIBegin(Matrix.CreateTranslation(-origin.X, -origin.Y, 0) * Matrix.CreateScale(CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor));
             foreach (var child in Snapshot)
             {
                 if (child.Visible && child != DynamicOverlay) child.Draw(batch);
@@ -85,15 +86,16 @@ namespace CYVEFEN.Client.UI.Framework
                 base.Draw(batch);
                 return;
             }
-            batch.Draw(Target, Origin(), Color.White);
+            batch.Draw(Target, Origin(), null, Color.White, 0f, Vector2.Zero, 1f / CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor, SpriteEffects.None, 0f);
             if (DynamicOverlay.Visible && DynamicOverlay.Parent == this) DynamicOverlay.Draw(batch);
         }
 
-        /// <summary>The screen pixel of the container's top left, whole, so the image lands on pixels.</summary>
+        /// <summary>The container's top left at a whole window pixel, so the image lands on pixels.</summary>
         private Vector2 Origin()
         {
-            var p = LocalPoint(Vector2.Zero);
-            return new Vector2((float)Math.Floor(p.X + 0.5f), (float)Math.Floor(p.Y + 0.5f));
+            float f = CYVEFEN.Common.CYVEFENEnvironment.DPIScaleFactor;
+            var p = LocalPoint(Vector2.Zero) * f;
+            return new Vector2((float)Math.Floor(p.X + 0.5f), (float)Math.Floor(p.Y + 0.5f)) / f;
         }
     }
 }

@@ -72,9 +72,10 @@ namespace CYVEFEN.Client.UI.Screens
             // the mode panels that open over it.
             ChatPanel = new CYVEFEN.Client.UI.Panels.Chat.UIChatPanel(vm, Controller);
             Add(ChatPanel);
-            // The bottom bar, above the lot's view and the chat.
+            // The bottom bar, above the lot's view and the chat; the chat's menus over it.
             ucp = new UIUCP(this);
             Add(ucp);
+            Add(ChatPanel.ChatDialog.MenuLayer);
             NetStatusTray = new UINetStatusTray();
             Add(NetStatusTray);
         }
