@@ -156,23 +156,21 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
-        public void ATomatoSeedFromTheStandIsPlantedAndItsHarvestIsTomatoes()
+        public void ALettuceSeedFromTheStandIsPlantedAndItsHarvestReachesThePlayer()
         {
             using (var g = new GameHarness())
             {
                 var vm = g.Screen.vm;
-                vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Obj(vm, Stand).ObjectID, Action = VMNetPellenorStandCmd.BuySeeds, Kind = 2, Count = 1 });
-                var seeds = Until(g, () => vm.MyInventory.FirstOrDefault(i => i.GUID == VMNetPellenorStandCmd.Seeds[2] && PellenorFarm.Sum(i.Attributes) == 1));
-                var tomatoes = vm.MyInventory.First(i => i.GUID == VMNetPellenorStandCmd.Crops[2]);
-                int before = PellenorFarm.Sum(tomatoes.Attributes);
+                vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Obj(vm, Stand).ObjectID, Action = VMNetPellenorStandCmd.BuySeeds, Kind = 1, Count = 1 });
+                var seeds = Until(g, () => vm.MyInventory.FirstOrDefault(i => i.GUID == VMNetPellenorStandCmd.Seeds[1] && PellenorFarm.Sum(i.Attributes) == 1));
                 var plot = Obj(vm, PellenorFarm.PlotGUID);
-                Pie(g, plot, "Plant Tomatoes");
-                Assert.True(Until(g, () => plot.GetAttribute(PellenorFarm.CropAttr) == 3));
+                Pie(g, plot, "Plant Lettuce");
+                Assert.True(Until(g, () => plot.GetAttribute(PellenorFarm.CropAttr) == 2));
                 Assert.Equal(0, PellenorFarm.Sum(seeds.Attributes));
-                // Ripe at once, and harvested.
+                // Ripe at once, and harvested: the lettuce shows in what the player holds.
                 plot.SetAttribute(VMFarmStep.HoursLeft, 0);
                 Pie(g, plot, "Harvest");
-                Assert.True(Until(g, () => PellenorFarm.Sum(tomatoes.Attributes) > before));
+                Assert.True(Until(g, () => vm.MyInventory.Any(i => i.GUID == VMNetPellenorStandCmd.Crops[1] && PellenorFarm.Sum(i.Attributes) > 0)));
             }
         }
 
