@@ -426,7 +426,7 @@ namespace CYVEFEN.SimAntics.Engine
             if (IsFridge(t))
             {
                 var surface = Surface(vm, stove);
-                return surface == null || FoodLeft(vm, surface) ? -1 : KindClean;
+                return surface == null || FoodLeft(vm, surface) ? -1 : KindCook;
             }
             return -1;
         }
