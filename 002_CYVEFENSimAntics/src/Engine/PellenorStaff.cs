@@ -479,6 +479,7 @@ namespace CYVEFEN.SimAntics.Engine
             // dismissed. Only base objects are taken, so a multitile post counts once.
             var shops = community ? vm.Entities.Where(e => IsPost(e) && e.MultitileGroup?.BaseObject == e && e.Position != LotTilePos.OUT_OF_WORLD).ToList() : new List<VMEntity>();
             var taken = new HashSet<short>();
+            var kept = new HashSet<short>();
             foreach (var s in staff)
             {
                 var laptop = vm.GetObjectById(s.PellenorStaffOf);
@@ -492,11 +493,11 @@ namespace CYVEFEN.SimAntics.Engine
                 // Every sim that fails the keep test is sent this command, and its job record and
                 // maid state are dropped in the same step.
                 if (!keep) { vm.SendCommand(new VMNetPellenorStaffCmd { Kind = 3, Target = s.ObjectID }); jobs.Remove(s.ObjectID); PellenorMaid.Forget(vm, s.ObjectID); }
-                else taken.Add(laptop.ObjectID);
+                else { taken.Add(laptop.ObjectID); kept.Add(s.ObjectID); }
             }
             int sec = Seconds(vm);
             // This holds the kept helper-post workers, which PellenorMaid.Step receives together.
-            var bins = staff.Where(s => !s.Dead && taken.Contains(s.PellenorStaffOf) && PellenorMaid.IsHelperPost(vm.GetObjectById(s.PellenorStaffOf))).ToList();
+            var bins = staff.Where(s => !s.Dead && kept.Contains(s.ObjectID) && PellenorMaid.IsHelperPost(vm.GetObjectById(s.PellenorStaffOf))).ToList();
             foreach (var laptop in shops)
             {
                 // Only posts with a look and no kept worker get this command.
@@ -505,7 +506,7 @@ namespace CYVEFEN.SimAntics.Engine
             }
             foreach (var sim in staff)
             {
-                if (sim.Dead || !taken.Contains(sim.PellenorStaffOf)) continue;
+                if (sim.Dead || !kept.Contains(sim.ObjectID)) continue;
                 var laptop = vm.GetObjectById(sim.PellenorStaffOf);
                 // Helper-post workers are scheduled by PellenorMaid.Step and never use a Job record.
                 if (PellenorMaid.IsHelperPost(laptop)) { PellenorMaid.Step(vm, sim, laptop, sec, bins); continue; }
