@@ -496,7 +496,8 @@ namespace CYVEFEN.SimAntics.Model
                 }
             }
             var tile = walls[ti + tj * W];
-            return (tile.Segments & WallSegments.AnyDiag) != 0 && tile.TopRightStyle == 1;
+            return (tile.Segments & WallSegments.AnyDiag) != 0 && tile.TopRightStyle == 1
+                && SlantCut(walls, W, cx, cy, right ? cx + 1 : cx, right ? cy : cy + 1);
         }
 
         /// <summary>
