@@ -51,7 +51,7 @@ namespace CYVEFEN.SimAntics.Model.TSOPlatform
             // at again every minute.
             var guid = ent.Object?.OBJ?.GUID ?? 0;
             if (guid == 0) return -1;
-            int cached; if (ClassCache.TryGetValue(guid, out cached)) return cached;
+            int cached; lock (ClassCache) { if (ClassCache.TryGetValue(guid, out cached)) return cached; }
 
             // The label comes from this part's own chunk, but the category comes from the
             // multitile master when there is one.
@@ -86,7 +86,7 @@ namespace CYVEFEN.SimAntics.Model.TSOPlatform
 
             // Ignored results (-1) are cached too. The whole cache is dropped when the rules
             // version changes, so edited word lists take effect.
-            ClassCache[guid] = result;
+            lock (ClassCache) ClassCache[guid] = result;
             return result;
         }
 
@@ -179,7 +179,7 @@ namespace CYVEFEN.SimAntics.Model.TSOPlatform
 
             PellenorBillRules.Refresh();
             if (PellenorBillRules.F("enabled", 1) == 0) return;
-            if (ClassCacheRules != PellenorBillRules.Version) { ClassCache.Clear(); ClassCacheRules = PellenorBillRules.Version; }
+            lock (ClassCache) { if (ClassCacheRules != PellenorBillRules.Version) { ClassCache.Clear(); ClassCacheRules = PellenorBillRules.Version; } }
 
             var residents = Residents(state);
             var live = vm.Entities.Where(x => x is VMAvatar && x.PersistID > 0 && residents.Contains(x.PersistID))
