@@ -139,6 +139,31 @@ namespace CYVEFEN.Tests
         }
 
         [Fact]
+        public void AStockThatFindsNoFreeSlotGoesBackToTheSeller()
+        {
+            var vm = NewVM(3);
+            vm.TSOState.OwnerID = 3;
+            vm.TSOState.Roommates.Add(4);
+            var stand = Obj(vm, "cartunleashed.iff", 6, 6);
+            // Seven of the eight seller slots hold residents' stock; two more residents stock at once for the last.
+            for (int i = 0; i < VMNetPellenorStandCmd.SlotCount - 1; i++)
+            {
+                vm.TSOState.Roommates.Add((uint)(100 + i));
+                stand.SetAttribute(VMNetPellenorStandCmd.AttrSlots + i * VMNetPellenorStandCmd.SlotSize, (short)(100 + i));
+                stand.SetAttribute(VMNetPellenorStandCmd.StockAttr(i, 0, 0), 1);
+            }
+            foreach (uint pid in new uint[] { 3, 4 })
+            {
+                Sim(vm, pid, 2, (int)pid).SetPersonData((VMPersonDataVariable)PellenorProfession.First, 2);
+                Link.TokenRequest(vm, pid, VMNetPellenorStandCmd.Crops[0], VMTokenRequestMode.ModifyAttribute, new System.Collections.Generic.List<int> { 0, 5 }, null);
+                vm.SendCommand(new VMNetPellenorStandCmd { ActorUID = pid, ObjectID = stand.ObjectID, Action = VMNetPellenorStandCmd.Stock, Kind = 0, Count = 5 });
+            }
+            for (int i = 0; i < 3; i++) vm.Tick();
+            Assert.Equal(VMNetPellenorStandCmd.SlotCount - 1 + 5, VMNetPellenorStandCmd.StockOf(stand, 0));
+            Assert.Equal(5, Link.Tokens[((ulong)4 << 32) | VMNetPellenorStandCmd.Crops[0]][0]);
+        }
+
+        [Fact]
         public void TiredPayoutsShrinkAndResetOnANewDay()
         {
             var vm = NewVM(1);

@@ -484,7 +484,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
         /// key is made (Unstock sets it to the caller first), or the reserve and the release would
         /// land on different entries.
         /// </summary>
-        private string Key(VM vm) { return vm.GetHashCode() + ":" + ObjectID + ":" + Kind + ":" + Star + ":" + Seller; }
+        private string Key(VM vm) { return vm.GetHashCode() + ":" + (Lead(vm.GetObjectById(ObjectID))?.ObjectID ?? ObjectID) + ":" + Kind + ":" + Star + ":" + Seller; }
         private void Release(VM vm, int n)
         {
             lock (Reserved)
@@ -695,6 +695,7 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
                 case SellToGame:
                 {
                     if (!lives) { Refuse(vm, 3); return false; }
+                    Seller = 0;
                     link.TokenRequest(vm, me, crop, VMTokenRequestMode.TransactionAttribute,
                         new List<int> { star, n }, (ok, res) =>
                         {
@@ -864,6 +865,19 @@ namespace CYVEFEN.SimAntics.NetPlay.Model.Commands
                         if (Day > 0) lead.SetAttribute(DayAttr(s, Kind),
                                                        (short)CYVEFEN.SimAntics.Engine.PellenorCropBatch.StockDay(
                                                            before, lead.GetAttribute(DayAttr(s, Kind)), Count, Day));
+                    }
+                    else if (vm.IsServer && vm.GlobalLink != null)
+                    {
+                        // No slot was left when this stock arrived, so the crop goes back to the seller.
+                        uint who = ActorUID; byte kind = Kind; byte star = Star;
+                        var back = new List<int> { Star, Count };
+                        if (Day > 0) back.Add(Day);
+                        vm.GlobalLink.TokenRequest(vm, who, Crops[Kind], VMTokenRequestMode.ModifyAttribute, back, (ok, res) =>
+                        {
+                            if (!ok || res == null || res.Count < 2) return;
+                            vm.ForwardCommand(new VMNetPellenorStandCmd { ActorUID = who, ObjectID = -1, Action = ReturnAll,
+                                Kind = kind, Star = star, Seller = who, Count = 0, Value = res[1], Verified = true });
+                        });
                     }
                 }
                 else if (Action == Unstock || Action == SellToGame || Action == BuyCrops || Action == ReturnAll
