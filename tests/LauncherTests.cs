@@ -31,7 +31,7 @@ namespace CYVEFEN.Tests
             File.WriteAllText(game, "#!/bin/sh\nprintf '%s\\n' \"$@\" > args.tmp && mv args.tmp args.txt\n");
             File.SetUnixFileMode(game, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, launcher + ".dll") + " lot 7")
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, launcher + ".dll") + " lot 7 \"my lot\"")
             {
                 WorkingDirectory = work,
                 UseShellExecute = false
@@ -40,7 +40,8 @@ namespace CYVEFEN.Tests
 
             var args = Path.Combine(work, "args.txt");
             for (int i = 0; i < 100 && !File.Exists(args); i++) { Thread.Sleep(100); }
-            Assert.Equal(new[] { flag, "lot", "7" }, File.ReadAllLines(args));
+            // An argument holding a space reaches the game whole.
+            Assert.Equal(new[] { flag, "lot", "7", "my lot" }, File.ReadAllLines(args));
         }
     }
 }

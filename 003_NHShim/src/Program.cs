@@ -4,9 +4,9 @@ namespace NHShim
     {
         static void Main(string[] args)
         {
-            var head = string.Join(" ", args);
+            var head = string.Join(" ", System.Array.ConvertAll(args, a => a.Contains(" ") ? "\"" + a + "\"" : a));
 
-            // Arguments are joined unquoted, so ones containing spaces split apart.
+            // Arguments containing spaces are quoted so each stays whole.
             System.Diagnostics.Process.Start("FreeSO.exe", "-cb4 " + head);
         }
     }

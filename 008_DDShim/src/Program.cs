@@ -7,8 +7,8 @@ namespace DDShim
     {
         static void Main(string[] args)
         {
-            string arguments = String.Join(" ", args);
-            // Flag goes first; arguments containing spaces are split again by the receiver.
+            string arguments = String.Join(" ", Array.ConvertAll(args, a => a.Contains(" ") ? "\"" + a + "\"" : a));
+            // Flag goes first; arguments containing spaces are quoted so each stays whole.
             System.Diagnostics.Process.Start("FreeSO.exe", "-cb3 "+arguments);
         }
     }
