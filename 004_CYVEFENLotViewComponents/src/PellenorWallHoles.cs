@@ -460,7 +460,7 @@ namespace CYVEFEN.LotView.Components
                 var pa = Alpha(plain, plain.GetTexture(gd));
                 // Shearing applies only to the frame alphas. An ownShape mask is used as given.
                 if (shear && ownShape == null && a != null && pa != null) { a = ShearRight(a, w, h); pa = ShearRight(pa, plain.Width, plain.Height); }
-                if (ta == null || a == null || pa == null || w <= 0 || h <= 0 || plain.Width != w || plain.Height != h) { Cache[key] = null; return null; }
+                if (ta == null || a == null || pa == null || w <= 0 || h <= 0 || plain.Width != w || plain.Height != h) { if (fitOnly) Array.Clear(LastFit, 0, LastFit.Length); else Cache[key] = null; return null; }
                 var hole = new bool[w * h];
                 int l2 = w, t2 = h, holeSize = 0;
                 for (int y = 0; y < h; y++)
@@ -473,7 +473,7 @@ namespace CYVEFEN.LotView.Components
                         if (y < t2) t2 = y;
                     }
                 }
-                if (holeSize <= 20) { Cache[key] = null; return null; }
+                if (holeSize <= 20) { if (fitOnly) Array.Clear(LastFit, 0, LastFit.Length); else Cache[key] = null; return null; }
                 // the window's own silhouette, per row: solid pixels, and the
                 // span from its left to its right solid pixel
                 var sil = new bool[ww * wh];
