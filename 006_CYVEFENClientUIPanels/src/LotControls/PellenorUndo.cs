@@ -355,7 +355,7 @@ namespace CYVEFEN.Client.UI.Panels.LotControls {
                 }
             } else if (d != null && seen != null) {
                 Thing dead;
-                if (Things.TryGetValue(seen.Id, out dead) && dead.Guid == seen.Guid) { dead.Gone = true; Things.Remove(seen.Id); }
+                if (Things.TryGetValue(seen.Id, out dead) && dead.Guid == seen.Guid) { dead.Gone = true; Things.Remove(seen.Id); } else dead = null;
                 st2 = new Step { K = Kind.Sale, T = dead ?? new Thing { Id = seen.Id, Guid = seen.Guid, Gone = true } };
             }
             if (group) {
