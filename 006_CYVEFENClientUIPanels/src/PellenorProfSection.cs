@@ -669,6 +669,9 @@ namespace CYVEFEN.Client.UI.Panels
                 // from the top right.
                 DCLabel.Caption = m;
                 DCLabel.CaptionStyle.Color = ns.Severe ? new Color(255, 122, 77) : Color.White;
+                DCLabel.Alignment = TextAlignment.Right | TextAlignment.Top;
+                DCLabel.Size = Vector2.One;
+                if (PellenorBg != null) { PellenorBg.Visible = false; PellenorDot.Visible = false; PellenorKey = ""; }
 
                 var screen = UIScreen.Current;
                 DCLabel.Position = new Vector2(screen.ScreenWidth - 10, 10);
