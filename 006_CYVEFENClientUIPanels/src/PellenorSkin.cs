@@ -612,7 +612,7 @@ namespace CYVEFEN.Client.UI.Panels
                                     || (y < h - 1 && gone[i + w]);
                                 float keep = edge && diff(c, bg) < tol * 2 ? 0.5f : 1f;
                                 // Output is premultiplied; removed pixels stay transparent black.
-                                outPx[i] = new Color((byte)(c.R * keep), (byte)(c.G * keep), (byte)(c.B * keep), (byte)(255f * keep));
+                                outPx[i] = new Color((byte)(c.R * keep), (byte)(c.G * keep), (byte)(c.B * keep), (byte)(c.A * keep));
                             }
                         }
                         result = new Texture2D(src.GraphicsDevice, w, h);
