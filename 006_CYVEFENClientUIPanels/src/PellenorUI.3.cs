@@ -388,6 +388,9 @@ namespace CYVEFEN.Client.UI.Panels
                         lab.CaptionStyle = s.Style;
                         lab.Alignment = s.Align;
                     }
+                    var btn = e as UIButton;
+                    // Written only when changed: a button left alone keeps following its frame's width.
+                    if (btn != null && btn.Width != s.ButtonWidth) btn.Width = s.ButtonWidth;
                 }
                 catch (Exception) { }
             }
@@ -603,7 +606,7 @@ namespace CYVEFEN.Client.UI.Panels
             // The texture holds four frames side by side. Their rings use the ring colour, the
             // accent, the ring mixed 45% toward text, and a faded ring, with weights scaled by
             // lines.
-            return PellenorSkin.Twin(PellenorSkin.Make("tilebtn/" + lines + "/" + w + "x" + h + PellenorSkin.Key(outer) + PellenorSkin.Key(inner) + PellenorSkin.Key(ring) + PellenorSkin.Key(acc), w * 4, h, (Vector4[] buf) =>
+            return PellenorSkin.Twin(PellenorSkin.Make("tilebtn/" + lines + "/" + w + "x" + h + PellenorSkin.Key(outer) + PellenorSkin.Key(inner) + PellenorSkin.Key(ring) + PellenorSkin.Key(acc) + PellenorSkin.Key(text), w * 4, h, (Vector4[] buf) =>
             {
                 Vector4[] rings = { ring, acc, Vector4.Lerp(ring, text, 0.45f), PellenorSkin.Fade(ring, 0.4f) };
                 float[] weights = { 1f, 2f, 1.5f, 1f };
