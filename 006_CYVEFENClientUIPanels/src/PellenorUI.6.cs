@@ -109,7 +109,7 @@ namespace CYVEFEN.Client.UI.Panels
             }
             // The cache key carries every parameter and the current theme colours, so a theme
             // change builds a new texture instead of reusing the old one.
-            var key = "ui/btn/" + name + "/" + w + "x" + h + "/" + r + "/" + iconScale + "/" + (icon != null ? icon.GetHashCode() : 0) + "/" + (fileMask != null ? fileMask.GetHashCode() : 0) + "/" + flat + selA + "/" + overA + "/" + swatch + "/" + tone + "/" + iconLeft + "/" + toneEdge + "/" + toneEdgeA + "/" + toneCol + "/" + iconDy + "/" + iconSel + PellenorSkin.Key(btn) + PellenorSkin.Key(acc) + PellenorSkin.Key(over) + PellenorSkin.Key(edge) + PellenorSkin.Key(text);
+            var key = "ui/btn/" + name + "/" + w + "x" + h + "/" + r + "/" + iconScale + "/" + (icon != null ? icon.GetHashCode() : 0) + "/" + (fileMask != null ? fileMask.GetHashCode() : 0) + "/" + flat + selA + "/" + overA + "/" + swatch + "/" + tone + "/" + iconLeft + "/" + toneEdge + "/" + toneEdgeA + "/" + toneCol + "/" + iconDy + "/" + iconSel + PellenorSkin.Key(btn) + PellenorSkin.Key(acc) + PellenorSkin.Key(over) + PellenorSkin.Key(edge) + PellenorSkin.Key(text) + PellenorSkin.Key(dim) + "/" + (toneCol != null ? PellenorSkin.Key(Colour(toneCol, "accent", 1f)) : "") + "/" + (swatch != null ? PellenorSkin.Key(Colour(swatch, "accent", 1f)) : "");
             // The four state frames sit side by side in one buffer w*4 wide. The second delegate
             // rebuilds the texture at scale factor tf with every pixel measure scaled.
             return PellenorSkin.Twin(PellenorSkin.Make(key, w * 4, h, (buf) =>
