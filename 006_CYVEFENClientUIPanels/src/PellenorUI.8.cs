@@ -280,7 +280,7 @@ namespace CYVEFEN.Client.UI.Panels
         {
             // A failure abandons the sweep and clears the clock override.
             try { Sweep(gd); }
-            catch (Exception) { SweepStep = -1; VMArchitecture.PellenorTimeOverride = -1; }
+            catch (Exception) { if (SweepStep >= 0) LMapBatch.PellenorSunStrength = SweepStrengthWas; SweepStep = -1; VMArchitecture.PellenorTimeOverride = -1; }
             if (ShotIn < 0) return;
             // ShotIn counts frames down. -1 is idle, and the shot is taken when it reaches 0.
             if (ShotIn-- > 0) return;
@@ -331,7 +331,13 @@ namespace CYVEFEN.Client.UI.Panels
                         if (lmt != null)
                         {
                             Color[] lp = new Color[lmt.Width * lmt.Height];
-                            lmt.GetData(lp);
+                            if (lmt.Format == SurfaceFormat.HalfVector4)
+                            {
+                                var hp = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4[lp.Length];
+                                lmt.GetData(hp);
+                                for (int i = 0; i < hp.Length; i++) lp[i] = new Color(hp[i].ToVector4());
+                            }
+                            else lmt.GetData(lp);
                             byte[] lo = new byte[lp.Length * 4];
                             for (int i = 0; i < lp.Length; i++)
                             {
