@@ -288,9 +288,9 @@ namespace CYVEFEN.SimAntics.Engine
                 int f = Get(a, Flags);
                 if ((f & HadDrink) == 0 || (f & LitUp) == 0 || (f & ComboGiven) != 0) return;
                 Set(a, Flags, f | ComboGiven);
-                int minutes = (int)T(vm, 76, 150);
-                PellenorBoost.Extend(vm, a, PellenorBoost.ModeDrinkNorm, minutes);
-                PellenorBoost.Extend(vm, a, PellenorBoost.ModeDanceNorm, minutes);
+                int pct = (int)T(vm, 76, 150);
+                PellenorBoost.Extend(vm, a, PellenorBoost.ModeDrinkNorm, pct);
+                PellenorBoost.Extend(vm, a, PellenorBoost.ModeDanceNorm, pct);
                 // Each professional gets tuning 73 (default 2) on top. A missing id or the
                 // customer's own id is skipped.
                 int pay = (int)T(vm, 73, 2);
