@@ -90,7 +90,7 @@ public class PellenorStandDialog : UIDialog
             // Zero makes the next Update refresh at once, because Tick++ % 20 is then 0.
             open.Tick = 0;
             // a sale to the game moves the market, so ask again
-            if (cmd.Action == 1 && cmd.ActorUID == vm.MyUID) open.AskPrices();
+            if (cmd.Action == VMNetPellenorStandCmd.SellToGame && cmd.ActorUID == vm.MyUID) open.AskPrices();
         };
         VMNetPellenorStandCmd.PellenorRefused += (why) =>
         {
@@ -422,17 +422,17 @@ public class PellenorStandDialog : UIDialog
                 if (!Fish)
                 {
                     SeedInfo[i] = Label(cx, gy + 6, 120, "", "text", 10, true);
-                    Seed1[i] = Button(cx, gy + 32, 56, "+1", null, () => Send(0, k, 1));
-                    Seed5[i] = Button(cx + 64, gy + 32, 56, "+5", null, () => Send(0, k, 5));
+                    Seed1[i] = Button(cx, gy + 32, 56, "+1", null, () => Send(VMNetPellenorStandCmd.BuySeeds, k, 1));
+                    Seed5[i] = Button(cx + 64, gy + 32, 56, "+5", null, () => Send(VMNetPellenorStandCmd.BuySeeds, k, 5));
                 }
                 if (List.Count > 0)
                 {
                     StockInfo[i] = Label(cx, payY + 10, 88, "", "text", 10, true);
                     StarBtn[i] = Button(cx + 120 - 30, payY + 8, 30, "★", null, () => CycleStar(k));
-                    CropA[i] = Button(cx, payY + 34, 56, "+1", null, () => Send(4, k, 1, BuyStar[k]));
+                    CropA[i] = Button(cx, payY + 34, 56, "+1", null, () => Send(VMNetPellenorStandCmd.BuyCrops, k, 1, BuyStar[k]));
                     // The count is read at click time and capped at what the chosen star has. Send
                     // drops a count of zero.
-                    CropB[i] = Button(cx + 64, payY + 34, 56, "+5", null, () => Send(4, k, Math.Min(5, Stock(k, BuyStar[k])), BuyStar[k]));
+                    CropB[i] = Button(cx + 64, payY + 34, 56, "+5", null, () => Send(VMNetPellenorStandCmd.BuyCrops, k, Math.Min(5, Stock(k, BuyStar[k])), BuyStar[k]));
                 }
             }
             bottom = hy + box;
@@ -458,11 +458,11 @@ public class PellenorStandDialog : UIDialog
                 StockInfo[i] = Label(cx, gy + 6, 120, "", "text", 10, true);
                 // One command goes out per star, each with the count held at that star. Stars with
                 // none are dropped by Send.
-                CropA[i] = Button(cx, gy + 32, 56, PellenorLive.S("stand.put", "Put"), null, () => SendAll(2, k, st => MineStar(VMNetPellenorStandCmd.Crops[k], st)));
-                CropB[i] = Button(cx + 64, gy + 32, 56, PellenorLive.S("stand.take", "Take"), null, () => SendAll(3, k, st => MyStock(k, st)));
+                CropA[i] = Button(cx, gy + 32, 56, PellenorLive.S("stand.put", "Put"), null, () => SendAll(VMNetPellenorStandCmd.Stock, k, st => MineStar(VMNetPellenorStandCmd.Crops[k], st)));
+                CropB[i] = Button(cx + 64, gy + 32, 56, PellenorLive.S("stand.take", "Take"), null, () => SendAll(VMNetPellenorStandCmd.Unstock, k, st => MyStock(k, st)));
                 // what you carry, sold to the game
                 MineInfo[i] = Label(cx, hy + 6, 120, "", "text", 10, true);
-                Sell[i] = Button(cx, hy + 32, ColW, "", "coin", () => SendAll(1, k, st => MineStar(VMNetPellenorStandCmd.Crops[k], st)));
+                Sell[i] = Button(cx, hy + 32, ColW, "", "coin", () => SendAll(VMNetPellenorStandCmd.SellToGame, k, st => MineStar(VMNetPellenorStandCmd.Crops[k], st)));
             }
             // Shown in the place of the Sell buttons, which Refresh hides when you may not sell
             // this product.
@@ -497,7 +497,7 @@ public class PellenorStandDialog : UIDialog
     private void AskPrices()
     {
         if (Sample || Stand == null) return;
-        Vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Stand.ObjectID, Action = 8 });
+        Vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Stand.ObjectID, Action = VMNetPellenorStandCmd.PriceQuery });
     }
 
     private void Close()
@@ -744,7 +744,7 @@ public class PellenorStandDialog : UIDialog
         // The preview never sends, and counts below one are dropped.
         if (Sample || count < 1) return;
         // The star is clamped to 0–3 and the count capped at 500 per command. Only a buy from a
-        // seller (action 4) names the seller.
+        // seller (BuyCrops) names the seller.
         Vm.SendCommand(new VMNetPellenorStandCmd
         {
             ObjectID = Stand.ObjectID,
@@ -752,7 +752,7 @@ public class PellenorStandDialog : UIDialog
             Kind = (byte)kind,
             Star = (byte)Math.Max(0, Math.Min(3, star)),
             Count = Math.Min(500, count),
-            Seller = action == 4 ? Chosen : 0u
+            Seller = action == VMNetPellenorStandCmd.BuyCrops ? Chosen : 0u
         });
     }
 
@@ -768,7 +768,7 @@ public class PellenorStandDialog : UIDialog
         // current value. Seeds stay within 0–100 and your own markup within 0–CropCap.
         int seedShare = Math.Max(0, Math.Min(100, VMNetPellenorStandCmd.SeedShare(Stand) + seeds));
         int cropShare = Math.Max(0, Math.Min(VMNetPellenorStandCmd.CropCap, VMNetPellenorStandCmd.SellerOf(Stand, Me).Share + crops));
-        Vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Stand.ObjectID, Action = 5, Kind = 0, Count = seedShare, Value = cropShare });
+        Vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Stand.ObjectID, Action = VMNetPellenorStandCmd.SetShares, Kind = 0, Count = seedShare, Value = cropShare });
     }
 
     private static string Money(int n)
