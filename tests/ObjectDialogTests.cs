@@ -217,7 +217,7 @@ namespace CYVEFEN.Tests
                 link.Budgets[Me] = 0;
                 vm.SendCommand(new VMNetPellenorArtCmd { Easel = Obj(vm, Easel).ObjectID, GUID = PellenorArt.Paintings[2] });
                 Assert.True(Until(g, () => Toasted(g, "Not enough money for the paints")));
-                vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Obj(vm, Stand).ObjectID, Action = 0, Kind = 0, Count = 1 });
+                vm.SendCommand(new VMNetPellenorStandCmd { ObjectID = Obj(vm, Stand).ObjectID, Action = VMNetPellenorStandCmd.BuySeeds, Kind = 0, Count = 1 });
                 Assert.True(Until(g, () => Toasted(g, "Not enough money")));
             }
         }
