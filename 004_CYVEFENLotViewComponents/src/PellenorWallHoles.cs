@@ -413,16 +413,16 @@ namespace CYVEFEN.LotView.Components
             try
             {
                 byte[] a0, pp;
-                int oow, oooh;
+                int ownW, ownH;
                 // The shape mask is read into a buffer the size of the plain piece, so the two
                 // line up pixel for pixel.
-                if (ownShape != null) { oow = plain.Width; oooh = plain.Height; var d0 = new Color[ownShape.Width * ownShape.Height]; ownShape.GetData(d0); a0 = new byte[oow * oooh]; for (int yy = 0; yy < oooh && yy < ownShape.Height; yy++) for (int xx = 0; xx < oow && xx < ownShape.Width; xx++) a0[yy * oow + xx] = d0[yy * ownShape.Width + xx].A; }
-                else { a0 = Alpha(own, own.GetTexture(gd)); oow = own.Width; oooh = own.Height; }
+                if (ownShape != null) { ownW = plain.Width; ownH = plain.Height; var d0 = new Color[ownShape.Width * ownShape.Height]; ownShape.GetData(d0); a0 = new byte[ownW * ownH]; for (int yy = 0; yy < ownH && yy < ownShape.Height; yy++) for (int xx = 0; xx < ownW && xx < ownShape.Width; xx++) a0[yy * ownW + xx] = d0[yy * ownShape.Width + xx].A; }
+                else { a0 = Alpha(own, own.GetTexture(gd)); ownW = own.Width; ownH = own.Height; }
                 pp = Alpha(plain, plain.GetTexture(gd));
-                if (a0 == null || pp == null || plain.Width != oow || plain.Height != oooh) return int.MinValue;
-                if (shear && ownShape == null) { a0 = ShearRight(a0, oow, oooh); pp = ShearRight(pp, oow, oooh); }
-                var d = new FitData { W = oow, H = oooh, Ww = ww, Wh = wh, Pa = pp, Hole = new bool[oow*oooh], Sil = new bool[ww*wh], Solid = new bool[ww*wh] };
-                for (int i = 0; i < oow * oooh; i++)
+                if (a0 == null || pp == null || plain.Width != ownW || plain.Height != ownH) return int.MinValue;
+                if (shear && ownShape == null) { a0 = ShearRight(a0, ownW, ownH); pp = ShearRight(pp, ownW, ownH); }
+                var d = new FitData { W = ownW, H = ownH, Ww = ww, Wh = wh, Pa = pp, Hole = new bool[ownW*ownH], Sil = new bool[ww*wh], Solid = new bool[ww*wh] };
+                for (int i = 0; i < ownW * ownH; i++)
                     if (pp[i] >= 128 && a0[i] < 128) { d.Hole[i] = true; d.Hn++; }
                 for (int wy = 0; wy < wh; wy++)
                 {
