@@ -358,7 +358,7 @@ namespace CYVEFEN.Client.UI.Panels
             if (lab != null)
             {
                 s.IsLabel = true;
-                s.Size = ((UIElement)lab).Size;
+                s.Size = lab.Size;
                 s.Style = lab.CaptionStyle;
                 s.Align = lab.Alignment;
             }
@@ -384,7 +384,7 @@ namespace CYVEFEN.Client.UI.Panels
                     var lab = e as UILabel;
                     if (lab != null && s.IsLabel)
                     {
-                        ((UIElement)lab).Size = s.Size;
+                        lab.Size = s.Size;
                         lab.CaptionStyle = s.Style;
                         lab.Alignment = s.Align;
                     }
@@ -411,7 +411,7 @@ namespace CYVEFEN.Client.UI.Panels
                     {
                         // Size goes back only when the canvas was switched or a size was saved.
                         // Position goes back only when the panel itself was moved.
-                        if (ps.CanvasScreen || ps.SelfSize != Vector2.Zero) ((UIElement)cached).Size = ps.SelfSize;
+                        if (ps.CanvasScreen || ps.SelfSize != Vector2.Zero) cached.Size = ps.SelfSize;
                         cached.DynamicOverlay.Position = ps.OverlayOrig;
                     }
                 }
