@@ -17,14 +17,14 @@ namespace CYVEFEN.Tests
         }
 
         [Theory]
-        [InlineData("003_NHShim", "NHShim", "-cb4")]
-        [InlineData("007_TelteRia", "TelteRia", "-cb1")]
-        [InlineData("008_DDShim", "DDShim", "-cb3")]
-        [InlineData("010_BFShim", "BFShim", "-cb3")]
-        public void LauncherStartsTheGameByItsNameWithFlagAndArguments(string folder, string launcher, string flag)
+        [InlineData("NHShim", "-cb4")]
+        [InlineData("TelteRia", "-cb1")]
+        [InlineData("DDShim", "-cb3")]
+        [InlineData("BFShim", "-cb3")]
+        public void LauncherStartsTheGameByItsNameWithFlagAndArguments(string launcher, string flag)
         {
             // The game is found by the file name written in the launcher, in the working directory.
-            var source = File.ReadAllText(Path.Combine(Root(), folder, "src", "Program.cs"));
+            var source = File.ReadAllText(Path.Combine(Root(), launcher, "src", "Program.cs"));
             var name = Regex.Match(source, "Process\\.Start\\(\"([^\"]+)\"").Groups[1].Value;
             var work = Directory.CreateTempSubdirectory().FullName;
             var game = Path.Combine(work, name);
